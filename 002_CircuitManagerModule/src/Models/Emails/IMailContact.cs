@@ -1,0 +1,9 @@
+namespace CircuitManager.Module.Models.Emails
+{
+    public interface IMailContact
+    {
+        string Email { get; set; }
+        string Name { get; set; }
+
+    }
+}
