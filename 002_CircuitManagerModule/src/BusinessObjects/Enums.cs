@@ -172,6 +172,8 @@ namespace CircuitManager.Module.BusinessObjects
         [XafDisplayName("Áudio e vídeo")]
         Video,
         [XafDisplayName("Aviso")]
-        Aviso
+        Aviso,
+        [XafDisplayName("Pendência")]
+        Pendencia
     }
 }

@@ -329,7 +329,7 @@ namespace CircuitManager.Module.BusinessObjects
             // Each removal line gets the role appended, plus "(renúncia)" for resignations. For
             // example, a resignation of a servo becomes "Name — servo ministerial (renúncia)".
             get => PelasRecomendacoes
-                ? Linhas(Aprovadas.Where(r => r.Tipo == RecomendacaoTipo.Remocao || r.Tipo == RecomendacaoTipo.Renuncia)
+                ? Linhas(Aprovadas.Where(r => r.Tipo == RecomendacaoTipo.Cancelamento || r.Tipo == RecomendacaoTipo.Renuncia)
                     .Select(r => r.Nome!.Trim()
                         + (r.Para == RecomendacaoPara.Anciao ? " — ancião" : r.Para == RecomendacaoPara.Servo ? " — servo ministerial" : string.Empty)
                         + (r.Tipo == RecomendacaoTipo.Renuncia ? " (renúncia)" : string.Empty)))

@@ -326,11 +326,11 @@ public static class HourglassImportador
             if (!string.IsNullOrWhiteSpace(r.Observacoes)) observacoes.Add(r.Observacoes.Trim());
             meses.Add(new RegistroMes(
                 comeco,
-                entregou: horas > 0 || tipo != TipoPioneiro.Nenhum || estudos > 0,
-                estudos: estudos,
-                tipo: tipo,
-                horasCredito: tipo == TipoPioneiro.Nenhum ? 0 : (int)Math.Floor(horas / 60),
-                observacoes: string.Join("; ", observacoes)));
+                Participou: horas > 0 || tipo != TipoPioneiro.Nenhum || estudos > 0,
+                Estudos: estudos,
+                Pioneiro: tipo,
+                Horas: tipo == TipoPioneiro.Nenhum ? 0 : (int)Math.Floor(horas / 60),
+                Observacoes: string.Join("; ", observacoes)));
             // This is updated after the month is added, so the next month compares against this
             // one.
             anterior = tipo;
@@ -341,15 +341,15 @@ public static class HourglassImportador
             nome,
             Data(p.Nascimento),
             Data(p.Batismo),
-            homemBatizado: string.Equals(p.Sexo, "Male", StringComparison.OrdinalIgnoreCase),
-            ungido: p.Ungido ?? false,
-            dirigenteReuniao: string.Equals(p.Designacao, "Elder", StringComparison.OrdinalIgnoreCase),
-            microfones: p.Designacao is not null
+            Masculino: string.Equals(p.Sexo, "Male", StringComparison.OrdinalIgnoreCase),
+            Ungido: p.Ungido ?? false,
+            Anciao: string.Equals(p.Designacao, "Elder", StringComparison.OrdinalIgnoreCase),
+            Servo: p.Designacao is not null
                 && (p.Designacao.Equals("MS", StringComparison.OrdinalIgnoreCase)
                     || p.Designacao.Contains("Servant", StringComparison.OrdinalIgnoreCase)),
-            tipoAtual: SituacaoAtual(p.Situacao, desconhecidos),
-            primeiroPioneiroRegular: Data(p.PrimeiroMes),
-            meses: meses);
+            SituacaoAtual: SituacaoAtual(p.Situacao, desconhecidos),
+            PrimeiroMes: Data(p.PrimeiroMes),
+            Meses: meses);
     }
 
     private static TipoPioneiro SituacaoAtual(string situacao, ISet<string> desconhecidos)
@@ -410,7 +410,7 @@ public static class HourglassImportador
             resultado.Add(new TotalMensal(mes,
                 total.Publicadores is { } pub
                     ? new TotalGrupo(pub.Relataram, 0, pub.Estudos) : TotalGrupo.Vazio,
-                Grupo(total.Auxiliares), Grupo(total.Regulares), Fechado: true));
+                Grupo(total.Auxiliares), Grupo(total.Regulares), Oficial: true));
         }
         return resultado;
     }
@@ -454,7 +454,7 @@ public static class HourglassImportador
                     Somar(r => Pioneiro(r.Pioneiro, nenhum) == TipoPioneiro.Nenhum, false),
                     Somar(r => Pioneiro(r.Pioneiro, nenhum) == TipoPioneiro.Auxiliar, true),
                     Somar(r => Pioneiro(r.Pioneiro, nenhum) == TipoPioneiro.Regular, true),
-                    Fechado: false);
+                    Oficial: false);
             }
         }
 

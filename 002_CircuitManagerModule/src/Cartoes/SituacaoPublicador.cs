@@ -16,7 +16,7 @@ public static class SituacaoPublicador
     /// Se não participou em nenhum, o terceiro é verdadeiro quando a janela tem os seis meses; com
     /// menos meses, marca-se o segundo.
     /// </summary>
-    public static (bool Pioneiro, bool Irregular, bool Novo) Classificar(IEnumerable<Relatorio> relatorios, DateTime fim)
+    public static (bool Ativo, bool Irregular, bool Inativo) Classificar(IEnumerable<Relatorio> relatorios, DateTime fim)
     {
         var janela = Janela(relatorios, fim);
         if (janela.Count == 0)

@@ -256,7 +256,7 @@ public static class UnificacaoPessoas {
         // Replacements are applied in array order, each on the result of the one before. For
         // example, "Designado1.Aluno.Congregacao.Nome" becomes "Designado1.Congregacao.Nome" and
         // then "Designado1.CongregacaoNome".
-        var novo = Trocas.Aggregate(layout, (texto, t) => texto.Replace(t.De, t.Para, StringComparison.Ordinal));
+        var novo = Trocas.Aggregate(layout, (texto, t) => texto.Replace(t.De, t.Para));
         // Null means nothing matched, so the caller can skip writing the layout.
         return novo == layout ? null : novo;
     }

@@ -3,7 +3,7 @@ namespace CircuitManager.Module.Helpers
     using System;
     using DevExpress.ExpressApp;
     using DevExpress.ExpressApp.Xpo;
-    using DevExpress.Persistent.Base.Tracing;
+    using static DevExpress.Persistent.Base.Tracing;
     using DevExpress.Xpo;
 
     /// <summary>Ponto único de sincronização da agenda gerada (tarefas + resource + eventos + purga).</summary>

@@ -75,7 +75,7 @@ public class EventGenerator : IEventGenerator {
             GerarEscolaMinisterio(turma);
         }
 
-        return new AgendaPlanejada(eventos, origens);
+        return new AgendaPlanejada(eventos, new ReadOnlyHashSet<Guid>(origens));
     }
 
     private void GerarVisita(Visita visita) {

@@ -4,7 +4,6 @@ using CircuitManager.Module.BusinessObjects.Eventos.Congressos;
 using CircuitManager.Module.BusinessObjects.Escolas.EMR;
 using CircuitManager.Module.BusinessObjects.ESP;
 using CircuitManager.Module.BusinessObjects.RAP;
-using CircuitManager.Module.Interfaces;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using System;

@@ -1,6 +1,5 @@
 using CircuitManager.Module.BusinessObjects;
 using CircuitManager.Module.BusinessObjects.Eventos;
-using CircuitManager.Module.Controllers;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.ApplicationBuilder;
 using DevExpress.Persistent.Base;
@@ -13,7 +12,6 @@ using System.Reflection;
 using DevExpress.ExpressApp.ReportsV2;
 using DevExpress.ExpressApp.Utils;
 using DevExpress.XtraPrinting;
-using CircuitManager.Module.BusinessObjects.Local;
 
 namespace CircuitManager.Module.Helpers;
 

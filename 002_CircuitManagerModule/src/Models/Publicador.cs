@@ -5,7 +5,6 @@ namespace CircuitManager.Module.Models
     using System.ComponentModel;
     using DevExpress.Xpo;
     using CircuitManager.Module.Cartoes;
-    using CircuitManager.Module.Grupos;
     using DevExpress.Persistent.Base;
 
     /// <summary>

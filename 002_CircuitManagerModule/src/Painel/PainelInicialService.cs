@@ -480,7 +480,8 @@ public class PainelInicialService
                     "Abra a lista de visitas para revisar",
                     null,
                     PainelAcao.Navegar,
-                    classNome: nameof(Visita) + "_ListView"));
+                    null,
+                    ItemNavegacao: nameof(Visita) + "_ListView"));
             }
 
             pendencias.AddRange(
@@ -525,7 +526,8 @@ public class PainelInicialService
                     "Agenda desatualizada",
                     $"{semEventos} visita(s)/assembleia(s) dos próximos 14 dias sem eventos na agenda. Clique para gerar.",
                     null,
-                    PainelAcao.GerarEventos));
+                    PainelAcao.GerarEventos,
+                    null));
             }
 
             // DateTime.MinValue means no backup has ever been recorded, so no warning is shown in
@@ -538,7 +540,8 @@ public class PainelInicialService
                     $"Último backup em {config.LastBackup:dd/MM/yyyy}",
                     null,
                     PainelAcao.Navegar,
-                    classNome: nameof(Configuracao) + "_ListView"));
+                    null,
+                    ItemNavegacao: nameof(Configuracao) + "_ListView"));
             }
 
             // Grave items come before Atencao ones, assuming the enum order. Within each severity,

@@ -17,4 +17,19 @@ namespace CircuitManager.Module.Painel
         GerarEventos,
         Navegar
     }
+
+    /// <summary>
+    /// Situação de uma visita no itinerário; o nome do membro vira a classe CSS (v-Nome).
+    /// </summary>
+    public enum PainelSituacaoVisita
+    {
+        Andamento,
+        Concluida,
+        SemCongregacao,
+        Regular,
+        Pastoreio,
+        Paralela,
+        Acompanhada,
+        Planejada
+    }
 }

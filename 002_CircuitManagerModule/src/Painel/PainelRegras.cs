@@ -224,7 +224,7 @@ namespace CircuitManager.Module.Painel
             // Empty lines are removed and each line is trimmed, so "a\r\n\r\n b " becomes "a, b".
             return string.IsNullOrWhiteSpace(texto)
                 ? null
-                : string.Join(", ", texto.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+                : string.Join(", ", texto.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim()).Where(l => l.Length > 0));
         }
     }
 }

@@ -169,7 +169,7 @@ public class AssembleiaParte(Session session) : BaseObject(session), CircuitMana
     private DateTime dataEnsaioPreAssembleia;
     private bool realizaPre;
     private Assembleia assembleia;
-    private CircuitManager.Module.BusinessObjects.Eventos.Parte parte;
+    private CircuitManager.Module.BusinessObjects.Parte parte;
     private System.Drawing.Color corContrasteDepartamento;
     private System.Drawing.Color corFundoDepartamento;
     private System.Drawing.Color corContrastePre;
@@ -179,8 +179,8 @@ public class AssembleiaParte(Session session) : BaseObject(session), CircuitMana
     private string localReuniaoDepartamentos;
     private DateTime dataMontagem;
     private DateTime reuniaoDepartamentos;
-    private CircuitManager.Module.BusinessObjects.Cadastros.Irmao supAssembleia;
-    private CircuitManager.Module.BusinessObjects.Cadastros.Irmao ajudante;
+    private CircuitManager.Module.BusinessObjects.Irmao supAssembleia;
+    private CircuitManager.Module.BusinessObjects.Irmao ajudante;
     private string localPreAssembleia;
     private DateTime dataPreAssembleia;
     private string localEnsaio;
@@ -269,7 +269,7 @@ public class AssembleiaParte(Session session) : BaseObject(session), CircuitMana
         }
     }
 
-    public CircuitManager.Module.BusinessObjects.Eventos.Parte Parte
+    public CircuitManager.Module.BusinessObjects.Parte Parte
     {
         get => parte;
         set => SetPropertyValue(nameof(Parte), ref parte, value);
@@ -352,14 +352,14 @@ public class AssembleiaParte(Session session) : BaseObject(session), CircuitMana
     /// the assistant below; the two fields are not checked against each other.
     /// </summary>
     [XafDisplayName("Sup. Assembleia"), DataSourceCriteria("Irma = False And Anciao = True And Congregacao.Circuito.Ativo = True")]
-    public CircuitManager.Module.BusinessObjects.Cadastros.Irmao SupAssembleia
+    public CircuitManager.Module.BusinessObjects.Irmao SupAssembleia
     {
         get => supAssembleia;
         set => SetPropertyValue(nameof(SupAssembleia), ref supAssembleia, value);
     }
 
     [XafDisplayName("Sup. Assembleia Assistente"), DataSourceCriteria("Irma = False And Anciao = True And Congregacao.Circuito.Ativo = True")]
-    public CircuitManager.Module.BusinessObjects.Cadastros.Irmao Ajudante
+    public CircuitManager.Module.BusinessObjects.Irmao Ajudante
     {
         get => ajudante;
         set => SetPropertyValue(nameof(Ajudante), ref ajudante, value);

@@ -1,0 +1,5 @@
+namespace CircuitManager.Module.Models.Emails
+{
+    // Marker for objects that can be mailed; it must not derive from IMailMessage.
+    public interface IMail { }
+}
