@@ -30,7 +30,6 @@ namespace DevExpress.ExpressApp.Xpo
         public object CreateObject(Type type)
         {
             object obj = Activator.CreateInstance(type, Session);
-            (obj as XPBaseObject)?.AfterConstruction();
             (obj as IXafEntityObject)?.OnCreated();
             if (obj is XPBaseObject xp)
             {

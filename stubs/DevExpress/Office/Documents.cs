@@ -62,15 +62,22 @@ namespace DevExpress.XtraPrinting
 
 namespace DevExpress.XtraReports.UI
 {
+    /// <summary>A report kept as its layout: a plain XML file (root XtraReport with ObjectTypeName, bands of labels whose
+    /// Expression is a criteria expression bound to the data object).</summary>
     public class XtraReport : IDisposable
     {
+        public System.Xml.Linq.XDocument Layout { get; private set; } = new(new System.Xml.Linq.XElement("XtraReport"));
         public object DataSource { get; set; }
-        public string DisplayName { get; set; }
+        public string DisplayName
+        {
+            get => (string)Layout.Root.Attribute("DisplayName");
+            set => Layout.Root.SetAttributeValue("DisplayName", value);
+        }
         public string FilterString { get; set; }
-        public void LoadLayout(string fileName) => throw new NotImplementedException();
-        public void LoadLayout(Stream stream) => throw new NotImplementedException();
-        public void LoadLayoutFromXml(Stream stream) => throw new NotImplementedException();
-        public void SaveLayoutToXml(Stream stream) => throw new NotImplementedException();
+        public void LoadLayout(string fileName) => Layout = System.Xml.Linq.XDocument.Load(fileName);
+        public void LoadLayout(Stream stream) => Layout = System.Xml.Linq.XDocument.Load(stream);
+        public void LoadLayoutFromXml(Stream stream) => LoadLayout(stream);
+        public void SaveLayoutToXml(Stream stream) => Layout.Save(stream);
         public void ExportToPdf(string path) => throw new NotImplementedException();
         public void ExportToPdf(string path, DevExpress.XtraPrinting.PdfExportOptions options) => throw new NotImplementedException();
         public void CreateDocument() => throw new NotImplementedException();

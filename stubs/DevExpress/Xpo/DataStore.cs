@@ -283,6 +283,14 @@ namespace DevExpress.Xpo.DB
             }
         }
 
+        private static IEnumerable<XPClassInfo> Cadeia(XPClassInfo classe)
+        {
+            for (XPClassInfo c = classe; c != null && c.IsPersistent; c = c.BaseClass)
+            {
+                yield return c;
+            }
+        }
+
         public static IEnumerable<TableLayout> For(IEnumerable<XPClassInfo> classes)
         {
             var tabelas = new Dictionary<string, TableLayout>(StringComparer.OrdinalIgnoreCase);
@@ -295,7 +303,7 @@ namespace DevExpress.Xpo.DB
                 }
                 return t;
             }
-            foreach (XPClassInfo classe in classes.Where(c => c.IsPersistent).Distinct())
+            foreach (XPClassInfo classe in classes.SelectMany(Cadeia).Distinct())
             {
                 XPClassInfo dono = classe.TableMapType;
                 TableLayout tabela = Tabela(dono.TableName);

@@ -46,7 +46,7 @@ namespace DevExpress.Xpo.Metadata
 
         public void CollectClassInfos(params Assembly[] assemblies)
         {
-            foreach (Type tipo in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && typeof(IXPSimpleObject).IsAssignableFrom(t)))
+            foreach (Type tipo in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && !t.ContainsGenericParameters && typeof(IXPSimpleObject).IsAssignableFrom(t)))
             {
                 GetClassInfo(tipo);
             }

@@ -36,6 +36,12 @@ namespace DevExpress.Xpo
             if (session != null && !session.IsObjectsLoading)
             {
                 session.RegistrarNovo(this);
+                XPMemberInfo chave = ClassInfo.KeyProperty;
+                if (chave != null && chave.IsAutoGenerate && chave.MemberType == typeof(Guid))
+                {
+                    chave.SetValue(this, Guid.NewGuid());
+                }
+                AfterConstruction();
             }
         }
 

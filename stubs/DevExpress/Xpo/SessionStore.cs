@@ -387,11 +387,6 @@ namespace DevExpress.Xpo
             object chave = chaveMembro.GetValue(obj);
             bool autoNumero = chaveMembro.IsAutoGenerate && chaveMembro.MemberType != typeof(Guid);
             bool existe = !novos.Contains(obj) || (!autoNumero && store.Scalar($"SELECT COUNT(*) FROM [{raiz.TableMapType.TableName}] WHERE [{chaveMembro.MappingField}] = @p0", [chave]) is long n && n > 0);
-            if (novos.Contains(obj) && chaveMembro.MemberType == typeof(Guid) && (Guid)chave == Guid.Empty)
-            {
-                chave = Guid.NewGuid();
-                chaveMembro.SetValue(obj, chave);
-            }
             var niveis = Cadeia(real).Select(c => c.TableMapType).Distinct().Reverse().ToList();
             foreach (XPClassInfo nivel in niveis)
             {
