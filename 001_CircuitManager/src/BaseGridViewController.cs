@@ -14,7 +14,7 @@ using CircuitManager.Module.BusinessObjects;
 /// Adds averaged column summaries to any list grid. The accumulators are shared by all summary
 /// items of the grid.
 /// </summary>
-public class BaseGridViewController<TObjectType> : ObjectViewController<ListView, TObjectType> where TObjectType : DevExpress.Persistent.BaseImpl.BaseObject
+public class BaseGridViewController<TObjectType> : ObjectViewController<DevExpress.ExpressApp.ListView, TObjectType> where TObjectType : DevExpress.Persistent.BaseImpl.BaseObject
 {
     private GridView gridView;
     private double totalSum = 0;  // Soma acumulada

@@ -5,7 +5,7 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using CircuitManager.Module.Models;
 
-public class ListViewNoFilterController : ViewController<ListView>
+public class ListViewNoFilterController : ViewController<DevExpress.ExpressApp.ListView>
 {
     public ListViewNoFilterController()
     {

@@ -7,7 +7,7 @@ using CircuitManager.Module.Models;
 using DevExpress.Office.Utils;
 using DevExpress.Utils;
 
-public class ListViewNoHeaderController : ViewController<ListView>
+public class ListViewNoHeaderController : ViewController<DevExpress.ExpressApp.ListView>
 {
     public ListViewNoHeaderController()
     {

@@ -80,6 +80,8 @@ namespace FileSystemData.BusinessObjects
             set => SetPropertyValue(nameof(FileSystemPath), ref fileSystemPath, value);
         }
 
+        public string FullName => FileSystemPath;
+
         public string FileName
         {
             get => Path.GetFileName(FileSystemPath);

@@ -31,7 +31,7 @@ public class CircuitoViewController : ViewController {
 
     private void WizardAction_Execute(object sender, SimpleActionExecuteEventArgs e) {
         try {
-            var form = new HubForm(canGoBack: true, canGoNext: false, canDiscard: false, canFinish: true);
+            var form = new HubForm(tranking: true, escola: false, congresso: false, detalhes: true);
             if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 return;
 
@@ -534,7 +534,7 @@ public class CircuitoViewController : ViewController {
         // becomes the district, and any lines after it are joined into the complement with " - ".
         // For "Rua A, 12, apto 3" the street is "Rua A", the number "12" and "apto 3" starts the
         // complement.
-        var logDigital = (linhas.ElementAtOrDefault(0) ?? string.Empty).Split(',', 3, StringSplitOptions.TrimEntries);
+        var logDigital = (linhas.ElementAtOrDefault(0) ?? string.Empty).Split(new[] { ',' }, 3).Select(parte => parte.Trim()).ToArray();
         var complemento = new List<string>();
         if (logDigital.Length > 2) {
             complemento.Add(logDigital[2]);

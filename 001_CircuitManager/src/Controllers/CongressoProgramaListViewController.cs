@@ -18,7 +18,7 @@ using System.Linq;
 
 namespace CircuitManager.Controllers
 {
-    public class CongressoProgramaListViewController : ObjectViewController<ListView, CongressoPrograma>
+    public class CongressoProgramaListViewController : ObjectViewController<DevExpress.ExpressApp.ListView, CongressoPrograma>
     {
         private GridView gridView;
         private IContainer components;

@@ -14,7 +14,7 @@ namespace CircuitManager.Controllers;
 /// "Mesclar duplicados": na lista de pessoas, com duas linhas selecionadas, junta
 /// os dois cadastros num só (ver MesclagemPessoas).
 /// </summary>
-public class MesclarPessoasViewController : ViewController<ListView> {
+public class MesclarPessoasViewController : ViewController<DevExpress.ExpressApp.ListView> {
     public MesclarPessoasViewController() {
         TargetObjectType = typeof(Irmao);
         TargetViewNesting = Nesting.Root;
@@ -40,7 +40,7 @@ public class MesclarPessoasViewController : ViewController<ListView> {
         }
         // Mantém o que já existia e junta o recém-importado.
         var ordenados = selecionadas
-            .OrderBy(p => p.Origem != OrigemPessoa.Nativo ? 1 : 0)
+            .OrderBy(p => p.Origem != OrigemPessoa.Circuito ? 1 : 0)
             .ThenBy(p => p.ImportId == Guid.Empty ? 1 : 0)
             .ToList();
         // The list always has two items here, so the null branch never runs; the pattern only

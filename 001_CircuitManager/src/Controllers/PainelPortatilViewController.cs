@@ -13,7 +13,6 @@ using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.ReportsV2;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.Persistent.Base;
-using DevExpress.Persistent.Base.Tracing;
 using DevExpress.XtraEditors;
 using DevExpress.XtraSplashScreen;
 

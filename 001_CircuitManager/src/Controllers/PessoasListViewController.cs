@@ -19,7 +19,7 @@ using System.Linq;
 namespace CircuitManager.Controllers
 {
     // Desenha a foto (32px) ao lado do nome nas colunas de pessoas das listas e garante a altura mínima das linhas.
-    public class PessoasListViewController : ViewController<ListView>
+    public class PessoasListViewController : ViewController<DevExpress.ExpressApp.ListView>
     {
         private const int TamanhoFoto = 32;
 

@@ -16,7 +16,7 @@ namespace CircuitManager.Controllers
     //  com Origem = OutroCircuito; Pioneiros sempre cria com Pioneiro = true.
     //- Importar Pioneiros do Hub: action custom usando HubForm/ImportForm. Visível nas duas variantes já que a
     //  importação é compartilhada.
-    public class PioneiroViewController : ViewController<ListView>
+    public class PioneiroViewController : ViewController<DevExpress.ExpressApp.ListView>
     {
         public const string ListaForaDoCircuito = "Irmao_ListView_ForaDoCircuito";
         public const string ListaPioneiros = "Irmao_ListView_Pioneiros";
@@ -183,10 +183,10 @@ namespace CircuitManager.Controllers
                     if (congregacao != null)
                     {
                         // Pioneiros locais ficam sem "Origem" e ligados à congregação do circuito.
-                        irmao.Origem = CircuitManager.Module.BusinessObjects.OrigemPessoa.Nenhuma;
+                        irmao.Origem = CircuitManager.Module.BusinessObjects.OrigemPessoa.Circuito;
                         irmao.Congregacao = congregacao;
                     }
-                    else if (irmao.Origem != CircuitManager.Module.BusinessObjects.OrigemPessoa.Publicador)
+                    else if (irmao.Origem != CircuitManager.Module.BusinessObjects.OrigemPessoa.Viajante)
                     {
                         irmao.Origem = CircuitManager.Module.BusinessObjects.OrigemPessoa.OutroCircuito;
                         irmao.Congregacao = null;

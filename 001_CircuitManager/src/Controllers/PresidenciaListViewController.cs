@@ -13,7 +13,7 @@ namespace CircuitManager.Controllers;
 /// Marks chairing rows that have a talk and strikes out rows not available; the focused row keeps
 /// the grid's own look.
 /// </summary>
-public class PresidenciaListViewController : ObjectViewController<ListView, Presidencia>
+public class PresidenciaListViewController : ObjectViewController<DevExpress.ExpressApp.ListView, Presidencia>
 {
     GridView gridView;
     Skin currentSkin = CommonSkins.GetSkin(UserLookAndFeel.Default);

@@ -111,7 +111,7 @@ public class ProgramacaoAtividadesViewController : ViewController
         else if (item == importarItem)
             Importar(visita);
         else if (item == viajanteItem)
-            Exportar(visita, ProgramacaoCasal.Viajante);
+            Exportar(visita, ProgramacaoCasal.Superintendente);
         else if (item == acompanhanteItem)
             Exportar(visita, ProgramacaoCasal.Acompanhante);
     }

@@ -12,7 +12,7 @@ namespace CircuitManager.Controllers;
 /// <summary>
 /// Ordena a coluna do dia da semana pela ordem dos dias da programação, e não pelo texto.
 /// </summary>
-public class ProgramacaoDiaListViewController : ViewController<ListView>
+public class ProgramacaoDiaListViewController : ViewController<DevExpress.ExpressApp.ListView>
 {
     public ProgramacaoDiaListViewController()
     {

@@ -51,7 +51,7 @@ public class VisitaAtividadeViewController : ViewController
             var comSurdos = Config?.GerenciarSurdos ?? false;
 
             // Aplica as etiquetas da análise à equipe da Visita.
-            var Mapeados = TransposicaoVisita.AplicarEtiquetas(ObjectSpace, Visita, form.Etiquetas, comSurdos);
+            TransposicaoVisita.AplicarEtiquetas(ObjectSpace, Visita, form.Etiquetas, comSurdos);
 
             // Aplica os lançamentos da planilha "Lancamentos" (se carregada).
             if (form.Lancamentos is { } Lanc)

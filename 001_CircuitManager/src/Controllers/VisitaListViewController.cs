@@ -16,7 +16,7 @@ namespace CircuitManager.Controllers;
 /// Colours rows of the Visita list grid by visit status while keeping the skin's focused-row look
 /// on the selected row.
 /// </summary>
-public class VisitaListViewController : ObjectViewController<ListView, Visita>
+public class VisitaListViewController : ObjectViewController<DevExpress.ExpressApp.ListView, Visita>
 {
     GridView gridView;
     private IContainer components;

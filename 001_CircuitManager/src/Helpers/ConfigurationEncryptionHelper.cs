@@ -53,7 +53,7 @@ public static class ConfigurationEncryptionHelper
 
             if (connectionString != null && connectionString.StartsWith("XpoProvider=SQLite"))
             {
-                UpdateConfigFile(connectionString.EncryptToString(rsaKey));
+                UpdateConfigFile(EncryptManager.EncryptToString(connectionString, rsaKey));
             }            
         }
         else
@@ -180,7 +180,7 @@ public static class ConfigurationEncryptionHelper
                     
                     if (connectionString != null && !connectionString.StartsWith("XpoProvider=SQLite"))
                     {
-                        return connectionString.DecryptFromString(rsaKey);
+                        return EncryptManager.DecryptFromString(connectionString, rsaKey);
                     }
 
                     return connectionString;

@@ -42,7 +42,7 @@ namespace CircuitManager.Helpers
 		/// Irma tells the wife apart from the overseer.
 		/// </summary>
 		private static string Funcao(Irmao irmao) =>
-			irmao.Origem == OrigemPessoa.EsposaSupCircuito ? (irmao.Irma ? "Esposa do sup. de circuito" : "Sup. de circuito")
+			irmao.Origem == OrigemPessoa.Viajante ? (irmao.Irma ? "Esposa do sup. de circuito" : "Sup. de circuito")
 			: irmao.Anciao ? "Ancião"
 			: irmao.Servo ? "Servo ministerial"
 			: irmao.PioneiroEspecial ? "Pioneiro especial"
@@ -58,7 +58,7 @@ namespace CircuitManager.Helpers
 		{
 			string linha = tipoLinha?.Name;
 			// The circuit overseer's wife is shown without a congregation.
-			string congregacao = irmao.Origem == OrigemPessoa.EsposaSupCircuito ? null : irmao.CongregacaoNome;
+			string congregacao = irmao.Origem == OrigemPessoa.Viajante ? null : irmao.CongregacaoNome;
 
 			// Designation rows show the role, or "Orador" for an assembly speaker, then the rating
 			// and the congregation.

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using CircuitManager.Module.Painel;
 using DevExpress.LookAndFeel;
 using DevExpress.Skins;
 using DevExpress.Utils.Frames;

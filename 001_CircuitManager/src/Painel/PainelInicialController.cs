@@ -22,8 +22,8 @@ using DevExpress.ExpressApp.Templates;
 using DevExpress.ExpressApp.Templates.ActionControls;
 using DevExpress.ExpressApp.Templates.ActionControls.Binding;
 using DevExpress.Persistent.Base;
-using DevExpress.Persistent.Base.Tracing;
 using DevExpress.Utils.Svg;
+using Timer = System.Windows.Forms.Timer;
 
 namespace CircuitManager.Painel
 {

@@ -25,11 +25,11 @@ namespace CircuitManager.Painel
             foreach (PendenciaItem item in dados.Pendencias)
             {
                 string cor = PainelEstilos.CorSeveridade(item.Severidade);
-                // Alta and anything above it get "!"; lower severities get "i".
-                string marca = item.Severidade >= PainelSeveridade.Alta ? "!" : "i";
-                // The deadline is omitted only for severity Alta; for the other severities it is
+                // Grave and anything above it get "!"; lower severities get "i".
+                string marca = item.Severidade >= PainelSeveridade.Grave ? "!" : "i";
+                // The deadline is omitted only for severity Grave; for the other severities it is
                 // shown when present, e.g. " · prazo 14/03".
-                string prazo = item.Prazo.HasValue && item.Severidade != PainelSeveridade.Alta
+                string prazo = item.Prazo.HasValue && item.Severidade != PainelSeveridade.Grave
                     ? $" · prazo {item.Prazo:dd/MM}" : string.Empty;
                 html.Add("<div" + html.Clique(PainelComando.De(item), "pendencia linha") + ">")
                     .Add($"<div class='icone' style='background-color:{cor}'>{marca}</div>")

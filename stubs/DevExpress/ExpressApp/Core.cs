@@ -39,6 +39,7 @@ namespace DevExpress.ExpressApp
         void Delete(object obj);
         void CommitChanges();
         void Rollback();
+        void Rollback(bool askConfirmation);
         void Refresh();
         IQueryable<T> GetObjectsQuery<T>(bool inTransaction = false);
     }
@@ -68,44 +69,6 @@ namespace DevExpress.ExpressApp
     {
         public UserFriendlyException(string message) : base(message) { }
         public UserFriendlyException(Exception innerException) : base(innerException.Message, innerException) { }
-    }
-
-    public enum InformationType { Info, Warning, Error, Success }
-
-    public class ShowViewStrategyBase
-    {
-        public virtual void ShowMessage(string messageText, InformationType type = InformationType.Info, int displayInterval = 5000) => throw new NotImplementedException();
-    }
-
-    public abstract class XafApplication : IDisposable
-    {
-        public event EventHandler SetupComplete;
-        public IServiceProvider ServiceProvider { get; set; }
-        public ShowViewStrategyBase ShowViewStrategy { get; set; } = new();
-        public DevExpress.ExpressApp.Model.IModelApplication Model { get; set; }
-        public string ApplicationName { get; set; }
-        public ISecurityStrategyBase Security { get; set; }
-        public ITypesInfo TypesInfo { get; set; }
-        protected void OnSetupComplete() => SetupComplete?.Invoke(this, EventArgs.Empty);
-        public virtual IObjectSpace CreateObjectSpace(Type objectType) => throw new NotImplementedException();
-        public IObjectSpace CreateObjectSpace() => CreateObjectSpace(typeof(object));
-        public virtual void Dispose() { }
-    }
-
-    public interface ISecurityStrategyBase
-    {
-        object User { get; }
-        object UserId { get; }
-        string UserName { get; }
-        IAuthenticationStandard Authentication { get; }
-    }
-
-    public static class SecuritySystem
-    {
-        public static ISecurityStrategyBase Instance { get; set; }
-        public static object CurrentUser => Instance?.User;
-        public static object CurrentUserId => Instance?.UserId;
-        public static string CurrentUserName => Instance?.UserName;
     }
 
     public interface IAuthenticationStandard
@@ -169,10 +132,7 @@ namespace DevExpress.ExpressApp.Updating
     }
 }
 
-namespace DevExpress.ExpressApp.SystemModule
-{
-    public sealed class SystemModule : ModuleBase { }
-}
+
 
 namespace DevExpress.ExpressApp.Security
 {
@@ -182,6 +142,7 @@ namespace DevExpress.ExpressApp.Security
     {
         public const string PasswordAuthentication = "Password";
         public const string WindowsAuthentication = "Windows";
+        public const string WindowsAuthenticationProviderName = "Windows";
     }
 
     public interface IAuthenticationStandardUser

@@ -42,7 +42,6 @@ namespace DevExpress.ExpressApp.Data
 }
 
 namespace DevExpress.ExpressApp.Security.Strategy { internal static class NamespaceMarker { } }
-namespace DevExpress.Persistent.Base.General { internal static class NamespaceMarker { } }
 namespace DevExpress.Persistent.Base.Security { internal static class NamespaceMarker { } }
 
 namespace DevExpress.Persistent.Base

@@ -94,6 +94,7 @@ namespace DevExpress.ExpressApp.Xpo
         }
 
         public void Rollback() => Session.RollbackTransaction();
+        public void Rollback(bool askConfirmation) => Rollback();
         public void Refresh() => Session.RollbackTransaction();
 
         public void Dispose()

@@ -117,7 +117,7 @@ namespace DevExpress.Persistent.BaseImpl
         }
     }
 
-    public class Event : BaseObject
+    public class Event : BaseObject, DevExpress.Persistent.Base.General.ISupportNotifications
     {
         private string subject;
         private string description;
@@ -155,6 +155,9 @@ namespace DevExpress.Persistent.BaseImpl
 
         [Association("Event-Resource")]
         public XPCollection<Resource> Resources => GetCollection<Resource>(nameof(Resources));
+
+        [Browsable(false)] public string NotificationMessage => Subject;
+        [Browsable(false)] public object UniqueId => Oid;
     }
 
     public class Resource : BaseObject
@@ -354,16 +357,16 @@ namespace DevExpress.Persistent.Base
     }
 }
 
-namespace DevExpress.Utils.Svg
-{
-    public class SvgImage { }
-}
-
 namespace DevExpress.ExpressApp.Utils
 {
     public class ImageInfo(string imageName)
     {
         public string ImageName { get; } = imageName;
+        /// <summary>No image library ships here: every image is empty (a blank placeholder).</summary>
+        public bool IsEmpty => true;
+        public bool IsSvgImage => false;
+        public byte[] ImageBytes => null;
+        public Image Image => null;
         public DevExpress.Utils.Svg.SvgImage CreateSvgImage() => new();
     }
 

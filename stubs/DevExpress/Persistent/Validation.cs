@@ -187,6 +187,7 @@ namespace DevExpress.Persistent.Validation
 
     public static class Validator
     {
-        public static IValidator GetService(IServiceProvider serviceProvider) => (IValidator)serviceProvider.GetService(typeof(IValidator));
+        public static RuleSet RuleSet { get; } = new();
+        public static IValidator GetService(IServiceProvider serviceProvider) => serviceProvider?.GetService(typeof(IValidator)) as IValidator ?? RuleSet;
     }
 }

@@ -169,6 +169,8 @@ namespace DevExpress.Xpo.Metadata
         public T GetAttributeInfo<T>() where T : Attribute => MemberInfo.GetCustomAttribute<T>(true);
         public IEnumerable<T> GetAttributeInfos<T>() where T : Attribute => MemberInfo.GetCustomAttributes<T>(true);
         public bool HasAttribute(Type attributeType) => MemberInfo.IsDefined(attributeType, true);
+        public bool HasAttribute(string attributeTypeName) => GetAttributeInfo(attributeTypeName) != null;
+        public Attribute GetAttributeInfo(string attributeTypeName) => MemberInfo.GetCustomAttributes(true).Cast<Attribute>().FirstOrDefault(a => a.GetType().Name == attributeTypeName || a.GetType().FullName == attributeTypeName);
         public Attribute FindAttributeInfo(Type attributeType) => MemberInfo.GetCustomAttributes(attributeType, true).Cast<Attribute>().FirstOrDefault();
 
         public bool IsKey => HasAttribute(typeof(KeyAttribute)) || (Name == "Oid" && Owner.ClassType.GetProperties().Where(p => p.Name == "Oid").Count() == 1 && !Owner.Members.Any(m => m != this && m.HasAttribute(typeof(KeyAttribute))));
@@ -181,6 +183,7 @@ namespace DevExpress.Xpo.Metadata
         public bool IsDelayed => HasAttribute(typeof(DelayedAttribute));
         public bool IsReadOnly => propriedade != null && !propriedade.CanWrite;
         public bool IsPublic => propriedade?.GetGetMethod()?.IsPublic ?? campo.IsPublic;
+        public bool IsVisibleInDesignTime => GetAttributeInfo<MemberDesignTimeVisibilityAttribute>()?.IsVisible ?? IsPublic;
 
         public bool IsPersistent
         {
@@ -371,6 +374,21 @@ namespace DevExpress.Xpo.DB
 }
 
 namespace DevExpress.Xpo.DB.Helpers { internal static class NamespaceMarker { } }
+
+namespace DevExpress.Xpo.Metadata.Helpers
+{
+    /// <summary>The members XPO adds for its own bookkeeping (OptimisticLockField, GCRecord, ObjectType); none is a property of a class here.</summary>
+    public abstract class ServiceField : XPMemberInfo
+    {
+        private ServiceField() : base(null, (System.Reflection.PropertyInfo)null) { }
+    }
+
+    /// <summary>The class of a many-to-many link table.</summary>
+    public abstract class IntermediateClassInfo : XPClassInfo
+    {
+        private IntermediateClassInfo() : base(null, null) { }
+    }
+}
 namespace DevExpress.Xpo.DB.Exceptions
 {
     public class LockingException : Exception { }

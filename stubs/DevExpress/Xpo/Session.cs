@@ -384,10 +384,27 @@ namespace DevExpress.Xpo
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class XPView(Session session, Type objType)
+    /// <summary>Rows of chosen properties (expressions) of the objects of a class that the criteria allow.</summary>
+    public class XPView(Session session, Type objType) : IEnumerable
     {
+        private readonly List<string> propriedades = new();
         public Session Session { get; } = session;
         public Type ObjectType { get; } = objType;
         public CriteriaOperator Criteria { get; set; }
+        public void AddProperty(string property) => propriedades.Add(property);
+
+        public IEnumerator GetEnumerator()
+        {
+            var expressoes = propriedades.Select(p => CriteriaOperator.Parse(p)).ToList();
+            foreach (object obj in Session.GetObjects(Session.GetClassInfo(ObjectType), Criteria, null, 0, false, false))
+            {
+                yield return new ViewRecord(expressoes.Select(e => e.Evaluate(obj)).ToArray());
+            }
+        }
+    }
+
+    public class ViewRecord(object[] values)
+    {
+        public object this[int index] => values[index];
     }
 }

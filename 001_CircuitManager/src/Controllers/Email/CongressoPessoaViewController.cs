@@ -6,6 +6,7 @@ using DevExpress.Data.Filtering;
 using DevExpress.Persistent.Base;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Templates;
 using DevExpress.ExpressApp.ReportsV2;
 using DevExpress.XtraReports.UI;
 using DevExpress.Persistent.BaseImpl;

@@ -3,7 +3,6 @@ using CircuitManager.Helpers;
 using CircuitManager.Module;
 using CircuitManager.Module.BusinessObjects;
 using CircuitManager.Module.BusinessObjects.Eventos.Congressos;
-using CircuitManager.Module.DTO;
 using CircuitManager.Module.Helpers;
 using CircuitManager.Module.Models;
 using DevExpress.Data.Filtering;

@@ -4,6 +4,7 @@ using CircuitManager.Module.Controllers;
 using CircuitManager.Module.Helpers;
 using DevExpress.CodeParser;
 using DevExpress.ExpressApp;
+using DevExpress.Persistent.Base;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.ReportsV2;
@@ -425,7 +426,7 @@ namespace CircuitManager.Controllers.Email
             {
                 if (!config.AtividadesPeloRelatorio)
                 {
-                    emailDraft.Files.Add(new EmailAttachment(ProgramacaoAtividadesViewController.ExportarProgramacao(Application, visita, ProgramacaoCasal.Auto)));
+                    emailDraft.Files.Add(new EmailAttachment(ProgramacaoAtividadesViewController.ExportarProgramacao(Application, visita, ProgramacaoCasal.Acompanhante)));
                 }
                 else
                 {
@@ -566,12 +567,12 @@ namespace CircuitManager.Controllers.Email
                 // anexando todos os relatorios numa unica programação.
 
                 var filename = Path.Combine(path, "Programação Completa.pdf");
-                email.Files.Add(new EmailAttachment(filename: PdfHelper.Marge(filename, programacao, atividade, anciao)));
+                email.Files.Add(new EmailAttachment(file: PdfHelper.Marge(filename, [programacao, atividade, anciao])));
             }
             else
             {
                 var filename = Path.Combine(path, "Quadro de anúncios.pdf");
-                email.Files.Add(new EmailAttachment(filename: PdfHelper.Marge(filename, [programacao])));
+                email.Files.Add(new EmailAttachment(file: PdfHelper.Marge(filename, [programacao])));
                 email.Files.Add(new EmailAttachment(ProgramacaoAtividadesViewController.GerarArquivo(Application, visita)));
             }
         }

@@ -5,6 +5,7 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Templates;
 using DevExpress.ExpressApp.Editors;
 using CircuitManager.Module.BusinessObjects.Escolas.EMR;
 using CircuitManager.Module;

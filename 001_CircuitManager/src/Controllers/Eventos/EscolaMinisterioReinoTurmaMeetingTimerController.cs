@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Templates;
 using CircuitManager.Helpers;
 using CircuitManager.Module.BusinessObjects.Escolas.EMR;
 

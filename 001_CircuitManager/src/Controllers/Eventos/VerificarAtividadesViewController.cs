@@ -15,7 +15,7 @@ namespace CircuitManager.Controllers.Eventos
     /// Adds a reports action to Presidencia list views; its handler only reads the current object
     /// and produces nothing yet.
     /// </summary>
-    public class VerificarAtividadesViewController : ViewController<ListView>
+    public class VerificarAtividadesViewController : ViewController<DevExpress.ExpressApp.ListView>
     {
         SimpleAction designacoesAction;
         /// <summary>

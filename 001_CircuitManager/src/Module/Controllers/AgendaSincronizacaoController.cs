@@ -10,7 +10,7 @@ using CircuitManager.Module.BusinessObjects.Eventos.Congressos;
 using CircuitManager.Module.BusinessObjects.RAP;
 using CircuitManager.Module.Helpers;
 using DevExpress.ExpressApp;
-using DevExpress.Persistent.Base.Tracing;
+using static DevExpress.Persistent.Base.Tracing;
 using Timer = System.Windows.Forms.Timer;
 
 namespace CircuitManager.Module.Controllers;

@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.Persistent.Base;
 using DevExpress.XtraEditors;
 using CircuitManager.Module.BusinessObjects;
 using CircuitManager.Module.Helpers;

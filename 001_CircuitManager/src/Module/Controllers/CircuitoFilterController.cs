@@ -11,7 +11,7 @@ namespace CircuitManager.Module.Controllers;
 /// Coleções filhas de um Circuito ou de um objeto já filtrado ficam de fora,
 /// exceto os vínculos.
 /// </summary>
-public class CircuitoFilterController : ViewController<ListView>
+public class CircuitoFilterController : ViewController<DevExpress.ExpressApp.ListView>
 {
     protected override void OnActivated()
     {

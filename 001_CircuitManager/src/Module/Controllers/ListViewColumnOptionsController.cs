@@ -13,7 +13,7 @@ namespace CircuitManager.Module.Controllers
     /// For list views of INoSort types, this controller fixes grouping and sorting so users cannot
     /// reorder the lists.
     /// </summary>
-    public class ListViewColumnOptionsController : ViewController<ListView>
+    public class ListViewColumnOptionsController : ViewController<DevExpress.ExpressApp.ListView>
     {
         public ListViewColumnOptionsController()
         {

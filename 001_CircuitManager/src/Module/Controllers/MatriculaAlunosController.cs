@@ -13,7 +13,7 @@ namespace CircuitManager.Module.Controllers
 {
     /// <summary>Action para matricular múltiplas pessoas numa turma de uma só vez.
     /// Mostra uma ListView de Irmaos elegíveis com seleção múltipla.</summary>
-    public abstract class MatriculaAlunosController : ViewController<ListView>
+    public abstract class MatriculaAlunosController : ViewController<DevExpress.ExpressApp.ListView>
     {
         private readonly PopupWindowShowAction matricular;
         private PropertyCollectionSource lista;

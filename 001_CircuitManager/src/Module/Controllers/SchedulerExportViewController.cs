@@ -74,7 +74,7 @@ namespace CircuitManager.Module.Controllers {
         }
 
         private void View_ControlsCreated(object sender, EventArgs e) {
-            if (View is ListView listView && listView.Editor is SchedulerListEditor editor) {
+            if (View is DevExpress.ExpressApp.ListView listView && listView.Editor is SchedulerListEditor editor) {
                 scheduler = editor.SchedulerControl;
 
             }

@@ -3,6 +3,7 @@ using System.Linq;
 using CircuitManager.Module.BusinessObjects;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using CircuitManager.Module.Win.Controllers;
 
 namespace CircuitManager.Module.Controllers;
 

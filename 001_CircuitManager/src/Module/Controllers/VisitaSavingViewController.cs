@@ -1,5 +1,6 @@
 using CircuitManager.Module.BusinessObjects;
 using DevExpress.ExpressApp;
+using CircuitManager.Module.Win.Controllers;
 using System.ComponentModel;
 
 namespace CircuitManager.Module.Controllers;

@@ -10,7 +10,7 @@ namespace CircuitManager.Win.Controllers;
 /// Shows the weekday and weekend deaf-group attendance columns only when the circuit manages deaf
 /// groups.
 /// </summary>
-public class VisitaAssistenciaObjectViewController : ObjectViewController<ListView, Assistencia> {
+public class VisitaAssistenciaObjectViewController : ObjectViewController<DevExpress.ExpressApp.ListView, Assistencia> {
     private GridView gridView;
     Configuracao Configuracao { get; set; }
     protected override void OnViewControlsCreated() {

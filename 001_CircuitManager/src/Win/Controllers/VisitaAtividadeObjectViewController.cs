@@ -10,7 +10,7 @@ namespace CircuitManager.Win.Controllers;
 /// Shows or hides the deaf-group columns of the activity grid according to the GerenciarSurdos
 /// setting.
 /// </summary>
-public class VisitaAtividadeObjectViewController : ObjectViewController<ListView, VisitaAtividade> {
+public class VisitaAtividadeObjectViewController : ObjectViewController<DevExpress.ExpressApp.ListView, VisitaAtividade> {
     private GridView gridView;
     protected override void OnViewControlsCreated() {
         base.OnViewControlsCreated();

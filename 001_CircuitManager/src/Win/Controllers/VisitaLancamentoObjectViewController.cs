@@ -10,7 +10,7 @@ namespace CircuitManager.Win.Controllers;
 /// Always hides the deaf-group columns in the entry-card grid, whatever the setting, and puts them
 /// at positions 5 to 7.
 /// </summary>
-public class VisitaLancamentoObjectViewController : ObjectViewController<ListView, CartaoLancamento> {
+public class VisitaLancamentoObjectViewController : ObjectViewController<DevExpress.ExpressApp.ListView, CartaoLancamento> {
     private GridView gridView;
     protected override void OnViewControlsCreated() {
         base.OnViewControlsCreated();

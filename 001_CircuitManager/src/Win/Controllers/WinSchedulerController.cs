@@ -48,7 +48,7 @@ public class WinSchedulerController : ViewController {
 
         // This runs after the controls exist, because SchedulerControl is only reachable once the
         // list editor has built it.
-        if (this.View is ListView listView) {
+        if (this.View is DevExpress.ExpressApp.ListView listView) {
             if (listView.Editor is SchedulerListEditor schedulerListEditor) {
                 Configuracao configuracao = View.ObjectSpace.GetObjects<Configuracao>().FirstOrDefault();
                 SetupLabels(schedulerListEditor.SchedulerControl.Storage, configuracao.Labels);

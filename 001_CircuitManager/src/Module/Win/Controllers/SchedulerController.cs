@@ -9,7 +9,7 @@ namespace CircuitManager.Module.Win.Controllers {
     /// List view controller for appointments that opens the scheduler on a full-week view showing
     /// every day of the week.
     /// </summary>
-    public class SchedulerController : ObjectViewController<ListView, Compromisso> {
+    public class SchedulerController : ObjectViewController<DevExpress.ExpressApp.ListView, Compromisso> {
         private SchedulerControl scheduler;
 
         protected override void OnViewControlsCreated() {

@@ -18,7 +18,7 @@ using System.Text.Json;
 
 namespace CircuitManager.Forms
 {
-    public class ImportWizardForm : XtraForm
+    public class ImportForm : XtraForm
     {
         private WizardControl wizardControl;
         private WizardPage welcomePage;
@@ -35,10 +35,22 @@ namespace CircuitManager.Forms
 
         public List<object> AllCheckedNodes { get; set; } = new();
 
-        public ImportWizardForm()
+        public ImportForm()
         {
             InitializeComponent();
             InitializeComponents();
+        }
+
+        /// <summary>
+        /// With the data already read from the Hub, the paste pages are skipped and the wizard
+        /// opens on the tree page.
+        /// </summary>
+        public ImportForm(CongregationImportRoot congregationImportRoot, PersonsImportRoot personsImportRoot)
+            : this()
+        {
+            this.congregationImportRoot = congregationImportRoot;
+            this.personsImportRoot = personsImportRoot;
+            wizardControl.SelectedPage = treeListPage;
         }
 
         private void InitializeComponents()
@@ -400,7 +412,7 @@ namespace CircuitManager.Forms
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ImportWizardForm));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ImportForm));
             treeImages = new DevExpress.Utils.SvgImageCollection(components);
             ((System.ComponentModel.ISupportInitialize)(treeImages)).BeginInit();
             SuspendLayout();
@@ -415,12 +427,12 @@ namespace CircuitManager.Forms
             treeImages.Add("brother", "image://svgimages/business objects/bo_customer.svg");
             treeImages.Add("system", "image://svgimages/icon builder/business_businesswoman.svg");
             // 
-            // ImportWizardForm
+            // ImportForm
             // 
             Appearance.Options.UseFont = true;
             ClientSize = new Size(538, 272);
             IconOptions.SvgImage = ((DevExpress.Utils.Svg.SvgImage)resources.GetObject("ImportWizardForm.IconOptions.SvgImage"));
-            Name = "ImportWizardForm";
+            Name = "ImportForm";
             StartPosition = FormStartPosition.CenterScreen;
             WindowState = FormWindowState.Maximized;
             ((System.ComponentModel.ISupportInitialize)(treeImages)).EndInit();

@@ -1,0 +1,359 @@
+// Stand-in for DevExpress XAF Win (DevExpress.ExpressApp.Win.Editors, .Layout, .Utils): property editors on the Xtra
+// editors, the grid list editor, the layout of detail views and the controls of views and view items.
+using System.Collections;
+using DevExpress.ExpressApp.DC;
+using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.Win.Layout;
+using DevExpress.Persistent.Base;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraLayout;
+using System.Windows.Forms;
+
+namespace DevExpress.ExpressApp.Win.Utils
+{
+    public static class EditMaskHelper
+    {
+        public const string UseMaskAsDisplayFormatString = ";UseMaskAsDisplayFormat";
+    }
+}
+
+namespace DevExpress.ExpressApp.Win.Editors
+{
+    public class StringEdit : TextEdit { }
+    public class IntegerEdit : ButtonEdit
+    {
+        protected override object ParseText(string text) => int.TryParse(text, out int n) ? n : 0;
+    }
+    public class DecimalEdit : TextEdit
+    {
+        protected override object ParseText(string text) => decimal.TryParse(text, out decimal n) ? n : 0m;
+    }
+    public class LookupEdit : LookUpEdit
+    {
+        public LookupEdit() => Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+    }
+    public class RepositoryItemTimeSpanEdit : DevExpress.XtraEditors.Repository.RepositoryItemTimeSpanEdit { }
+
+    /// <summary>A property editor whose control is an Xtra editor bound to the member.</summary>
+    public abstract class DXPropertyEditor : PropertyEditor
+    {
+        private bool lendo;
+
+        protected DXPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model)
+        {
+            EditMask = model?.EditMask ?? model?.ModelMember?.EditMask;
+            DisplayFormat = model?.DisplayFormat ?? model?.ModelMember?.DisplayFormat;
+        }
+
+        public new BaseEdit Control => (BaseEdit)base.Control;
+        protected abstract BaseEdit CreateEditor();
+
+        protected override object CreateControlCore()
+        {
+            BaseEdit editor = CreateEditor();
+            editor.Properties.ReadOnly = !AllowEdit || MemberInfo == null || MemberInfo.IsReadOnly;
+            editor.EditValueChanged += (s, e) => { if (!lendo) OnControlValueChanged(); };
+            return editor;
+        }
+
+        protected override void OnControlCreated() => ReadValue();
+
+        protected override void ReadValueCore()
+        {
+            lendo = true;
+            try
+            {
+                Control.EditValue = ToEditor(PropertyValue);
+            }
+            finally
+            {
+                lendo = false;
+            }
+        }
+
+        protected virtual object ToEditor(object value) => value;
+        protected override object GetControlValueCore() => FromEditor(Control.EditValue);
+        protected virtual object FromEditor(object value) => value;
+    }
+
+    public class StringPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor()
+        {
+            bool longo = (MemberInfo?.FindAttribute<DevExpress.Xpo.SizeAttribute>()?.Size ?? 100) is -1 or > 255;
+            TextEdit editor = longo ? new MemoEdit() : new StringEdit();
+            return editor;
+        }
+    }
+
+    public class IntegerPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor() => new IntegerEdit();
+        protected override object FromEditor(object value) => Convert.ChangeType(value ?? 0, Nullable.GetUnderlyingType(MemberInfo.MemberType) ?? MemberInfo.MemberType);
+    }
+
+    public class DecimalPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor() => new DecimalEdit();
+        protected override object FromEditor(object value) => Convert.ChangeType(value ?? 0m, Nullable.GetUnderlyingType(MemberInfo.MemberType) ?? MemberInfo.MemberType);
+    }
+
+    public class DatePropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor() => new DateEdit();
+        protected override object ToEditor(object value) => value is DateTime d && d == DateTime.MinValue ? null : value;
+        protected override object FromEditor(object value) => value ?? (Nullable.GetUnderlyingType(MemberInfo.MemberType) != null ? null : DateTime.MinValue);
+    }
+
+    public class BooleanPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor() => new CheckEdit { Text = Caption };
+        protected override object FromEditor(object value) => value is true;
+    }
+
+    public class EnumPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor()
+        {
+            var editor = new ComboBoxEdit();
+            editor.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+            Type tipo = Nullable.GetUnderlyingType(MemberInfo.MemberType) ?? MemberInfo.MemberType;
+            foreach (object valor in Enum.GetValues(tipo))
+            {
+                editor.Properties.Items.Add(valor);
+            }
+            return editor;
+        }
+    }
+
+    public class TimeSpanPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor() => new StringEdit();
+        protected override object ToEditor(object value) => value is TimeSpan t ? t.ToString(@"hh\:mm") : value?.ToString();
+        protected override object FromEditor(object value) => TimeSpan.TryParse(value as string, out TimeSpan t) ? t : (Nullable.GetUnderlyingType(MemberInfo.MemberType) != null ? null : TimeSpan.Zero);
+    }
+
+    /// <summary>A reference: a lookup over the objects of the member's type that its DataSourceCriteria allows.</summary>
+    public class LookupPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor()
+        {
+            var editor = new LookupEdit();
+            editor.Properties.DisplayMember = null;
+            editor.Properties.NullText = "";
+            editor.Properties.DataSource = new BindingSource { DataSource = Opcoes() };
+            return editor;
+        }
+
+        private IList Opcoes()
+        {
+            IObjectSpace os = View?.ObjectSpace;
+            if (os == null || MemberInfo == null)
+            {
+                return new List<object>();
+            }
+            string criterio = MemberInfo.FindAttribute<DataSourceCriteriaAttribute>()?.DataSourceCriteria;
+            if (criterio != null && CurrentObject != null)
+            {
+                criterio = System.Text.RegularExpressions.Regex.Replace(criterio, @"'@This\.([A-Za-z0-9_.]+)'", m =>
+                    DevExpress.Data.Filtering.CriteriaOperator.Parse(m.Groups[1].Value).Evaluate(CurrentObject) is object v ? (v is string s ? "'" + s.Replace("'", "''") + "'" : Convert.ToString(os.GetKeyValue(v) ?? v, System.Globalization.CultureInfo.InvariantCulture).Insert(0, "'") + "'") : "null");
+            }
+            var lista = os.GetObjects(MemberInfo.MemberType, DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio)).Cast<object>().ToList();
+            return lista;
+        }
+    }
+
+    /// <summary>Any other member: its text, read only.</summary>
+    public class ObjectPropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        protected override BaseEdit CreateEditor() => new StringEdit { Enabled = false };
+        protected override object ToEditor(object value) => value?.ToString();
+        protected override object GetControlValueCore() => PropertyValue;
+    }
+
+    public class GridListEditor : ColumnsListEditor
+    {
+        private readonly List<ColumnWrapper> colunas = new();
+
+        public GridListEditor(IModelListView model) : base(model) { }
+
+        public GridControl Grid { get; private set; }
+        public GridView GridView { get; private set; }
+        public override IList<ColumnWrapper> Columns => colunas;
+
+        /// <summary>Builds the grid over the list and keeps the selection in step with the view.</summary>
+        public GridControl CreateControls(ListView view)
+        {
+            Grid = new GridControl { Dock = DockStyle.Fill };
+            GridView = new GridView(Grid);
+            Grid.MainView = GridView;
+            foreach (IModelColumn coluna in ((IEnumerable<IModelColumn>)Model?.Columns ?? Array.Empty<IModelColumn>()).OrderBy(c => c.Index))
+            {
+                var gc = GridView.Columns.AddField(coluna.PropertyName);
+                gc.Caption = coluna.Caption;
+                gc.Visible = true;
+                colunas.Add(new GridColumnWrapper(gc, coluna));
+            }
+            GridView.FocusedRowChanged += (s, e) => Selecionar(view);
+            Control = Grid;
+            Refresh(view);
+            OnControlsCreated();
+            return Grid;
+        }
+
+        private void Selecionar(ListView view)
+        {
+            object atual = GridView.GetFocusedRow();
+            var selecionados = GridView.GetSelectedRows().Select(GridView.GetRow).Where(o => o != null).ToList();
+            if (selecionados.Count == 0 && atual != null)
+            {
+                selecionados.Add(atual);
+            }
+            view.SetSelection(atual, selecionados);
+            OnSelectionChanged();
+        }
+
+        public void Refresh(ListView view)
+        {
+            List = new ProxyCollection(view.ObjectSpace, view.ObjectTypeInfo, view.CollectionSource.List);
+            Grid.DataSource = List;
+            Selecionar(view);
+        }
+
+        public override IList GetSelectedObjects() => GridView.GetSelectedRows().Select(GridView.GetRow).ToList();
+    }
+
+    public class GridColumnWrapper(DevExpress.XtraGrid.Columns.GridColumn column, IModelColumn model) : ColumnWrapper
+    {
+        public DevExpress.XtraGrid.Columns.GridColumn Column { get; } = column;
+        public IModelColumn Model { get; } = model;
+        public override string Id => Model.Id;
+        public override string PropertyName => Model.PropertyName;
+        public override string Caption { get => Column.Caption; set => Column.Caption = value; }
+        public override bool Visible => Column.Visible;
+        public override int Width { get => Column.Width; set => Column.Width = value; }
+    }
+
+
+    /// <summary>Chooses the property editor of a member from its type and editor alias.</summary>
+    public static class PropertyEditorFactory
+    {
+        public static PropertyEditor Create(Type objectType, IModelMemberViewItem model)
+        {
+            IMemberInfo membro = XafTypesInfo.Instance.FindTypeInfo(objectType)?.FindMember(model.PropertyName);
+            if (membro == null)
+            {
+                return new ObjectPropertyEditor(objectType, model);
+            }
+            if (model.PropertyEditorType != null)
+            {
+                return (PropertyEditor)Activator.CreateInstance(model.PropertyEditorType, objectType, model);
+            }
+            if (typeof(DevExpress.Persistent.BaseImpl.Event).IsAssignableFrom(objectType) && model.PropertyName is "Label" or "Status")
+            {
+                return model.PropertyName == "Label" ? new DevExpress.ExpressApp.Scheduler.Win.SchedulerLabelPropertyEditor(objectType, model) : new DevExpress.ExpressApp.Scheduler.Win.SchedulerStatusPropertyEditor(objectType, model);
+            }
+            string alias = membro.FindAttribute<EditorAliasAttribute>()?.Alias;
+            if (alias != null && EditorsByAlias.TryGetValue(alias, out Type porAlias))
+            {
+                return (PropertyEditor)Activator.CreateInstance(porAlias, objectType, model);
+            }
+            Type t = Nullable.GetUnderlyingType(membro.MemberType) ?? membro.MemberType;
+            if (membro.IsList)
+            {
+                return new ListPropertyEditor(objectType, model);
+            }
+            if (t == typeof(string)) return new StringPropertyEditor(objectType, model);
+            if (t == typeof(bool)) return new BooleanPropertyEditor(objectType, model);
+            if (t == typeof(DateTime)) return new DatePropertyEditor(objectType, model);
+            if (t == typeof(TimeSpan)) return new TimeSpanPropertyEditor(objectType, model);
+            if (t.IsEnum) return new EnumPropertyEditor(objectType, model);
+            if (t == typeof(int) || t == typeof(long) || t == typeof(short)) return new IntegerPropertyEditor(objectType, model);
+            if (t == typeof(decimal) || t == typeof(double) || t == typeof(float)) return new DecimalPropertyEditor(objectType, model);
+            if (typeof(DevExpress.Xpo.IXPSimpleObject).IsAssignableFrom(t) && !membro.IsAggregated) return new LookupPropertyEditor(objectType, model);
+            return new ObjectPropertyEditor(objectType, model);
+        }
+
+        /// <summary>Editors registered for an EditorAlias (the Office and Scheduler layers add theirs).</summary>
+        public static Dictionary<string, Type> EditorsByAlias { get; } = new()
+        {
+            [EditorAliases.RichTextPropertyEditor] = typeof(DevExpress.ExpressApp.Office.Win.RichTextPropertyEditor),
+        };
+    }
+}
+
+namespace DevExpress.ExpressApp.Editors
+{
+    /// <summary>A list member shown as a nested list view.</summary>
+    public class ListPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
+    {
+        public ListView ListView { get; private set; }
+        public NestedFrame Frame { get; private set; }
+
+        protected override object CreateControlCore()
+        {
+            IObjectSpace os = View.ObjectSpace;
+            var fonte = new PropertyCollectionSource(os, ObjectType, CurrentObject, MemberInfo);
+            Type elemento = MemberInfo.ListElementType;
+            var modelo = Application?.Model.Views[elemento.Name + "_ListView"] as IModelListView;
+            ListView = ViewFactory.CreateListView(Application, modelo, fonte, false);
+            Frame = Application.CreateNestedFrame(this, TemplateContext.NestedFrame);
+            Frame.SetView(ListView);
+            ListView.CreateControls();
+            return ListView.Control;
+        }
+
+        protected override void ReadValueCore()
+        {
+            if (ListView?.CollectionSource is PropertyCollectionSource fonte)
+            {
+                fonte.MasterObject = CurrentObject;
+                ListView.Refresh();
+            }
+        }
+    }
+
+    /// <summary>The list of a list view in a grid: one column per model column.</summary>
+    public abstract class ColumnsListEditor(IModelListView model) : ListEditor(model) { }
+
+}
+
+namespace DevExpress.ExpressApp.Win.Layout
+{
+    public class ItemCreatedEventArgs(BaseLayoutItem item, ViewItem viewItem) : EventArgs
+    {
+        public BaseLayoutItem Item { get; } = item;
+        public ViewItem ViewItem { get; } = viewItem;
+    }
+
+    /// <summary>Lays out a composite view's items in a LayoutControl (caption beside each editor).</summary>
+    public class WinLayoutManager
+    {
+        public event EventHandler<ItemCreatedEventArgs> ItemCreated;
+
+        public LayoutControl Layout(CompositeView view)
+        {
+            var layout = new LayoutControl { Dock = DockStyle.Fill };
+            layout.BeginUpdate();
+            foreach (ViewItem item in view.Items)
+            {
+                item.CreateControl();
+                if (item.Control is not Control controle)
+                {
+                    continue;
+                }
+                string texto = item is PropertyEditor or DevExpress.ExpressApp.Editors.ViewItem && item.Caption != null && item is not StaticText && item is not StaticImage && !(item is PropertyEditor { Control: CheckEdit }) ? item.Caption : null;
+                LayoutControlItem li = layout.AddItem(texto ?? "", controle);
+                li.Name = item.Id;
+                li.TextVisible = !string.IsNullOrEmpty(texto);
+                ItemCreated?.Invoke(this, new ItemCreatedEventArgs(li, item));
+            }
+            layout.EndUpdate();
+            return layout;
+        }
+    }
+}

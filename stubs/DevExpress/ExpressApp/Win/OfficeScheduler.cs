@@ -1,0 +1,73 @@
+// Stand-in for DevExpress XAF Win Office and Scheduler (DevExpress.ExpressApp.Office.Win, DevExpress.ExpressApp.Scheduler.Win):
+// the rich text property editor with its customization event, the ribbon merge controller, the scheduler list editor and
+// the label and status editors of appointments.
+using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.Win.Editors;
+using DevExpress.XtraBars.Ribbon;
+using DevExpress.XtraRichEdit;
+using DevExpress.XtraScheduler;
+using DevExpress.XtraScheduler.UI;
+using System.Windows.Forms;
+
+namespace DevExpress.ExpressApp.Office.Win
+{
+    public class CustomizeRichEditEventArgs(RichEditControl richEditControl, PropertyEditor propertyEditor) : EventArgs
+    {
+        public RichEditControl RichEditControl { get; } = richEditControl;
+        public PropertyEditor PropertyEditor { get; } = propertyEditor;
+    }
+
+    /// <summary>Raises CustomizeRichEditControl for each rich text editor of the view once its control exists.</summary>
+    public class RichTextServiceController : ViewController<DetailView>
+    {
+        public event EventHandler<CustomizeRichEditEventArgs> CustomizeRichEditControl;
+
+        protected override void OnActivated()
+        {
+            base.OnActivated();
+            View.CustomizeViewItemControl<RichTextPropertyEditor>(this, e => CustomizeRichEditControl?.Invoke(e, new CustomizeRichEditEventArgs((RichEditControl)e.Control, e)));
+        }
+    }
+
+    /// <summary>A byte[] or string member edited in a rich text control.</summary>
+    public class RichTextPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
+    {
+        public RichEditControl RichEditControl => (RichEditControl)Control;
+        protected override object CreateControlCore() => new RichEditControl { Dock = DockStyle.Fill, Height = 320 };
+    }
+
+    /// <summary>Merges the rich text editor's ribbon pages into the window's ribbon.</summary>
+    public class OfficeMenuManagerController : ViewController<DetailView>
+    {
+        protected override void OnViewControlsCreated()
+        {
+            base.OnViewControlsCreated();
+            if (Frame?.Template is RibbonForm janela && janela.Ribbon != null && View.GetItems<RichTextPropertyEditor>().Count > 0)
+            {
+                MergeRibbons(janela.Ribbon);
+            }
+        }
+
+        protected virtual void MergeRibbons(RibbonControl ribbonControl) { }
+    }
+}
+
+namespace DevExpress.ExpressApp.Scheduler.Win
+{
+    /// <summary>A list of events shown in a scheduler control.</summary>
+    public class SchedulerListEditor(IModelListView model) : ListEditor(model)
+    {
+        public SchedulerControl SchedulerControl { get; } = new() { Dock = DockStyle.Fill };
+    }
+
+    public class SchedulerLabelPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
+    {
+        protected override object CreateControlCore() => new AppointmentLabelEdit();
+    }
+
+    public class SchedulerStatusPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
+    {
+        protected override object CreateControlCore() => new AppointmentStatusEdit();
+    }
+}
