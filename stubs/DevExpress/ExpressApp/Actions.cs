@@ -169,7 +169,15 @@ namespace DevExpress.ExpressApp.Actions
             if (!string.IsNullOrEmpty(TargetObjectsCriteria) && selecionados.Count > 0)
             {
                 CriteriaOperator criterio = CriteriaOperator.Parse(TargetObjectsCriteria);
-                return selecionados.Cast<object>().All(o => DevExpress.Data.Filtering.CriteriaEvaluator.Verdadeiro(criterio.Evaluate(o)));
+                try
+                {
+                    return selecionados.Cast<object>().All(o => DevExpress.Data.Filtering.CriteriaEvaluator.Verdadeiro(criterio.Evaluate(o)));
+                }
+                catch (InvalidOperationException)
+                {
+                    // The criterion names members the selected objects do not have: not for them.
+                    return false;
+                }
             }
             return true;
         }

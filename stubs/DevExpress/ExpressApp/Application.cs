@@ -248,8 +248,13 @@ namespace DevExpress.ExpressApp
         public IEnumerable<Type> ControllerTypes() => Modules.Select(m => m.GetType().Assembly).Concat(ControllerAssemblies).Distinct()
             .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
             .Concat(Modules.SelectMany(m => m.AdditionalControllerTypes))
+            .Concat(LibraryControllers)
             .Where(t => typeof(Controller).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
             .Distinct();
+
+        /// <summary>The library's own controllers that every frame gets (navigation, logon, new object, system and reports ones).</summary>
+        private static IEnumerable<Type> LibraryControllers => typeof(XafApplication).Assembly.GetTypes()
+            .Where(t => typeof(Controller).IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic && t != typeof(DialogController) && !t.ContainsGenericParameters);
 
         public List<Controller> CreateControllers(Type baseType) =>
             ControllerTypes().Where(baseType.IsAssignableFrom).Select(t => (Controller)Activator.CreateInstance(t)).ToList();

@@ -229,3 +229,88 @@ namespace DevExpress.ExpressApp.Xpo
         public static void CustomizeTypesInfo(ITypesInfo typesInfo) { }
     }
 }
+
+namespace DevExpress.ExpressApp.ConditionalAppearance
+{
+    using DevExpress.Data.Filtering;
+    using DevExpress.ExpressApp.Editors;
+
+    /// <summary>Applies the [Appearance] rules of the view's class to its items: hidden items and read-only editors, again whenever the object changes.</summary>
+    public class AppearanceController : ViewController<DetailView>
+    {
+        protected override void OnActivated()
+        {
+            base.OnActivated();
+            View.ControlsCreated += Aplicar;
+            View.CurrentObjectChanged += Aplicar;
+            if (ObjectSpace != null)
+            {
+                ObjectSpace.ObjectChanged += Aplicar;
+            }
+            if (View.CurrentObject is INotifyPropertyChanged notificador)
+            {
+                notificador.PropertyChanged += Aplicar;
+            }
+        }
+
+        private void Aplicar(object sender, EventArgs e)
+        {
+            object atual = View.CurrentObject;
+            if (atual == null || !View.IsControlCreated)
+            {
+                return;
+            }
+            foreach (AppearanceAttribute regra in atual.GetType().GetCustomAttributes(typeof(AppearanceAttribute), true).Cast<AppearanceAttribute>()
+                .Concat(atual.GetType().GetProperties().SelectMany(p => p.GetCustomAttributes(typeof(AppearanceAttribute), true).Cast<AppearanceAttribute>().Select(a => Alvo(a, p.Name)))))
+            {
+                if (regra.AppearanceItemType != "ViewItem" || (regra.Context != "Any" && regra.Context != "DetailView" && regra.Context != View.Id))
+                {
+                    continue;
+                }
+                bool vale;
+                try
+                {
+                    vale = string.IsNullOrEmpty(regra.Criteria) || CriteriaEvaluator.Verdadeiro(CriteriaOperator.Parse(regra.Criteria).Evaluate(atual));
+                }
+                catch (InvalidOperationException)
+                {
+                    vale = false;
+                }
+                foreach (string id in (regra.TargetItems ?? "").Split(';').Select(t => t.Trim()).Where(t => t.Length > 0))
+                {
+                    if (View.FindItem(id) is not ViewItem item || item.Control is not System.Windows.Forms.Control controle)
+                    {
+                        continue;
+                    }
+                    if (regra.Visibility == ViewItemVisibility.Hide)
+                    {
+                        Ocultar(controle, vale);
+                    }
+                    if (!regra.Enabled)
+                    {
+                        controle.Enabled = !vale;
+                    }
+                }
+            }
+        }
+
+        private static AppearanceAttribute Alvo(AppearanceAttribute a, string propriedade)
+        {
+            a.TargetItems ??= propriedade;
+            return a;
+        }
+
+        /// <summary>Hides the editor and its caption (its layout item).</summary>
+        private static void Ocultar(System.Windows.Forms.Control controle, bool oculto)
+        {
+            controle.Visible = !oculto;
+            if (controle.Parent is DevExpress.XtraLayout.LayoutControl layout)
+            {
+                foreach (var item in layout.Items.OfType<DevExpress.XtraLayout.LayoutControlItem>().Where(i => i.Control == controle))
+                {
+                    item.Visibility = oculto ? DevExpress.XtraLayout.Utils.LayoutVisibility.Never : DevExpress.XtraLayout.Utils.LayoutVisibility.Always;
+                }
+            }
+        }
+    }
+}

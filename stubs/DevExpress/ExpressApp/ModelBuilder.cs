@@ -237,6 +237,22 @@ namespace DevExpress.ExpressApp
                 else if (existente != null)
                 {
                     Atribuir((ModelNode)existente, existente.GetType(), v);
+                    if (existente is IModelCompositeView composta && v.Element("Items") is XElement itens)
+                    {
+                        foreach (XElement item in itens.Elements())
+                        {
+                            var no = (ModelNode)composta.Items[(string)item.Attribute("Id")];
+                            if (no == null)
+                            {
+                                Type noTipo = typeof(IModelViewItem).Assembly.GetType("DevExpress.ExpressApp.Model.IModel" + item.Name.LocalName) ?? typeof(IModelViewItem);
+                                no = (ModelNode)((ModelNode)composta.Items).AddNode(noTipo, (string)item.Attribute("Id"));
+                            }
+                            Atribuir(no, no.NodeType, item);
+                        }
+                        var ordenados = ((ModelNode)composta.Items).Filhos.OrderBy(f => ((IModelViewItem)f).Index).ToList();
+                        ((ModelNode)composta.Items).Filhos.Clear();
+                        ((ModelNode)composta.Items).Filhos.AddRange(ordenados);
+                    }
                 }
             }
             XElement nav = raiz.Element("NavigationItems");

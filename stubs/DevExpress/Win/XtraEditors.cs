@@ -88,6 +88,13 @@ namespace DevExpress.XtraEditors
         }
         public AppearanceObject Appearance { get; } = new();
         public bool LineVisible { get; set; }
+        /// <summary>With HTML allowed, the tags (such as &lt;b&gt;) are left out of the plain text shown.</summary>
+        public bool AllowHtmlString { get; set; }
+        public override string Text
+        {
+            get => base.Text;
+            set => base.Text = AllowHtmlString && value != null ? System.Text.RegularExpressions.Regex.Replace(value, "<[^>]+>", "") : value;
+        }
         public new BorderStyles BorderStyle
         {
             get => border;

@@ -100,7 +100,10 @@ namespace DevExpress.ExpressApp.Win
             CreateCustomLogonWindowControllers?.Invoke(this, args);
             object parametros = seguranca.Authentication.LogonParameters;
             IObjectSpace os = CreateObjectSpace(parametros.GetType());
-            var janela = new Window(this, TemplateContext.LogonWindow, false, CreateControllers(typeof(Controller)).Concat(args.Controllers).ToArray());
+            // The logon window has its own controllers: the logon actions and the ones meant for the logon parameters.
+            var doLogon = CreateControllers(typeof(Controller)).Where(c => c is LogonController or DevExpress.ExpressApp.ConditionalAppearance.AppearanceController
+                || c is ViewController v && v.TargetObjectType != null && v.TargetObjectType.IsInstanceOfType(seguranca.Authentication.LogonParameters));
+            var janela = new Window(this, TemplateContext.LogonWindow, false, doLogon.Concat(args.Controllers).ToArray());
             var logon = janela.GetController<LogonController>();
             DetailView view = CreateDetailView(os, parametros.GetType().Name + "_DetailView", true, parametros);
             bool entrou = false;
@@ -208,7 +211,7 @@ namespace DevExpress.ExpressApp.Win
 
         private static object CriarControleItem(ViewItem item) => item switch
         {
-            StaticText texto => new LabelControl { Text = texto.Text ?? "", AutoSize = true },
+            StaticText texto => new LabelControl { AllowHtmlString = true, Text = texto.Text ?? "", AutoSize = true },
             StaticImage => new PictureBox { Height = 48, Width = 48, SizeMode = PictureBoxSizeMode.Zoom },
             _ => new Panel()
         };
