@@ -111,9 +111,9 @@ public static class Util
                 .ToArray()));
 
         // For "C:\a\b" the root "C:\" is kept verbatim and the remaining segments are combined
-        // after it.
+        // after it; a root without a drive ("/" on Unix) gave no segment, so nothing is dropped.
         var rebuilt = (Path.IsPathRooted(full)
-            ? Path.GetPathRoot(full) + Path.Combine(segments.Skip(1).ToArray())
+            ? Path.GetPathRoot(full) + Path.Combine(segments.Skip(Path.GetPathRoot(full).Trim(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length > 0 ? 1 : 0).ToArray())
             : Path.Combine([.. segments]))
             .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 

@@ -155,6 +155,26 @@ namespace DevExpress.ExpressApp
         /// <summary>The program's own assemblies whose controllers and business classes the application takes in.</summary>
         public List<Assembly> ControllerAssemblies { get; } = new();
 
+        private readonly HashSet<IObjectSpace> validados = new();
+
+        /// <summary>As XAF's validation module: what a view's object space saves or deletes is checked against its rules before the commit.</summary>
+        private void ValidarAoSalvar(View view)
+        {
+            IObjectSpace os = view?.ObjectSpace;
+            if (os == null || !validados.Add(os))
+            {
+                return;
+            }
+            os.Committing += (s, e) =>
+            {
+                foreach (object obj in os.ModifiedObjects.Cast<object>().ToList())
+                {
+                    DevExpress.Persistent.Validation.Validator.RuleSet.ValidateOrThrow(os, obj, os.IsObjectToDelete(obj) ? DevExpress.Persistent.Validation.DefaultContexts.Delete : DevExpress.Persistent.Validation.DefaultContexts.Save);
+                }
+            };
+            os.Disposed += (s, e) => validados.Remove(os);
+        }
+
         public void Setup()
         {
             if (configurado)
@@ -189,14 +209,6 @@ namespace DevExpress.ExpressApp
         public IObjectSpace CreateObjectSpace(Type objectType)
         {
             IObjectSpace os = ObjectSpaceProviders.First().CreateObjectSpace();
-            // As XAF's validation module: what is saved or deleted is checked against its rules before the commit.
-            os.Committing += (s, e) =>
-            {
-                foreach (object obj in os.ModifiedObjects.Cast<object>().ToList())
-                {
-                    DevExpress.Persistent.Validation.Validator.RuleSet.ValidateOrThrow(os, obj, os.IsObjectToDelete(obj) ? DevExpress.Persistent.Validation.DefaultContexts.Delete : DevExpress.Persistent.Validation.DefaultContexts.Save);
-                }
-            };
             ObjectSpaceCreated?.Invoke(this, new ObjectSpaceCreatedEventArgs(os));
             return os;
         }
@@ -249,7 +261,7 @@ namespace DevExpress.ExpressApp
             .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
             .Concat(Modules.SelectMany(m => m.AdditionalControllerTypes))
             .Concat(LibraryControllers)
-            .Where(t => typeof(Controller).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
+            .Where(t => typeof(Controller).IsAssignableFrom(t) && !typeof(DialogController).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
             .Distinct();
 
         /// <summary>The library's own controllers that every frame gets (navigation, logon, new object, system and reports ones).</summary>
@@ -293,6 +305,7 @@ namespace DevExpress.ExpressApp
         {
             var modelo = Model.Views[detailViewId] as IModelDetailView;
             var view = ViewFactory.CreateDetailView(this, modelo, objectSpace, obj, isRoot);
+            ValidarAoSalvar(view);
             ViewCreated?.Invoke(this, new ViewCreatedEventArgs(view));
             return view;
         }
@@ -300,6 +313,7 @@ namespace DevExpress.ExpressApp
         public DetailView CreateDetailView(IObjectSpace objectSpace, IModelDetailView model, bool isRoot, object obj = null)
         {
             var view = ViewFactory.CreateDetailView(this, model, objectSpace, obj, isRoot);
+            ValidarAoSalvar(view);
             ViewCreated?.Invoke(this, new ViewCreatedEventArgs(view));
             return view;
         }
@@ -311,6 +325,7 @@ namespace DevExpress.ExpressApp
         {
             var modelo = Model.Views[listViewId] as IModelListView;
             var view = ViewFactory.CreateListView(this, modelo, collectionSource, isRoot);
+            ValidarAoSalvar(view);
             ViewCreated?.Invoke(this, new ViewCreatedEventArgs(view));
             return view;
         }
@@ -318,6 +333,7 @@ namespace DevExpress.ExpressApp
         public DashboardView CreateDashboardView(IObjectSpace objectSpace, string dashboardViewId, bool isRoot)
         {
             var view = ViewFactory.CreateDashboardView(this, (IModelDashboardView)Model.Views[dashboardViewId], objectSpace, isRoot);
+            ValidarAoSalvar(view);
             ViewCreated?.Invoke(this, new ViewCreatedEventArgs(view));
             return view;
         }

@@ -234,6 +234,14 @@ namespace DevExpress.ExpressApp
                         Atribuir(no, noTipo, item);
                     }
                 }
+                else if (existente == null && v.Name.LocalName is "DetailView" or "ListView" && (string)v.Attribute("ModelClass") is string nomeClasse)
+                {
+                    // A view of its own over a class (the program's extra views): the class's items, this view's id.
+                    var novo = (IModelObjectView)((ModelNode)modelo.Views).AddNode(v.Name.LocalName == "DetailView" ? typeof(IModelDetailView) : typeof(IModelListView), id);
+                    novo.ModelClass = modelo.BOModel[nomeClasse];
+                    novo.Caption = (string)v.Attribute("Caption") ?? novo.ModelClass?.Caption;
+                    novo.AllowEdit = novo.AllowNew = novo.AllowDelete = true;
+                }
                 else if (existente != null)
                 {
                     Atribuir((ModelNode)existente, existente.GetType(), v);

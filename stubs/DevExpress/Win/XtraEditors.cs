@@ -38,6 +38,10 @@ namespace DevExpress.XtraEditors
 
     public class XtraForm : Form
     {
+        /// <summary>Mono's Windows Forms has no Control.DeviceDpi: the screen's DPI, read from a Graphics of the control.</summary>
+        public new int DeviceDpi { get { using var g = CreateGraphics(); return (int)g.DpiX; } }
+        public new int LogicalToDeviceUnits(int value) => (int)Math.Round(value * DeviceDpi / 96f);
+
         public XtraForm() => Appearance.Changed += (_, _) => Appearance.ApplyTo(this);
         public FormIconOptions IconOptions { get; } = new();
         public AppearanceObject Appearance { get; } = new();
@@ -47,6 +51,10 @@ namespace DevExpress.XtraEditors
 
     public class XtraUserControl : UserControl
     {
+        /// <summary>Mono's Windows Forms has no Control.DeviceDpi: the screen's DPI, read from a Graphics of the control.</summary>
+        public new int DeviceDpi { get { using var g = CreateGraphics(); return (int)g.DpiX; } }
+        public new int LogicalToDeviceUnits(int value) => (int)Math.Round(value * DeviceDpi / 96f);
+
         public XtraUserControl() => Appearance.Changed += (_, _) => Appearance.ApplyTo(this);
         public AppearanceObject Appearance { get; } = new();
         public UserLookAndFeel LookAndFeel { get; } = new();
@@ -54,6 +62,10 @@ namespace DevExpress.XtraEditors
 
     public class XtraScrollableControl : ScrollableControl
     {
+        /// <summary>Mono's Windows Forms has no Control.DeviceDpi: the screen's DPI, read from a Graphics of the control.</summary>
+        public new int DeviceDpi { get { using var g = CreateGraphics(); return (int)g.DpiX; } }
+        public new int LogicalToDeviceUnits(int value) => (int)Math.Round(value * DeviceDpi / 96f);
+
         public XtraScrollableControl() => Appearance.Changed += (_, _) => Appearance.ApplyTo(this);
         public AppearanceObject Appearance { get; } = new();
     }
