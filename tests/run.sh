@@ -3,6 +3,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+# The program keeps its preferences and files under the user's application data: the tests get their own.
+export XDG_CONFIG_HOME=$(mktemp -d)
 dotnet build CircuitManager.sln -c Debug -nologo -v q
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe | head -n 1)
 log=$(mktemp)
