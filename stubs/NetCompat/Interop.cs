@@ -4,8 +4,6 @@ using System.Security.Cryptography;
 
 namespace System.Runtime.InteropServices
 {
-    public enum DllImportSearchPath { LegacyBehavior = 0, AssemblyDirectory = 2, SafeDirectories = 4096, System32 = 2048, UseDllDirectoryForDependencies = 256, ApplicationDirectory = 512, UserDirectories = 1024 }
-
     public static class NativeLibrary
     {
         [DllImport("kernel32", EntryPoint = "LoadLibrary", CharSet = CharSet.Unicode)]

@@ -78,7 +78,7 @@ namespace DevExpress.ExpressApp.Actions
         public PopupWindowShowAction Action { get; } = action;
         public XafApplication Application => Action.Application;
         public View View { get; set; }
-        public DialogController DialogController { get; set; }
+        public DialogController DialogController { get; set; } = new();
         public bool IsSizeable { get; set; } = true;
         public Size Size { get; set; }
         public TargetWindow Context { get; set; } = TargetWindow.Default;

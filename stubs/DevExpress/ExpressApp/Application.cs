@@ -324,6 +324,10 @@ namespace DevExpress.ExpressApp
         public ListView CreateListView(string listViewId, CollectionSourceBase collectionSource, bool isRoot)
         {
             var modelo = Model.Views[listViewId] as IModelListView;
+            if (!string.IsNullOrEmpty(modelo?.Criteria))
+            {
+                collectionSource.Criteria["Model"] = DevExpress.Data.Filtering.CriteriaOperator.Parse(modelo.Criteria);
+            }
             var view = ViewFactory.CreateListView(this, modelo, collectionSource, isRoot);
             ValidarAoSalvar(view);
             ViewCreated?.Invoke(this, new ViewCreatedEventArgs(view));

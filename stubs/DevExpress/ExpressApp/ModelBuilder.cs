@@ -240,7 +240,24 @@ namespace DevExpress.ExpressApp
                     var novo = (IModelObjectView)((ModelNode)modelo.Views).AddNode(v.Name.LocalName == "DetailView" ? typeof(IModelDetailView) : typeof(IModelListView), id);
                     novo.ModelClass = modelo.BOModel[nomeClasse];
                     novo.Caption = (string)v.Attribute("Caption") ?? novo.ModelClass?.Caption;
-                    novo.AllowEdit = novo.AllowNew = novo.AllowDelete = true;
+                    novo.AllowEdit = novo is IModelDetailView;
+                    novo.AllowNew = novo.AllowDelete = true;
+                    // The class's own items or columns come along.
+                    ModelNode origem = novo is IModelListView ? (ModelNode)novo.ModelClass.DefaultListView?.Columns : (ModelNode)novo.ModelClass.DefaultDetailView?.Items;
+                    ModelNode destino = novo is IModelListView nl ? (ModelNode)nl.Columns : (ModelNode)((IModelDetailView)novo).Items;
+                    foreach (ModelNode item in origem?.Nodes ?? Enumerable.Empty<ModelNode>())
+                    {
+                        var copia = (ModelNode)destino.AddNode(item.NodeType, item.Id);
+                        foreach (var par in item.Valores.Where(p => !p.Key.StartsWith("@")))
+                        {
+                            copia.Valores[par.Key] = par.Value;
+                        }
+                    }
+                    if (novo is IModelListView nova)
+                    {
+                        nova.DetailView = novo.ModelClass.DefaultDetailView;
+                        nova.Criteria = (string)v.Attribute("Criteria");
+                    }
                 }
                 else if (existente != null)
                 {

@@ -29,7 +29,7 @@ namespace DevExpress.ExpressApp.Xpo
 
         public object CreateObject(Type type)
         {
-            object obj = Activator.CreateInstance(type, Session);
+            object obj = type.GetConstructor(new[] { typeof(Session) }) != null ? Activator.CreateInstance(type, Session) : Activator.CreateInstance(type);
             (obj as IXafEntityObject)?.OnCreated();
             if (obj is XPBaseObject xp)
             {
