@@ -382,7 +382,19 @@ namespace DevExpress.ExpressApp.Editors
 
         public object PropertyValue
         {
-            get => valorAtual == null ? null : MemberInfo?.GetValue(valorAtual);
+            get
+            {
+                try
+                {
+                    return valorAtual == null ? null : MemberInfo?.GetValue(valorAtual);
+                }
+                catch (System.Reflection.TargetInvocationException erro)
+                {
+                    // A computed property that cannot be worked out yet (a new object) shows empty.
+                    DevExpress.Persistent.Base.Tracer.LogError(erro.InnerException);
+                    return null;
+                }
+            }
             set => MemberInfo?.SetValue(valorAtual, value);
         }
 

@@ -61,13 +61,40 @@ namespace DevExpress.ExpressApp.Scheduler.Win
         public SchedulerControl SchedulerControl { get; } = new() { Dock = DockStyle.Fill };
     }
 
-    public class SchedulerLabelPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
+    /// <summary>An event's label or status number, picked by its position in the storage's list.</summary>
+    public abstract class SchedulerIndexPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
     {
-        protected override object CreateControlCore() => new AppointmentLabelEdit();
+        private bool lendo;
+        protected abstract ComboBox CreateEditor();
+
+        protected override object CreateControlCore()
+        {
+            ComboBox editor = CreateEditor();
+            editor.DropDownStyle = ComboBoxStyle.DropDownList;
+            editor.SelectedIndexChanged += (s, e) => { if (!lendo) OnControlValueChanged(); };
+            return editor;
+        }
+
+        protected override void OnControlCreated() => ReadValue();
+
+        protected override void ReadValueCore()
+        {
+            var editor = (ComboBox)Control;
+            lendo = true;
+            editor.SelectedIndex = PropertyValue is int i && i >= 0 && i < editor.Items.Count ? i : -1;
+            lendo = false;
+        }
+
+        protected override object GetControlValueCore() => Math.Max(((ComboBox)Control).SelectedIndex, 0);
     }
 
-    public class SchedulerStatusPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
+    public class SchedulerLabelPropertyEditor(Type objectType, IModelMemberViewItem model) : SchedulerIndexPropertyEditor(objectType, model)
     {
-        protected override object CreateControlCore() => new AppointmentStatusEdit();
+        protected override ComboBox CreateEditor() => new AppointmentLabelEdit { Storage = new SchedulerDataStorage() };
+    }
+
+    public class SchedulerStatusPropertyEditor(Type objectType, IModelMemberViewItem model) : SchedulerIndexPropertyEditor(objectType, model)
+    {
+        protected override ComboBox CreateEditor() => new AppointmentStatusEdit { Storage = new SchedulerDataStorage() };
     }
 }
