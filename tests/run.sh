@@ -9,7 +9,7 @@ dotnet build CircuitManager.sln -c Debug -nologo -v q
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe | head -n 1)
 log=$(mktemp)
 set +e
-(cd tests/bin/Debug && xvfb-run -a mono "$runner" CircuitManager.Tests.dll -noshadow "$@") 2>&1 | tee "$log"
+(cd tests/bin/Debug && xvfb-run -a mono "$runner" CircuitManager.Tests.dll -noshadow -parallel none "$@") 2>&1 | tee "$log"
 status=${PIPESTATUS[0]}
 set -e
 summary=$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' "$log" | tail -n 1 || true)

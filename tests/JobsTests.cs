@@ -1,0 +1,115 @@
+using CircuitManager.Module;
+using CircuitManager.Module.BusinessObjects;
+using CircuitManager.Module.Controllers;
+using CircuitManager.Module.Helpers;
+using CircuitManager.Win;
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Xpo;
+using DevExpress.Persistent.Validation;
+using Xunit;
+
+namespace CircuitManager.Tests;
+
+/// <summary>Jobs run from the program's own controllers and helpers on a database the updater made.</summary>
+public sealed class JobsTests : IDisposable
+{
+    private readonly string arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dbs");
+    private readonly XafApplication application;
+
+    public JobsTests()
+    {
+        application = ApplicationBuilder.BuildApplication($"XpoProvider=SQLite;Data Source={arquivo};Password=k;Pooling=False");
+        application.Setup();
+        application.CheckCompatibility();
+    }
+
+    public void Dispose() => File.Delete(arquivo);
+
+    private Circuito NovoCircuito(IObjectSpace os)
+    {
+        var circuito = os.CreateObject<Circuito>();
+        circuito.Estado = "SP";
+        circuito.Numero = 12;
+        circuito.SupteCircuito = "João da Silva";
+        circuito.Ativo = true;
+        return circuito;
+    }
+
+    [Fact]
+    public void Gerar_itinerario_makes_one_visit_per_week_of_the_series()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Serie));
+        var serie = os.CreateObject<Serie>();
+        serie.Circuito = NovoCircuito(os);
+        serie.Inicio = new DateTime(2027, 1, 5);
+        serie.Fim = new DateTime(2027, 1, 26);
+        os.CommitChanges();
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, serie, true));
+        ((SimpleAction)frame.GetController<ItinerarioViewController>().Actions.Single()).DoExecute();
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(Visita));
+        var datas = leitura.GetObjects<Visita>().Select(v => v.Data).OrderBy(d => d).ToList();
+        Assert.Equal(new[] { 5, 12, 19, 26 }.Select(d => new DateTime(2027, 1, d)), datas);
+    }
+
+    [Fact]
+    public void A_record_that_breaks_a_rule_is_refused_with_the_rules_message()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Circuito));
+        var circuito = NovoCircuito(os);
+        application.CreateDetailView(os, circuito, true);
+        circuito.Estado = "sp";
+        circuito.SupteCircuito = null;
+        var erro = Assert.Throws<ValidationException>(() => os.CommitChanges());
+        Assert.Contains("O estado deve ser de duas letras maúsculas.", erro.Message);
+        Assert.Contains("SupteCircuito", erro.Message);
+    }
+
+    [Fact]
+    public void The_agenda_sync_creates_the_visit_appointment_once()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Visita));
+        var circuito = NovoCircuito(os);
+        var serie = os.CreateObject<Serie>();
+        serie.Circuito = circuito;
+        var congregacao = os.CreateObject<Congregacao>();
+        congregacao.Nome = "Central";
+        congregacao.Circuito = circuito;
+        var visita = os.CreateObject<Visita>();
+        visita.Serie = serie;
+        visita.Congregacao = congregacao;
+        visita.Data = new DateTime(2027, 1, 5);
+        visita.Tipo = os.GetObjects<Configuracao>().Single().TipoVisita;
+        os.CommitChanges();
+
+        var primeira = AgendaSincronizador.Sincronizar(os, new DateTime(2026, 12, 20));
+        Assert.True(primeira.Criados > 0);
+        Assert.Contains(os.GetObjects<Compromisso>(), c => c.Key == "vt-" + visita.Oid);
+        var segunda = AgendaSincronizador.Sincronizar(application.CreateObjectSpace(typeof(Visita)), new DateTime(2026, 12, 20));
+        Assert.Equal((0, 0, 0), (segunda.Criados, segunda.Atualizados, segunda.Removidos));
+    }
+
+    [Fact]
+    public void Merging_two_people_moves_the_references_of_the_removed_one()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Irmao));
+        var congregacao = os.CreateObject<Congregacao>();
+        congregacao.Nome = "Central";
+        congregacao.Circuito = NovoCircuito(os);
+        var manter = os.CreateObject<Irmao>();
+        manter.Nome = "José Souza";
+        var remover = os.CreateObject<Irmao>();
+        remover.Nome = "José de Souza";
+        congregacao.Coordenador = remover;
+        os.CommitChanges();
+
+        int movidos = MesclagemPessoas.Mesclar(((XPObjectSpace)os).Session, manter, remover);
+        os.CommitChanges();
+        Assert.True(movidos >= 1);
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(Irmao));
+        Assert.Equal("José Souza", leitura.GetObjects<Congregacao>().Single().Coordenador.Nome);
+        Assert.Single(leitura.GetObjects<Irmao>(DevExpress.Data.Filtering.CriteriaOperator.Parse("Nome Like 'José%'")));
+    }
+}
