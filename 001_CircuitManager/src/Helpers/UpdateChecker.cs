@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Diagnostics;
 using System.Text.Json;
 using CircuitManager.Forms;
@@ -12,6 +13,10 @@ public class UpdateChecker
 	private const string repository = "Circuit-Manager-View";
 	private ProgressForm _progressForm;
 	public List<UpdateRelease> Releases { get; set; }
+
+	/// <summary>The releases list: the appSetting "ReleasesUrl", or the repository's releases on GitHub.</summary>
+	public string ReleasesUrl { get; set; } = ConfigurationManager.AppSettings["ReleasesUrl"] is { Length: > 0 } url
+		? url : $"https://api.github.com/repos/{owner}/{repository}/releases";
 
 	public event Action<MessageOptions> ShowMessage;
 
@@ -34,7 +39,7 @@ public class UpdateChecker
 			using (var httpClient = new HttpClient())
 			{
 				httpClient.DefaultRequestHeaders.UserAgent.ParseAdd(repository);
-				var apiUrl = $"https://api.github.com/repos/{owner}/{repository}/releases";
+				var apiUrl = ReleasesUrl;
 				var response = await httpClient.GetAsync(apiUrl);
 
 				if (response.IsSuccessStatusCode)
@@ -69,7 +74,7 @@ public class UpdateChecker
 			using (var httpClient = new HttpClient())
 			{
 				httpClient.DefaultRequestHeaders.UserAgent.ParseAdd(repository);
-				var apiUrl = $"https://api.github.com/repos/{owner}/{repository}/releases";
+				var apiUrl = ReleasesUrl;
 				var response = await httpClient.GetAsync(apiUrl);
 
 				if (response.IsSuccessStatusCode)
@@ -177,6 +182,8 @@ public class UpdateChecker
 					{
 						StartMessage("Atualize para continuar.", InformationType.Warning, 10000, InformationPosition.BottomRight);
 					}
+					// The installer is a Windows program: elsewhere the form has shown where to get the release.
+					if (Environment.OSVersion.Platform != PlatformID.Win32NT) break;
 					var update = Path.Combine(Path.GetTempPath(), "Update Circuit Manager.exe");
 					_progressForm = new ProgressForm(asset.Name);
 
