@@ -89,33 +89,4 @@ public sealed class CartoesAnaliseTests : IDisposable
         Assert.DoesNotContain(avisos, a => a.Contains("P.Regulares"));
         os.CommitChanges();
     }
-
-    [Fact]
-    public void Marks_set_by_hand_come_back_in_the_next_analysis_of_the_visit()
-    {
-        using var os = new XPObjectSpace(XafTypesInfo.Instance, new UnitOfWork(camada));
-        var circuito = os.CreateObject<Circuito>();
-        circuito.Estado = "SP";
-        circuito.Numero = 12;
-        var congregacao = os.CreateObject<Congregacao>();
-        congregacao.Nome = "Central " + Guid.NewGuid().ToString("N");
-        congregacao.Circuito = circuito;
-        var visita = os.CreateObject<Visita>();
-        visita.Congregacao = congregacao;
-        visita.Data = new DateTime(2025, 3, 11);
-
-        using (var form = new AnaliseCartoes(visita))
-        {
-            form.Importar(exportacao);
-            form.Etiquetas.Single(e => e.Descricao == "Total de anciãos").Publicadores.Single().FormadoEBCC = true;
-            form.Show();
-            form.Close();
-        }
-
-        using var outra = new AnaliseCartoes(visita);
-        var etiquetas = outra.Etiquetas.ToDictionary(e => e.Descricao);
-        Assert.Equal(new[] { "Bruno Lima" }, etiquetas["Formados na EBCC"].Publicadores.Select(p => p.Nome));
-        Assert.Equal(new[] { "Ana Souza" }, etiquetas["Total de pioneiros regulares"].Publicadores.Select(p => p.Nome));
-        Assert.Equal(new[] { new DateTime(2024, 9, 1), new DateTime(2024, 10, 1) }, outra.Lancamentos.Totais.Select(t => t.Mes));
-    }
 }

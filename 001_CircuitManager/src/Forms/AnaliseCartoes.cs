@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.Json;
 using System.Windows.Forms;
 using CircuitManager.Helpers;
 using CircuitManager.Module.BusinessObjects;
@@ -28,7 +27,6 @@ namespace CircuitManager.Forms;
 /// </summary>
 public class AnaliseCartoes : XtraForm
 {
-    private static readonly JsonSerializerOptions OpcoesEstado = new() { WriteIndented = true };
 
     private readonly Visita visita;
     private readonly CartaoManager cartoes = new();
@@ -101,9 +99,6 @@ public class AnaliseCartoes : XtraForm
 
         arvore.FocusedNodeChanged += (_, e) => Mostrar((e.Node?.Tag as TreeCartao)?.DataObject as Publicador);
         alertas.PessoaEscolhida += Focar;
-        FormClosed += (_, _) => Salvar();
-
-        Restaurar();
         Atualizar();
     }
 
@@ -422,54 +417,7 @@ public class AnaliseCartoes : XtraForm
         return botao;
     }
 
-    // --- O que foi lido fica na pasta da visita: as marcações à mão valem para a próxima análise. ---
-
-    private sealed record Estado(DateTime Inicio, DateTime Fim, string Origem, string PastaCartoes, string FonteImportacao,
-        string ArquivoImportacao, List<Publicador> Publicadores, List<TotalMensal> TotaisMensais, List<AssistenciaMensal> Assistencias);
-
     /// <summary>A pasta da visita (só com congregação: as visitas sem ela dividem uma pasta só).</summary>
     private string PastaVisita(string nome) =>
         Path.Combine(visita.Congregacao == null ? Path.Combine(Path.GetTempPath(), "CircuitManager", visita.Oid.ToString("N")) : visita.DiretorioCongregacaoVisita(), nome);
-
-    private string ArquivoEstado => visita.Congregacao == null ? null : PastaVisita("Cartões.json");
-
-    private void Restaurar()
-    {
-        if (ArquivoEstado is not { } arquivo || !File.Exists(arquivo))
-        {
-            return;
-        }
-        try
-        {
-            Estado estado = JsonSerializer.Deserialize<Estado>(File.ReadAllText(arquivo), OpcoesEstado);
-            (cartoes.Inicio, cartoes.Fim, cartoes.Origem, cartoes.PastaCartoes) = (estado.Inicio, estado.Fim, estado.Origem, estado.PastaCartoes);
-            (cartoes.FonteImportacao, cartoes.ArquivoImportacao) = (estado.FonteImportacao, estado.ArquivoImportacao);
-            cartoes.Publicadores = estado.Publicadores ?? [];
-            cartoes.TotaisMensais = estado.TotaisMensais ?? [];
-            cartoes.Assistencias = estado.Assistencias ?? [];
-            etiquetas = cartoes.Analisar(arvore, manual: true);
-            MontarArvore();
-        }
-        catch (Exception e) when (e is JsonException or IOException or NotSupportedException)
-        {
-            avisos.Text = $"A análise anterior ({arquivo}) não pôde ser lida: {e.Message}";
-        }
-    }
-
-    private void Salvar()
-    {
-        if (ArquivoEstado is not { } arquivo || (cartoes.Publicadores.Count == 0 && cartoes.TotaisMensais.Count == 0))
-        {
-            return;
-        }
-        try
-        {
-            File.WriteAllText(arquivo, JsonSerializer.Serialize(new Estado(cartoes.Inicio, cartoes.Fim, cartoes.Origem, cartoes.PastaCartoes,
-                cartoes.FonteImportacao, cartoes.ArquivoImportacao, cartoes.Publicadores, cartoes.TotaisMensais, cartoes.Assistencias), OpcoesEstado));
-        }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
-        {
-            // The analysis stays valid for the visit; only the marks for the next analysis are lost.
-        }
-    }
 }

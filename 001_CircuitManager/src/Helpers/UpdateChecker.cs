@@ -182,8 +182,6 @@ public class UpdateChecker
 					{
 						StartMessage("Atualize para continuar.", InformationType.Warning, 10000, InformationPosition.BottomRight);
 					}
-					// The installer is a Windows program: elsewhere the form has shown where to get the release.
-					if (Environment.OSVersion.Platform != PlatformID.Win32NT) break;
 					var update = Path.Combine(Path.GetTempPath(), "Update Circuit Manager.exe");
 					_progressForm = new ProgressForm(asset.Name);
 
