@@ -183,6 +183,7 @@ namespace DevExpress.ExpressApp.ReportsV2
     public sealed class ReportsModuleV2 : ModuleBase
     {
         public ReportsModuleV2() => AdditionalExportedTypes.Add(typeof(DevExpress.Persistent.BaseImpl.ReportDataV2));
+        public override void Setup(XafApplication application) { base.Setup(application); DevExpress.XtraReports.UI.XtraReport.Application = application; }
         public ReportDataSourceHelper ReportsDataSourceHelper { get; } = new();
         public Type ReportDataType { get; set; } = typeof(DevExpress.Persistent.BaseImpl.ReportDataV2);
         public static ReportsModuleV2 FindReportsModule(ModuleList modules) => modules.FindModule<ReportsModuleV2>() ?? Compartilhado;

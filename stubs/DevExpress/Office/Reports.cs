@@ -1,8 +1,11 @@
 // Stand-in for DevExpress Reports and Printing (DevExpress.XtraReports.UI, DevExpress.XtraPrinting and its Preview,
-// Native and Control namespaces): a report is its XML layout; creating and exporting the document comes with the
-// documents job and throws until then.
+// Native and Control namespaces): a report is its XML layout; its PDF export (through PDFsharp) prints the labels of the
+// header bands once and those of the Detail band for each data object, bound values evaluated as criteria expressions.
+using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
+using DevExpress.Data.Filtering;
+using DevExpress.Office.Internal;
 
 namespace DevExpress.XtraPrinting
 {
@@ -149,8 +152,71 @@ namespace DevExpress.XtraReports.UI
         public void LoadLayout(Stream stream) { Layout = XDocument.Load(stream); _root = null; }
         public void LoadLayoutFromXml(Stream stream) => LoadLayout(stream);
         public void SaveLayoutToXml(Stream stream) => (_root == null ? Layout : new XDocument(new XElement(_root))).Save(stream);
-        public void ExportToPdf(string path) => throw new NotImplementedException();
-        public void ExportToPdf(string path, DevExpress.XtraPrinting.PdfExportOptions options) => throw new NotImplementedException();
+        public void ExportToPdf(string path) => ExportToPdf(path, null);
+
+        /// <summary>Writes the report as plain PDF pages: ReportHeader and PageHeader labels once (bound to the first data
+        /// object), the Detail labels for each data object (a blank line between objects), then ReportFooter and PageFooter
+        /// labels (bound to the last). A label prints its Text followed by the value of its Expression; with
+        /// ExportEditingFieldsToAcroForms, a Detail label's value goes into a fillable text field named after the expression
+        /// (with "_2", "_3", ... for later objects). DetailReport bands and subreports print nothing.</summary>
+        public void ExportToPdf(string path, DevExpress.XtraPrinting.PdfExportOptions options)
+        {
+            var registros = Registros().ToList();
+            using var paginas = new PdfPages();
+            void Faixas(object registro, bool campos, int ordem, params string[] tipos)
+            {
+                foreach (var faixa in Element.Elements("Band").Where(b => tipos.Contains((string)b.Attribute("Kind"))))
+                    foreach (var rotulo in faixa.Elements("Label"))
+                    {
+                        string texto = (string)rotulo.Attribute("Text") ?? "", expressao = (string)rotulo.Attribute("Expression");
+                        if (string.IsNullOrWhiteSpace(expressao)) { paginas.Paragraph(texto); continue; }
+                        string valor = registro == null ? "" : Convert.ToString(CriteriaOperator.Parse(expressao).Evaluate(registro));
+                        if (campos) paginas.Field(texto, NomeCampo(expressao) + (ordem > 1 ? "_" + ordem : ""), valor);
+                        else paginas.Paragraph(texto + valor);
+                    }
+            }
+            Faixas(registros.FirstOrDefault(), false, 0, "ReportHeader", "PageHeader");
+            // Without data the Detail band is printed once, with empty bound values.
+            IList<object> detalhes = registros.Count == 0 ? new object[] { null } : registros;
+            for (int i = 0; i < detalhes.Count; i++)
+            {
+                if (i > 0) paginas.Paragraph("");
+                Faixas(detalhes[i], options?.ExportEditingFieldsToAcroForms == true, i + 1, "Detail");
+            }
+            Faixas(registros.LastOrDefault(), false, 0, "ReportFooter", "PageFooter");
+            paginas.Save(path);
+        }
+
+        private static string NomeCampo(string expressao) => System.Text.RegularExpressions.Regex.Replace(expressao.Trim().Trim('[', ']'), @"[^\w]+", "_");
+
+        /// <summary>The data objects: the DataSource itself, its items when it is a list, or for an XAF data source the
+        /// objects of its type that its criteria allow (read through the application's object space); FilterString then
+        /// keeps those it fits.</summary>
+        private IEnumerable<object> Registros()
+        {
+            IEnumerable<object> fonte = DataSource switch
+            {
+                null => Array.Empty<object>(),
+                string texto => new object[] { texto },
+                DevExpress.ExpressApp.ReportsV2.DataSourceBase xaf => Objetos(xaf),
+                IEnumerable lista => lista.Cast<object>(),
+                var objeto => new[] { objeto }
+            };
+            if (string.IsNullOrWhiteSpace(FilterString)) return fonte;
+            var filtro = CriteriaOperator.Parse(FilterString);
+            return fonte.Where(o => Equals(filtro.Evaluate(o), true));
+        }
+
+        /// <summary>The application whose object spaces serve the XAF data sources (the one the reports module was set up in).</summary>
+        internal static DevExpress.ExpressApp.XafApplication Application { get; set; }
+
+        private static IEnumerable<object> Objetos(DevExpress.ExpressApp.ReportsV2.DataSourceBase fonte)
+        {
+            if (fonte.ObjectType == null) throw new InvalidOperationException("The report's data source has no object type.");
+            var aplicacao = Application ?? throw new InvalidOperationException("No application is set up with the reports module to read the report's objects.");
+            return aplicacao.CreateObjectSpace(fonte.ObjectType).GetObjects(fonte.ObjectType, fonte.Criteria).Cast<object>();
+        }
+
         public void CreateDocument() => throw new NotImplementedException();
         public void Dispose() { }
     }

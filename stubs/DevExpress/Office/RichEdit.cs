@@ -1,7 +1,10 @@
 // Stand-in for DevExpress Rich Text (DevExpress.XtraRichEdit, its API.Native document model, Services, Commands) and
-// DevExpress.Office.Utils: the members the project calls. The stand-in's document never holds content: loading, merging,
-// searching, field and picture editing and export come with the documents job and throw until then.
+// DevExpress.Office.Utils: the members the project calls. A document is a Word (.docx) package handled through
+// DocumentFormat.OpenXml: it is loaded and saved as bytes, merged with records (fields filled, see Docx), read as text
+// and simple HTML, and exported to PDF through PDFsharp as its paragraphs' plain text. Editing a document's content
+// (fields, pictures, deleting and inserting ranges) and page layout come with the editor's job and throw until then.
 using System.Windows.Forms;
+using DevExpress.Office.Internal;
 using DevExpress.XtraRichEdit.API.Native;
 
 namespace DevExpress.XtraRichEdit
@@ -13,23 +16,68 @@ namespace DevExpress.XtraRichEdit
     public class RichEditDocumentServer : IDisposable
     {
         public Document Document { get; private set; } = new();
-        public byte[] DocmBytes => throw new NotImplementedException();
-        public byte[] OpenXmlBytes { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string Text { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-        public string HtmlText { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+        /// <summary>The document as a Word package (the stand-in writes the same .docx package for .docm).</summary>
+        public byte[] DocmBytes => Document.Package;
+        public byte[] OpenXmlBytes { get => Document.Package; set => LoadDocument(value, DocumentFormat.OpenXml); }
+        public string Text { get => Document.GetText(Document.Range); set => Document.Package = Docx.Create((value ?? "").Replace("\r\n", "\n").Split('\n')); }
+        public string HtmlText { get => Document.GetHtmlText(Document.Range, null); set => throw new NotImplementedException(); }
         public string RtfText { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
         /// <summary>Replaces the document by a new empty one.</summary>
         public void CreateNewDocument(bool raiseInvalidOperation = false) => Document = new();
-        public bool LoadDocument(byte[] buffer) => throw new NotImplementedException();
-        public void LoadDocument(byte[] buffer, DocumentFormat format) => throw new NotImplementedException();
-        public void LoadDocument(string fileName) => throw new NotImplementedException();
-        public void LoadDocument(Stream stream, DocumentFormat format) => throw new NotImplementedException();
-        public void SaveDocument(string fileName, DocumentFormat format) => throw new NotImplementedException();
-        public void SaveDocument(Stream stream, DocumentFormat format) => throw new NotImplementedException();
+        /// <summary>Loads a Word document; false (and the document left as it was) when the bytes are not one.</summary>
+        public bool LoadDocument(byte[] buffer)
+        {
+            if (!Docx.IsDocx(buffer)) return false;
+            Document.Package = (byte[])buffer.Clone();
+            return true;
+        }
+        public void LoadDocument(byte[] buffer, DocumentFormat format)
+        {
+            if (format is not (DocumentFormat.OpenXml or DocumentFormat.Undefined)) throw new NotImplementedException($"Loading {format} documents.");
+            if (!LoadDocument(buffer)) throw new ArgumentException("The content is not a Word (.docx) document.");
+        }
+        public void LoadDocument(string fileName) => LoadDocument(File.ReadAllBytes(fileName), Path.GetExtension(fileName).ToLowerInvariant() is ".docx" or ".docm" or ".dotx" ? DocumentFormat.OpenXml : DocumentFormat.Undefined);
+        public void LoadDocument(Stream stream, DocumentFormat format)
+        {
+            using var memoria = new MemoryStream();
+            stream.CopyTo(memoria);
+            LoadDocument(memoria.ToArray(), format);
+        }
+        public void SaveDocument(string fileName, DocumentFormat format) { using var saida = File.Create(fileName); SaveDocument(saida, format); }
+        public void SaveDocument(Stream stream, DocumentFormat format)
+        {
+            byte[] bytes = format switch
+            {
+                DocumentFormat.OpenXml => Document.Package,
+                DocumentFormat.PlainText => System.Text.Encoding.UTF8.GetBytes(Text),
+                DocumentFormat.Html => System.Text.Encoding.UTF8.GetBytes(HtmlText),
+                _ => throw new NotImplementedException($"Saving {format} documents.")
+            };
+            stream.Write(bytes, 0, bytes.Length);
+        }
         public MailMergeOptions CreateMailMergeOptions() => new();
-        public void MailMerge(MailMergeOptions options, Document targetDocument) => throw new NotImplementedException();
-        public void ExportToPdf(string fileName) => throw new NotImplementedException();
-        public void ExportToPdf(Stream stream) => throw new NotImplementedException();
+        /// <summary>Puts into the target document this document repeated for each record of the options' data source (all
+        /// of them, or those from FirstRecordIndex to LastRecordIndex), its fields filled with the record's values.</summary>
+        public void MailMerge(MailMergeOptions options, Document targetDocument)
+        {
+            var registros = options.DataSource switch
+            {
+                null => throw new ArgumentException("The mail merge options have no data source."),
+                string texto => new List<object> { texto },
+                System.Collections.IEnumerable lista => lista.Cast<object>().ToList(),
+                var objeto => new List<object> { objeto }
+            };
+            int primeiro = Math.Max(0, options.FirstRecordIndex), ultimo = options.LastRecordIndex < 0 ? registros.Count - 1 : Math.Min(options.LastRecordIndex, registros.Count - 1);
+            targetDocument.Package = Docx.Merge(Document.Package, registros.Skip(primeiro).Take(ultimo - primeiro + 1).ToList(), options.MergeMode == MergeMode.NewSection);
+        }
+        /// <summary>Writes the paragraphs' text as plain PDF pages, lines wrapped at the page width.</summary>
+        public void ExportToPdf(string fileName) { using var saida = File.Create(fileName); ExportToPdf(saida); }
+        public void ExportToPdf(Stream stream)
+        {
+            using var paginas = new PdfPages();
+            foreach (string paragrafo in Docx.Paragraphs(Document.Package)) paginas.Paragraph(paragrafo);
+            paginas.Save(stream);
+        }
         public void Dispose() { }
     }
 
@@ -155,30 +203,50 @@ namespace DevExpress.XtraRichEdit.API.Native
         public SectionPage Page { get; } = new();
     }
 
-    /// <summary>A part of a document (main body, header, ...). The stand-in's document is always empty (length 0).</summary>
+    /// <summary>A part of a document (main body, header, ...): a Word package whose positions count the characters of its
+    /// paragraphs, each paragraph mark counting one.</summary>
     public class SubDocument
     {
         private int _updateLevel;
+        private byte[] _package;
         internal SubDocument() { }
-        public DocumentRange Range => CreateRange(0, 0);
+        internal byte[] Package { get => _package ??= Docx.Create(); set => _package = value; }
+        private string Marked => string.Join("\r", Docx.Paragraphs(Package)) + "\r";
+        public DocumentRange Range => CreateRange(0, Marked.Length);
         public FieldCollection Fields { get; } = new();
         public ShapeCollection Shapes { get; } = new();
         public void BeginUpdate() => _updateLevel++;
         public void EndUpdate() { if (_updateLevel > 0) _updateLevel--; }
         public DocumentRange CreateRange(int start, int length) => new(new(this, start), new(this, start + length));
         public DocumentRange CreateRange(DocumentPosition start, int length) => CreateRange(start.ToInt(), length);
-        public DocumentRange[] FindAll(string text, SearchOptions options) => throw new NotImplementedException();
-        public DocumentRange[] FindAll(string text, SearchOptions options, DocumentRange range) => throw new NotImplementedException();
+        public DocumentRange[] FindAll(string text, SearchOptions options) => FindAll(text, options, Range);
+        /// <summary>Each occurrence of the text inside the range (case-insensitive unless CaseSensitive; with WholeWord, only
+        /// where it is not part of a longer word).</summary>
+        public DocumentRange[] FindAll(string text, SearchOptions options, DocumentRange range)
+        {
+            string todo = Marked, parte = todo.Substring(range.Start.ToInt(), range.Length);
+            string padrao = System.Text.RegularExpressions.Regex.Escape(text);
+            if (options.HasFlag(SearchOptions.WholeWord)) padrao = @"(?<!\w)" + padrao + @"(?!\w)";
+            var opcoes = options.HasFlag(SearchOptions.CaseSensitive) ? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase;
+            return System.Text.RegularExpressions.Regex.Matches(parte, padrao, opcoes).Cast<System.Text.RegularExpressions.Match>()
+                .Select(m => CreateRange(range.Start.ToInt() + m.Index, m.Length)).ToArray();
+        }
         public void Delete(DocumentRange range) => throw new NotImplementedException();
         public DocumentRange InsertDocumentContent(DocumentPosition pos, DocumentRange range) => throw new NotImplementedException();
-        public string GetHtmlText(DocumentRange range, object uriProvider) => throw new NotImplementedException();
-        public string GetText(DocumentRange range) => throw new NotImplementedException();
+        /// <summary>Simple HTML of the range: one p element per paragraph, line breaks as br.</summary>
+        public string GetHtmlText(DocumentRange range, object uriProvider)
+        {
+            var paragrafos = Marked.Substring(range.Start.ToInt(), range.Length).TrimEnd('\r').Split('\r');
+            return "<html><body>" + string.Concat(paragrafos.Select(p => "<p>" + (p.Length == 0 ? "&nbsp;" : System.Net.WebUtility.HtmlEncode(p).Replace("\t", "&emsp;").Replace("\n", "<br/>")) + "</p>")) + "</body></html>";
+        }
+        /// <summary>The text of the range, paragraph marks written as line ends.</summary>
+        public string GetText(DocumentRange range) => Marked.Substring(range.Start.ToInt(), range.Length).Replace("\r", "\r\n");
     }
 
     public class Document : SubDocument
     {
         public DocumentPosition CaretPosition => Range.Start;
-        /// <summary>Page layout comes with the documents job.</summary>
+        /// <summary>Page layout comes with the editor's job.</summary>
         public IList<Section> Sections => throw new NotImplementedException();
     }
 }
