@@ -80,6 +80,34 @@ public sealed class DocumentsTests : IDisposable
     }
 
     [Fact]
+    public void Complex_merge_fields_with_switches_and_IF_fields_take_the_records_values()
+    {
+        const string w = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"";
+        static string Campo(string codigo, string dentro = "") => "<w:r><w:fldChar w:fldCharType=\"begin\"/></w:r><w:r><w:instrText xml:space=\"preserve\">" + codigo
+            + "</w:instrText></w:r>" + dentro + "<w:r><w:fldChar w:fldCharType=\"separate\"/></w:r><w:r><w:t>x</w:t></w:r><w:r><w:fldChar w:fldCharType=\"end\"/></w:r>";
+        string corpo = "<w:p><w:r><w:t xml:space=\"preserve\">Nome: </w:t></w:r>" + Campo(" MERGEFIELD Congregacao.Nome \\* Upper ") + "</w:p>"
+            + "<w:p><w:r><w:t xml:space=\"preserve\">Data: </w:t></w:r><w:fldSimple w:instr=\" MERGEFIELD Data \\@ &quot;dd/MM/yyyy&quot; \"><w:r><w:t>x</w:t></w:r></w:fldSimple></w:p>"
+            + "<w:p>" + Campo(" IF ", Campo(" MERGEFIELD Congregacao.Nome ") + "<w:r><w:instrText xml:space=\"preserve\"> = \"Central\" \"Sim\" \"Outra\" </w:instrText></w:r>") + "</w:p>";
+        byte[] modelo = File.ReadAllBytes(Path.Combine("Cartas", "Carta para os anciãos.docx"));
+        using (var memoria = new MemoryStream())
+        {
+            memoria.Write(modelo, 0, modelo.Length);
+            using (var zip = new System.IO.Compression.ZipArchive(memoria, System.IO.Compression.ZipArchiveMode.Update, true))
+            {
+                zip.GetEntry("word/document.xml").Delete();
+                using var escrita = new StreamWriter(zip.CreateEntry("word/document.xml").Open());
+                escrita.Write($"<w:document {w}><w:body>{corpo}</w:body></w:document>");
+            }
+            modelo = memoria.ToArray();
+        }
+
+        string html = DocumentHelper.MailMergeToHtml(modelo, Visita("Central", new DateTime(2026, 3, 10)));
+
+        Assert.Equal("<html><body><p>Nome: CENTRAL</p><p>Data: 10/03/2026</p><p>Sim</p></body></html>", html);
+        Assert.Contains("<p>Outra</p>", DocumentHelper.MailMergeToHtml(modelo, Visita("Norte", new DateTime(2026, 3, 10))));
+    }
+
+    [Fact]
     public void The_visit_notice_report_holds_the_visits_congregation_and_date()
     {
         var visita = Visita("Central", new DateTime(2026, 3, 10));
@@ -114,14 +142,14 @@ public sealed class DocumentsTests : IDisposable
     public void An_S21_written_for_a_publisher_reads_back_with_the_same_totals()
     {
         var meses = AnoServico.Meses(2025).Take(3).ToList();
-        var registros = meses.Select((m, i) => new RegistroMes(m, true, 3 + i, TipoPioneiro.Regular, 50 + i, $"{7 + i} relataram")).ToList();
-        var publicador = new RegistroPublicador("1", "Pioneiros Regulares", null, null, true, false, false, false, TipoPioneiro.Regular, meses[0], registros);
+        var registros = meses.Select((m, i) => new RegistroMes(m, true, 3 + i, TipoPioneiro.Regular, 50 + i, $"{7 + i} relataram (irmãos)")).ToList();
+        var publicador = new RegistroPublicador("1", "Pioneiros Regulares — São João", null, null, true, false, false, false, TipoPioneiro.Regular, meses[0], registros);
         S21Preenchedor.Gerar(publicador, 2025, Path.Combine(pasta, "S-21.pdf"));
 
         var leitura = TotalizacaoPdf.LerPasta(pasta);
 
         Assert.Empty(leitura.Avisos);
         Assert.Equal(1, leitura.Arquivos);
-        Assert.Equal(registros.Select(r => new TotalLido(r.Mes, CategoriaTotal.Regulares, new TotalGrupo(int.Parse(r.Observacoes.Split(' ')[0]), r.Horas, r.Estudos))), leitura.Totais);
+        Assert.Equal(registros.Select(r => new TotalLido(r.Mes, CategoriaTotal.Regulares, new TotalGrupo(int.Parse(r.Observacoes!.Split(' ')[0]), r.Horas, r.Estudos))), leitura.Totais);
     }
 }

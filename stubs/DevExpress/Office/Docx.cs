@@ -48,6 +48,15 @@ namespace DevExpress.Office.Internal
             return doc.MainDocumentPart.Document.Body.Descendants<Paragraph>().Select(Texto).ToList();
         }
 
+        /// <summary>The page width of each section, in documents (1/300 inch); Word's 12240 twips (8.5 in) where a section
+        /// gives none.</summary>
+        public static List<float> PageWidths(byte[] bytes)
+        {
+            using var doc = WordprocessingDocument.Open(new MemoryStream(bytes), false);
+            var secoes = doc.MainDocumentPart.Document.Body.Descendants<SectionProperties>().ToList();
+            return secoes.DefaultIfEmpty(null).Select(s => (s?.GetFirstChild<PageSize>()?.Width?.Value ?? 12240u) * 300f / 1440f).ToList();
+        }
+
         private static string Texto(Paragraph p)
         {
             var texto = new StringBuilder();

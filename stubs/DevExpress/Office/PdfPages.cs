@@ -250,10 +250,15 @@ namespace DevExpress.Office.Internal
             {
                 var area = w.Elements.GetRectangle("/Rect");
                 double largura = area.Width, altura = area.Height, tamanho = Math.Min(10, altura * 0.7);
-                var texto = new StringBuilder();
-                foreach (char c in valor.Replace("\r", "").Replace('\n', ' '))
-                    texto.Append(c is '(' or ')' or '\\' ? "\\" + c : c <= 255 ? c.ToString() : "?");
-                string conteudo = FormattableString.Invariant($"/Tx BMC q BT /Helv {tamanho:0.##} Tf 0 g 2 {(altura - tamanho) / 2 + 1:0.##} Td ({texto}) Tj ET Q EMC");
+                // The text is written in Helvetica's WinAnsi encoding (code page 1252), with ( ) \ escaped.
+                var texto = new List<byte>();
+                foreach (byte b in Encoding.GetEncoding(1252).GetBytes(valor.Replace("\r", "").Replace('\n', ' ')))
+                {
+                    if (b is (byte)'(' or (byte)')' or (byte)'\\') texto.Add((byte)'\\');
+                    texto.Add(b);
+                }
+                string inicio = FormattableString.Invariant($"/Tx BMC q BT /Helv {tamanho:0.##} Tf 0 g 2 {(altura - tamanho) / 2 + 1:0.##} Td (");
+                byte[] conteudo = Encoding.ASCII.GetBytes(inicio).Concat(texto).Concat(Encoding.ASCII.GetBytes(") Tj ET Q EMC")).ToArray();
                 var aparencia = new PdfDictionary(documento);
                 aparencia.Elements["/Type"] = new PdfName("/XObject");
                 aparencia.Elements["/Subtype"] = new PdfName("/Form");
@@ -263,7 +268,7 @@ namespace DevExpress.Office.Internal
                 var recursos = new PdfDictionary(documento);
                 recursos.Elements["/Font"] = fontes;
                 aparencia.Elements["/Resources"] = recursos;
-                aparencia.CreateStream(conteudo.Select(c => (byte)c).ToArray());
+                aparencia.CreateStream(conteudo);
                 documento.Internals.AddObject(aparencia);
                 var ap = new PdfDictionary(documento);
                 ap.Elements["/N"] = aparencia.Reference;
@@ -295,7 +300,8 @@ namespace DevExpress.Office.Internal
                     case CSequence s: foreach (var x in s) Andar(x); break;
                     case COperator { OpCode.Name: "Tj" or "'" or "\"" or "TJ" } op:
                         foreach (var a in op.Operands)
-                            foreach (var cs in a is CArray arr ? arr.OfType<CString>() : a is CString c ? [c] : Enumerable.Empty<CString>()) texto.Append(cs.Value);
+                            foreach (var cs in a is CArray arr ? arr.OfType<CString>() : a is CString c ? [c] : Enumerable.Empty<CString>())
+                                texto.Append(cs.Value.All(ch => ch <= 255) ? Encoding.GetEncoding(1252).GetString(cs.Value.Select(ch => (byte)ch).ToArray()) : cs.Value);
                         break;
                     case COperator { OpCode.Name: "Td" or "TD" or "T*" or "ET" } when texto.Length > 0 && texto[^1] != '\n': texto.Append('\n'); break;
                 }

@@ -91,7 +91,7 @@ namespace DevExpress.XtraRichEdit
         public event CalculateDocumentVariableEventHandler CalculateDocumentVariable;
         /// <summary>The horizontal resolution of the screen.</summary>
         public float DpiX { get { using var g = Graphics.FromHwnd(IntPtr.Zero); return g.DpiX; } }
-        /// <summary>Raised by field calculation (DOCVARIABLE fields), which comes with the documents job.</summary>
+        /// <summary>Raised by field calculation (DOCVARIABLE fields) in the editor, which comes with the editor's job.</summary>
         protected virtual void OnCalculateDocumentVariable(CalculateDocumentVariableEventArgs e) => CalculateDocumentVariable?.Invoke(this, e);
     }
 
@@ -246,8 +246,8 @@ namespace DevExpress.XtraRichEdit.API.Native
     public class Document : SubDocument
     {
         public DocumentPosition CaretPosition => Range.Start;
-        /// <summary>Page layout comes with the editor's job.</summary>
-        public IList<Section> Sections => throw new NotImplementedException();
+        /// <summary>The document's sections with their page width (in documents, 1/300 inch).</summary>
+        public IList<Section> Sections => Docx.PageWidths(Package).Select(w => { var s = new Section(); s.Page.Width = w; return s; }).ToList();
     }
 }
 
