@@ -120,16 +120,7 @@ public class AnaliseCartoes : XtraForm
         List<string> lidos = [.. importacao.Avisos];
         Carregar(() =>
         {
-            try
-            {
-                cartoes.CarregarImportacao(importacao, PastaVisita("Cartões"), arvore);
-            }
-            catch (Exception e) when (e is InvalidOperationException or NotImplementedException)
-            {
-                // Without the S-21 template (or a PDF writer) the cards stay in memory only.
-                CarregarSemPdf(importacao);
-                lidos.Add($"Os cartões S-21 não foram gerados ({e.Message}); a análise usa os relatórios importados.");
-            }
+            cartoes.CarregarImportacao(importacao, PastaVisita("Cartões"), arvore);
             cartoes.FonteImportacao = importacao.Sistema;
             cartoes.ArquivoImportacao = string.Join(";", arquivos);
         }, lidos);
@@ -207,57 +198,6 @@ public class AnaliseCartoes : XtraForm
         MarcacoesPublicador.Copiar(anteriores, cartoes.Publicadores);
         avisos.Text = string.Join("\r\n", lidos);
         Analisar(manual: false);
-    }
-
-    /// <summary>
-    /// Os mesmos publicadores que <see cref="CartaoManager.CarregarImportacao"/> monta, com os cartões só em memória
-    /// (sem o PDF do S-21).
-    /// </summary>
-    private void CarregarSemPdf(ImportacaoCartoes importacao)
-    {
-        List<int> anos = new[] { AnoServico.De(cartoes.Fim), AnoServico.De(cartoes.Inicio) }.Distinct().ToList();
-        DateTime depois = cartoes.Fim.AddMonths(1);
-        cartoes.Publicadores = importacao.Publicadores.Select(registro =>
-        {
-            TipoPioneiro situacaoAno = registro.SituacaoNoAno(anos[0]);
-            Publicador publicador = new()
-            {
-                Nome = registro.Nome,
-                DataNascimento = registro.Nascimento?.ToString("dd/MM/yyyy") ?? string.Empty,
-                DataBatismo = registro.Batismo?.ToString("dd/MM/yyyy") ?? string.Empty,
-                Masculino = registro.Masculino,
-                Ungido = registro.Ungido,
-                Anciao = registro.Anciao,
-                Servo = registro.Servo,
-                Pioneiro = situacaoAno == TipoPioneiro.Regular,
-                PioneiroEspecial = situacaoAno == TipoPioneiro.Especial,
-                Missionario = situacaoAno == TipoPioneiro.Missionario,
-                NovoBatizado = registro.Batismo >= cartoes.Inicio && registro.Batismo < depois,
-                NovoPublicador = registro.PrimeiroMes >= cartoes.Inicio && registro.PrimeiroMes < depois,
-                PrimeiroCartao = new CartaoPublicador { Ano = anos[0], Editavel = true },
-                SegundoCartao = anos.Count > 1 ? new CartaoPublicador { Ano = anos[1], Editavel = true } : null
-            };
-            foreach (DateTime mes in anos.OrderBy(a => a).SelectMany(AnoServico.Meses))
-            {
-                RegistroMes registroMes = registro.Mes(mes);
-                publicador.Relatorios.Add(new Relatorio
-                {
-                    Mes = mes,
-                    Participou = registroMes?.Participou ?? false,
-                    Horas = registroMes?.Horas ?? 0,
-                    Estudos = registroMes?.Estudos ?? 0,
-                    Observacoes = registroMes?.Observacoes,
-                    PioneiroAuxiliar = registroMes?.Pioneiro == TipoPioneiro.Auxiliar,
-                    Categoria = registroMes?.Pioneiro
-                });
-            }
-            publicador.ServiuAuxiliar = publicador.Relatorios.Any(a => a.PioneiroAuxiliar && a.Mes >= cartoes.Inicio && a.Mes <= cartoes.Fim);
-            publicador.DirigeEstudo = publicador.Relatorios.LastOrDefault(a => a.Mes <= cartoes.Fim)?.Estudos > 0;
-            return publicador;
-        }).ToList();
-        cartoes.Origem = importacao.Origem;
-        cartoes.TotaisMensais = importacao.Totais.ToList();
-        cartoes.Assistencias = importacao.Assistencia.ToList();
     }
 
     /// <summary>manual: as situações marcadas à mão valem; senão Ativos, Irregulares, Inativos e estudos vêm dos relatórios.</summary>
