@@ -232,7 +232,7 @@ namespace CircuitManager.Module.BusinessObjects
 
         [XafDisplayName("Congregação")]
         [Association("Congregacao-Visitas")]
-        [DataSourceCriteria("[Ativa] = True And [Circuito.Ativo] = True And [Visitas][[Oid] <> '@This.Oid']")]
+        [DataSourceCriteria("[Ativa] = True And [Circuito.Ativo] = True And [Visitas][[Oid] <> '@This.Oid' And [Serie.Oid] = '@This.Serie.Oid'].Count() = 0")]
         public Congregacao Congregacao
         {
             get => congregacao;

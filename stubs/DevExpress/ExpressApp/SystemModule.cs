@@ -108,6 +108,41 @@ namespace DevExpress.ExpressApp.SystemModule
         }
     }
 
+    /// <summary>Opens the list's current object in a detail view when its row is double-clicked.</summary>
+    public class ListViewProcessCurrentObjectController : ViewController<ListView>
+    {
+        public ListViewProcessCurrentObjectController()
+        {
+            ProcessCurrentObjectAction = new SimpleAction(this, "ListViewShowObject", "ListView") { Caption = "Abrir", SelectionDependencyType = SelectionDependencyType.RequireSingleObject };
+            ProcessCurrentObjectAction.Execute += Abrir;
+        }
+
+        public SimpleAction ProcessCurrentObjectAction { get; }
+
+        protected override void OnViewControlsCreated()
+        {
+            base.OnViewControlsCreated();
+            if (View.Editor != null)
+            {
+                View.Editor.ProcessSelectedItem -= Processar;
+                View.Editor.ProcessSelectedItem += Processar;
+            }
+        }
+
+        private void Processar(object sender, EventArgs e)
+        {
+            if (View.CurrentObject != null) ProcessCurrentObjectAction.DoExecute();
+        }
+
+        private void Abrir(object sender, SimpleActionExecuteEventArgs e)
+        {
+            // A root list opens the object in its own object space; a nested list shares its owner's.
+            IObjectSpace os = View.IsRoot ? Application.CreateObjectSpace(View.ObjectTypeInfo.Type) : View.ObjectSpace;
+            e.ShowViewParameters.CreatedView = Application.CreateDetailView(os, os.GetObject(View.CurrentObject), View.IsRoot);
+            e.ShowViewParameters.TargetWindow = TargetWindow.NewModalWindow;
+        }
+    }
+
     public class CustomRegisterActionInContainerEventArgs(ActionBase action, IActionContainer container) : HandledEventArgs
     {
         public ActionBase Action { get; } = action;

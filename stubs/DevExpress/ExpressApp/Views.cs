@@ -460,7 +460,10 @@ namespace DevExpress.ExpressApp.Editors
         public virtual IList GetSelectedObjects() => new List<object>();
         public event EventHandler ControlsCreated;
         public event EventHandler SelectionChanged;
+        /// <summary>Raised when the user opens the focused row (a double click).</summary>
+        public event EventHandler ProcessSelectedItem;
         protected void OnControlsCreated() => ControlsCreated?.Invoke(this, EventArgs.Empty);
+        protected void OnProcessSelectedItem() => ProcessSelectedItem?.Invoke(this, EventArgs.Empty);
         protected void OnSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
         public virtual void Refresh() { }
         public virtual void Dispose() { }

@@ -295,7 +295,8 @@ namespace DevExpress.XtraEditors
         {
             if (Properties.ReadOnly || CreatePopupControl() is not { } content) return;
             ClosePopup();
-            popup = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = true };
+            // Mono sizes an auto-sized drop-down from the host's preferred size, which is a line high for a list.
+            popup = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = true, AutoSize = false, Size = content.Size + new Size(2, 4) };
             popup.Items.Add(new ToolStripControlHost(content) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = content.Size });
             popup.Show(this, new Point(0, Height));
         }
@@ -306,7 +307,7 @@ namespace DevExpress.XtraEditors
             var list = new ListBox { IntegralHeight = false, Width = Math.Max(Width, 120), FormattingEnabled = true };
             list.Format += (_, e) => e.Value = text(e.ListItem);
             foreach (var entry in entries) list.Items.Add(entry ?? DBNull.Value);
-            list.Height = Math.Min(240, Math.Max(1, list.Items.Count) * list.ItemHeight + 4);
+            list.Height = Math.Min(240, Math.Max(2, list.Items.Count) * (list.ItemHeight + 4) + 8);
             list.Click += (_, _) =>
             {
                 if (list.SelectedItem is { } s) { EditValue = value(s is DBNull ? null : s); ClosePopup(); }

@@ -119,7 +119,7 @@ namespace DevExpress.XtraLayout
         LayoutControlGroup root;
         int updates;
         readonly List<(string Text, Rectangle Bounds, bool Group)> captions = [];
-        public LayoutControl() { Root = new LayoutControlGroup { GroupBordersVisible = false, TextVisible = false, Name = "Root" }; ResizeRedraw = true; }
+        public LayoutControl() { Root = new LayoutControlGroup { GroupBordersVisible = false, TextVisible = false, Name = "Root" }; ResizeRedraw = true; AutoScroll = true; }
         public LayoutControlGroup Root
         {
             get => root;
@@ -138,7 +138,8 @@ namespace DevExpress.XtraLayout
             if (updates > 0 || root == null) return;
             captions.Clear();
             var area = DisplayRectangle;
-            Arrange(root, area.X + 4, area.Y + 4, area.Width - 8);
+            int bottom = Arrange(root, area.X + 4, area.Y + 4, area.Width - 8) - area.Y;
+            if (AutoScrollMinSize.Height != bottom) AutoScrollMinSize = new Size(0, bottom);
             Invalidate();
         }
         int Arrange(LayoutGroup group, int x, int y, int width)

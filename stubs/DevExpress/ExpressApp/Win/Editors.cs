@@ -199,6 +199,7 @@ namespace DevExpress.ExpressApp.Win.Editors
                 colunas.Add(new GridColumnWrapper(gc, coluna));
             }
             GridView.FocusedRowChanged += (s, e) => Selecionar(view);
+            Grid.DoubleClick += (s, e) => OnProcessSelectedItem();
             Control = Grid;
             Refresh(view);
             OnControlsCreated();
@@ -339,12 +340,19 @@ namespace DevExpress.ExpressApp.Win.Layout
         {
             var layout = new LayoutControl { Dock = DockStyle.Fill };
             layout.BeginUpdate();
-            foreach (ViewItem item in view.Items)
+            // Simple editors first and the collections below them, as XAF's default layout does.
+            foreach (ViewItem item in view.Items.OrderBy(i => i is ListPropertyEditor ? 1 : 0))
             {
                 item.CreateControl();
                 if (item.Control is not Control controle)
                 {
                     continue;
+                }
+                if (controle.Dock != DockStyle.None)
+                {
+                    // The layout scrolls, so a filling control (a nested list) gets a height of its own.
+                    controle.Dock = DockStyle.None;
+                    controle.Height = Math.Max(controle.Height, 240);
                 }
                 string texto = item is PropertyEditor or DevExpress.ExpressApp.Editors.ViewItem && item.Caption != null && item is not StaticText && item is not StaticImage && !(item is PropertyEditor { Control: CheckEdit }) ? item.Caption : null;
                 LayoutControlItem li = layout.AddItem(texto ?? "", controle);
