@@ -138,7 +138,7 @@ namespace DevExpress.XtraLayout
             if (updates > 0 || root == null) return;
             captions.Clear();
             var area = DisplayRectangle;
-            int bottom = Arrange(root, area.X + 4, area.Y + 4, area.Width - 8) - area.Y;
+            int bottom = Arrange(root, 4, area.Y + 4, ClientSize.Width - 8 - (VerticalScroll.Visible ? 0 : SystemInformation.VerticalScrollBarWidth)) - area.Y;
             if (AutoScrollMinSize.Height != bottom) AutoScrollMinSize = new Size(0, bottom);
             Invalidate();
         }
