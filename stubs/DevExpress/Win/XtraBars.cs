@@ -400,7 +400,7 @@ namespace DevExpress.XtraBars.Ribbon
             };
         }
         protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); if (pending) Fill(); BeginInvoke(new Action(PerformLayout)); }
-        void Fill() { pending = false; BarStrip.Fill(strip.Items, ItemLinks, false); Height = Math.Max(22, strip.PreferredSize.Height); }
+        void Fill() { pending = false; BarStrip.Fill(strip.Items, ItemLinks, false); strip.PerformLayout(); Height = Math.Max(22, strip.PreferredSize.Height); }
         public RibbonControl Ribbon { get; set; }
         public BarItemLinkCollection ItemLinks { get; } = new();
     }
