@@ -1,3 +1,5 @@
+using CircuitManager.Forms;
+using CircuitManager.Helpers;
 using CircuitManager.Module;
 using CircuitManager.Module.BusinessObjects;
 using CircuitManager.Module.Cartoes;
@@ -15,7 +17,7 @@ using Xunit;
 
 namespace CircuitManager.Tests;
 
-/// <summary>Documents from the user's data: letters merged per record, a report with its bound values, PDFs merged, the S-21 card written and read back.</summary>
+/// <summary>Documents from the user's data: letters merged per record, a report with its bound values, PDFs merged, the S-21 card written and read back, the viewer opened on them.</summary>
 public sealed class DocumentsTests : IDisposable
 {
     private readonly string arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dbs");
@@ -136,6 +138,23 @@ public sealed class DocumentsTests : IDisposable
         Assert.Equal(2, processador.Document.Pages.Count);
         Assert.Contains("Central", processador.GetPageText(1));
         Assert.Contains("Jardim Norte", processador.GetPageText(2));
+    }
+
+    [Fact]
+    public void The_viewer_opens_on_a_letter_and_on_a_folder_of_letters_with_a_letter_chosen()
+    {
+        var cartas = Cartas();
+        UtilWin.ProcessStart(cartas[1]);
+        UtilWin.ProcessStart(Path.GetDirectoryName(cartas[0]), "");
+        var janelas = System.Windows.Forms.Application.OpenForms.OfType<PDFViewerForm>().ToList();
+        try
+        {
+            Assert.Equal(cartas.Reverse(), janelas.Select(j => j.Controls.OfType<FolderTreeList>().Single().FocusedNode?.Tag));
+        }
+        finally
+        {
+            janelas.ForEach(j => j.Close());
+        }
     }
 
     [Fact]

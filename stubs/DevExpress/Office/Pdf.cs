@@ -164,6 +164,7 @@ namespace DevExpress.XtraPdfViewer
         public PdfNavigationPaneVisibility NavigationPaneInitialVisibility { get; set; }
         public PdfNavigationPanePageVisibility NavigationPanePageVisibility { get; set; }
         public void LoadDocument(string path) => _document = File.ReadAllBytes(path);
+        public void CloseDocument() => _document = null;
         public void SaveDocument(string path) => File.WriteAllBytes(path, _document ?? throw new InvalidOperationException("No document is loaded."));
     }
 }
