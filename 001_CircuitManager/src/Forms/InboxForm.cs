@@ -9,6 +9,7 @@ using DevExpress.XtraSplashScreen;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using System.Collections.ObjectModel;
+using System.Configuration;
 using System.Drawing.Printing;
 using System.Threading.Tasks;
 
@@ -122,7 +123,7 @@ namespace CircuitManager.Forms
         {
             var env = await WebView2EnvironmentHelper.CreateAsync();
             await webView.EnsureCoreWebView2Async(env);
-            webView.Source = new Uri("https://inbox.example/");
+            webView.Source = new Uri(ConfigurationManager.AppSettings["InboxUrl"]);
 
             inboxService = new InboxService(webView);
             // From here on the service decides when the draft list is shown or hidden.
