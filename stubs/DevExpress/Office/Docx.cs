@@ -169,7 +169,10 @@ namespace DevExpress.Office.Internal
             switch (partes[0].ToUpperInvariant())
             {
                 case "MERGEFIELD" when partes.Count > 1:
-                    object valor = registro == null ? null : CriteriaOperator.Parse("[" + partes[1] + "]").Evaluate(registro);
+                    // A field naming a member the record lacks merges empty, as the mail merge of a document does.
+                    object valor;
+                    try { valor = registro == null ? null : CriteriaOperator.Parse("[" + partes[1] + "]").Evaluate(registro); }
+                    catch (InvalidOperationException) { valor = null; }
                     string texto = Formatar(valor, Chave(partes, "\\@"), Chave(partes, "\\#"));
                     if (texto.Length > 0) texto = Chave(partes, "\\b") + texto + Chave(partes, "\\f");
                     return Caixa(texto, Chave(partes, "\\*"));

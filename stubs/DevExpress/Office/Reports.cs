@@ -170,7 +170,10 @@ namespace DevExpress.XtraReports.UI
                     {
                         string texto = (string)rotulo.Attribute("Text") ?? "", expressao = (string)rotulo.Attribute("Expression");
                         if (string.IsNullOrWhiteSpace(expressao)) { paginas.Paragraph(texto); continue; }
-                        string valor = registro == null ? "" : Convert.ToString(CriteriaOperator.Parse(expressao).Evaluate(registro));
+                        // A label bound to a member the record lacks prints empty, as a report does.
+                        string valor;
+                        try { valor = registro == null ? "" : Convert.ToString(CriteriaOperator.Parse(expressao).Evaluate(registro)); }
+                        catch (InvalidOperationException) { valor = ""; }
                         if (campos) paginas.Field(texto, NomeCampo(expressao) + (ordem > 1 ? "_" + ordem : ""), valor);
                         else paginas.Paragraph(texto + valor);
                     }
