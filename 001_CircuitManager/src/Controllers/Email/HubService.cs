@@ -6,6 +6,7 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -20,6 +21,8 @@ namespace CircuitManager.Controllers.Email
     {
         private const string DefaultLanguageGuid = "863d3e75-6ecf-4171-bc5f-b33bf0467be0";
         private const int DetailWorkers = 3;
+        // O endereço do hub: o appSetting "HubUrl", ou o próprio site.
+        private static readonly Uri HubUrl = new(ConfigurationManager.AppSettings["HubUrl"] is { Length: > 0 } url ? url : "https://hub.jw.org");
         private readonly WebView2 _webView;
         private readonly IHubForm form;
         private readonly bool tracking;
@@ -66,7 +69,7 @@ namespace CircuitManager.Controllers.Email
                 await _webView.EnsureCoreWebView2Async(environment);
                 _webView.CoreWebView2.WebResourceResponseReceived += CoreWebView2_WebResourceResponseReceived; // mostra o evento que captura as respostas das requisições de API
                 _webView.CoreWebView2.WebMessageReceived += WebView_WebMessageReceived; // canal de mão dupla com a página do hub (consultas de detalhe)
-                _webView.Source = new Uri("https://hub.jw.org"); // vai para o site do hub.jw.org
+                _webView.Source = HubUrl; // vai para o site do hub
             }
             catch (Exception ex)
             {
@@ -463,8 +466,8 @@ namespace CircuitManager.Controllers.Email
         {
             try
             {
-                // Aceita mensagens apenas da origem da página hub.jw.org
-                if (!e.Source.StartsWith("https://hub.jw.org/", StringComparison.OrdinalIgnoreCase))
+                // Aceita mensagens apenas da origem da página do hub
+                if (!e.Source.StartsWith(HubUrl.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
                     return;
 
                 using var document = JsonDocument.Parse(e.WebMessageAsJson);
