@@ -60,9 +60,10 @@ public sealed class InboxTests : IDisposable
         Assert.Equal(new[] { "cong0944321@congregacoes.example" }, rascunho.Destinations);
         var aviso = Assert.Single(rascunho.Files);
         Assert.Equal("Aviso da Visita.pdf", aviso.FileName);
-        Assert.Equal("http://127.0.0.1/caixa/", inbox.WebViewControl.Source.AbsoluteUri);
         Assert.False(lista.Visible);
-        inbox.WebViewControl.CoreWebView2.Navigate("http://127.0.0.1/caixa/");
+        // The mailbox page loads once the form is on screen; then the list shows.
+        System.Windows.Forms.Application.DoEvents();
+        Assert.Equal("http://127.0.0.1/caixa/", inbox.WebViewControl.Source.AbsoluteUri);
         Assert.True(lista.Visible);
 
         await new InboxService(inbox.WebViewControl).CreateDrafts(rascunhos);

@@ -149,7 +149,7 @@ namespace Microsoft.Web.WebView2.WinForms
 {
     public class WebView2 : Control, System.ComponentModel.ISupportInitialize
     {
-        private Uri _source;
+        private Uri _source, pendente;
         public bool AllowExternalDrop { get; set; } = true;
         public CoreWebView2CreationProperties CreationProperties { get; set; }
         public Color DefaultBackgroundColor { get; set; } = Color.White;
@@ -169,8 +169,16 @@ namespace Microsoft.Web.WebView2.WinForms
             {
                 if (value == null) throw new ArgumentNullException(nameof(value));
                 EnsureCore(null);
+                // As in the browser control, the page loads once the control is on screen.
+                if (!IsHandleCreated) { pendente = value; return; }
                 CoreWebView2.Navigate(value.AbsoluteUri);
             }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (pendente is { } uri) { pendente = null; BeginInvoke(new Action(() => CoreWebView2.Navigate(uri.AbsoluteUri))); }
         }
 
         public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)

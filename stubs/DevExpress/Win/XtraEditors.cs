@@ -408,12 +408,49 @@ namespace DevExpress.XtraEditors
         public string ElementId { get; } = elementId;
     }
 
-    /// <summary>A ListBox; its HTML templates are kept but items are drawn as plain text, so HtmlElementMouseClick is never raised.</summary>
+    /// <summary>A ListBox; with an HTML template each item is drawn from it (${Member} filled from the item) and a click on an element with an id raises HtmlElementMouseClick.</summary>
     public class ListBoxControl : ListBox, ISupportInitialize
     {
         public void BeginInit() { }
         public void EndInit() { }
         public ListBoxControl() => Appearance.Changed += (_, _) => Appearance.ApplyTo(this);
+        HtmlView Vista(int index, Graphics g)
+        {
+            object item = Items[index];
+            string html = System.Text.RegularExpressions.Regex.Replace(HtmlTemplates[0].Template, @"\$\{(\w+)\}", m =>
+                TypeDescriptor.GetProperties(item)[m.Groups[1].Value]?.GetValue(item) is { } v ? System.Net.WebUtility.HtmlEncode(v is string[] a ? string.Join(", ", a) : Convert.ToString(v)) : "");
+            return HtmlView.Create(html, HtmlTemplates[0].Styles, Font, ForeColor, ClientSize.Width, g, _ => null);
+        }
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            if (HtmlTemplates.Count > 0) DrawMode = DrawMode.OwnerDrawVariable;
+            base.OnHandleCreated(e);
+        }
+        protected override void OnMeasureItem(MeasureItemEventArgs e)
+        {
+            base.OnMeasureItem(e);
+            if (HtmlTemplates.Count > 0 && e.Index >= 0) e.ItemHeight = Math.Min(255, Vista(e.Index, e.Graphics).Height);
+        }
+        protected override void OnDrawItem(DrawItemEventArgs e)
+        {
+            base.OnDrawItem(e);
+            if (HtmlTemplates.Count == 0 || e.Index < 0) return;
+            e.DrawBackground();
+            var estado = e.Graphics.Save();
+            e.Graphics.TranslateTransform(e.Bounds.X, e.Bounds.Y);
+            Vista(e.Index, e.Graphics).Paint(e.Graphics);
+            e.Graphics.Restore(estado);
+        }
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            int index = IndexFromPoint(e.Location);
+            if (HtmlTemplates.Count == 0 || index < 0) return;
+            var caixa = GetItemRectangle(index);
+            using var g = CreateGraphics();
+            if (Vista(index, g).HitTest(new Point(e.X - caixa.X, e.Y - caixa.Y)) is { Id: { Length: > 0 } id })
+                HtmlElementMouseClick?.Invoke(this, new ListBoxHtmlElementMouseEventArgs(Items[index], id));
+        }
         public AppearanceObject Appearance { get; } = new();
         public int ItemCount => Items.Count;
         public bool ItemAutoHeight { get; set; }
