@@ -89,6 +89,14 @@ public sealed class JobsTests : IDisposable
         Assert.Contains(os.GetObjects<Compromisso>(), c => c.Key == "vt-" + visita.Oid);
         var segunda = AgendaSincronizador.Sincronizar(application.CreateObjectSpace(typeof(Visita)), new DateTime(2026, 12, 20));
         Assert.Equal((0, 0, 0), (segunda.Criados, segunda.Atualizados, segunda.Removidos));
+
+        // "Exportar Compromissos" on the agenda writes the appointment to the .ics file.
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        var agenda = application.CreateListView(application.CreateObjectSpace(typeof(Compromisso)), typeof(Compromisso), true);
+        frame.SetView(agenda);
+        agenda.CreateControls();
+        ((SimpleAction)frame.GetController<SchedulerExportViewController>().Actions["exportCanlendarAction"]).DoExecute();
+        Assert.Contains("UID:vt-" + visita.Oid + "@circuitmanager", File.ReadAllText(Path.Combine(Util.DiretorioAplicacao(), "Arquivos", "compromissos.ics")));
     }
 
     [Fact]

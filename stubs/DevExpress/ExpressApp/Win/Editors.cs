@@ -218,7 +218,7 @@ namespace DevExpress.ExpressApp.Win.Editors
             OnSelectionChanged();
         }
 
-        public void Refresh(ListView view)
+        public virtual void Refresh(ListView view)
         {
             List = new ProxyCollection(view.ObjectSpace, view.ObjectTypeInfo, view.CollectionSource.List);
             Grid.DataSource = List;

@@ -55,10 +55,19 @@ namespace DevExpress.ExpressApp.Office.Win
 
 namespace DevExpress.ExpressApp.Scheduler.Win
 {
-    /// <summary>A list of events shown in a scheduler control.</summary>
-    public class SchedulerListEditor(IModelListView model) : ListEditor(model)
+    /// <summary>A list of events: shown as the grid's rows, and kept as appointments in its scheduler's storage.</summary>
+    public class SchedulerListEditor(IModelListView model) : DevExpress.ExpressApp.Win.Editors.GridListEditor(model)
     {
         public SchedulerControl SchedulerControl { get; } = new() { Dock = DockStyle.Fill };
+
+        public override void Refresh(ListView view)
+        {
+            base.Refresh(view);
+            var itens = SchedulerControl.Storage.Appointments.Items;
+            itens.Clear();
+            foreach (var evento in view.CollectionSource.List.OfType<DevExpress.Persistent.BaseImpl.Event>())
+                itens.Add(new Appointment(evento) { Subject = evento.Subject, Description = evento.Description, Location = evento.Location, Start = evento.StartOn, End = evento.EndOn, AllDay = evento.AllDay });
+        }
     }
 
     /// <summary>An event's label or status number, picked by its position in the storage's list.</summary>

@@ -39,7 +39,9 @@ namespace DevExpress.ExpressApp.Win
             ViewControlFactory.Refresher = Atualizar;
             ViewItemControlFactory.Creator = CriarControleItem;
             ViewFactory.PropertyEditorCreator = PropertyEditorFactory.Create;
-            ViewFactory.ListEditorCreator = modelo => new GridListEditor(modelo);
+            // Lists of events get the scheduler's editor, as the scheduler module gives them.
+            ViewFactory.ListEditorCreator = modelo => typeof(DevExpress.Persistent.BaseImpl.Event).IsAssignableFrom(modelo?.ModelClass?.TypeInfo?.Type)
+                ? new DevExpress.ExpressApp.Scheduler.Win.SchedulerListEditor(modelo) : new GridListEditor(modelo);
         }
 
         public event EventHandler<CustomizeTemplateEventArgs> CustomizeTemplate;
