@@ -96,6 +96,7 @@ namespace DevExpress.ExpressApp.Xpo
         public void Rollback() => Session.RollbackTransaction();
         public void Rollback(bool askConfirmation) => Rollback();
         public void Refresh() => Session.RollbackTransaction();
+        public object ReloadObject(object obj) { Session.Reload(obj); return obj; }
 
         public void Dispose()
         {

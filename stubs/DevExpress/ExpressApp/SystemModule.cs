@@ -131,7 +131,11 @@ namespace DevExpress.ExpressApp.SystemModule
 
         private void Processar(object sender, EventArgs e)
         {
-            if (View.CurrentObject != null) ProcessCurrentObjectAction.DoExecute();
+            object atual = View.CurrentObject;
+            if (atual == null) return;
+            ProcessCurrentObjectAction.DoExecute();
+            // The detail view saved in its own object space: the list shows the object as saved.
+            if (View?.IsRoot == true && View.ObjectSpace is XPObjectSpace os) { os.ReloadObject(atual); View.Refresh(); }
         }
 
         private void Abrir(object sender, SimpleActionExecuteEventArgs e)
