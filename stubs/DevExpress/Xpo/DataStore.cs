@@ -1,4 +1,4 @@
-// Stand-in for DevExpress XPO (DevExpress.Xpo.DB): the data layer over an SQLite (SQLCipher) file through Microsoft.Data.Sqlite,
+// Stand-in for DevExpress XPO (DevExpress.Xpo.DB): the data layer over an encrypted SQLite file (SQLite3 Multiple Ciphers) through Microsoft.Data.Sqlite,
 // with XPO's table layout: a table per persistent class ([Persistent] name or class name), the key column (Oid), and in the
 // root table of a hierarchy OptimisticLockField, GCRecord (deferred deletion) and ObjectType (a row of XPObjectType).
 using System.Data;
