@@ -135,7 +135,7 @@ namespace DevExpress.ExpressApp.SystemModule
             if (atual == null) return;
             ProcessCurrentObjectAction.DoExecute();
             // The detail view saved in its own object space: the list shows the object as saved.
-            if (View?.IsRoot == true && View.ObjectSpace is XPObjectSpace os) { os.ReloadObject(atual); View.Refresh(); }
+            if (View?.IsRoot == true && View.ObjectSpace is DevExpress.ExpressApp.Xpo.XPObjectSpace os) { os.ReloadObject(atual); View.Refresh(); }
         }
 
         private void Abrir(object sender, SimpleActionExecuteEventArgs e)
