@@ -234,6 +234,8 @@ public static class ConfigurationEncryptionHelper
         {
             connectionString.ConnectionString = newConnectionString;
             config.Save(ConfigurationSaveMode.Modified);
+            // ProtectConnectionStrings encrypts this field next: it must hold the new key, not the section's cached one.
+            ConfigurationEncryptionHelper.connectionString = newConnectionString;
         }
     }
 
