@@ -13,6 +13,7 @@ namespace DevExpress.ExpressApp.Xpo
         {
             TypesInfo = typesInfo;
             Session = session;
+            session.ObjectChanged += (s, e) => ObjectChanged?.Invoke(this, new ObjectChangedEventArgs(e.Object, e.PropertyName, e.OldValue, e.NewValue));
         }
 
         public UnitOfWork Session { get; }
@@ -31,10 +32,6 @@ namespace DevExpress.ExpressApp.Xpo
         {
             object obj = type.GetConstructor(new[] { typeof(Session) }) != null ? Activator.CreateInstance(type, Session) : Activator.CreateInstance(type);
             (obj as IXafEntityObject)?.OnCreated();
-            if (obj is XPBaseObject xp)
-            {
-                xp.Changed += (s, e) => ObjectChanged?.Invoke(this, new ObjectChangedEventArgs(e.Object, e.PropertyName, e.OldValue, e.NewValue));
-            }
             return obj;
         }
 

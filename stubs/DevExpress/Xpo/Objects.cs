@@ -83,8 +83,19 @@ namespace DevExpress.Xpo
             if (!IsLoading)
             {
                 session?.MarcarAlterado(this);
+                // The reference side of an association moves the object between the owners' loaded lists.
+                if (ClassInfo.FindMember(propertyName) is { IsAssociation: true, IsCollection: false } referencia && referencia.GetAssociatedMember() is XPMemberInfo lista)
+                {
+                    (oldValue as XPBaseObject)?.ColecaoSeCarregada(lista.Name)?.Sincronizar(this, false);
+                    (newValue as XPBaseObject)?.ColecaoSeCarregada(lista.Name)?.Sincronizar(this, true);
+                }
             }
-            Changed?.Invoke(this, new ObjectChangeEventArgs(session, this, ObjectChangeReason.PropertyChanged, propertyName, oldValue, newValue));
+            var args = new ObjectChangeEventArgs(session, this, ObjectChangeReason.PropertyChanged, propertyName, oldValue, newValue);
+            Changed?.Invoke(this, args);
+            if (!IsLoading)
+            {
+                session?.AvisarMudanca(this, args);
+            }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 

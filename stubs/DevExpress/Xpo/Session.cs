@@ -23,6 +23,10 @@ namespace DevExpress.Xpo
         public virtual bool InTransaction => false;
         public IDbConnection Connection => Store.Connection;
 
+        /// <summary>Raised when a property of any object of the session changes (not while it loads).</summary>
+        public event ObjectChangeEventHandler ObjectChanged;
+        internal void AvisarMudanca(object obj, ObjectChangeEventArgs e) => ObjectChanged?.Invoke(obj, e);
+
         internal void RegistrarNovo(object obj) => novos.Add(obj);
         internal void MarcarAlterado(object obj)
         {
