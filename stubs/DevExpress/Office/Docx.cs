@@ -108,6 +108,40 @@ namespace DevExpress.Office.Internal
             return memoria.ToArray();
         }
 
+        /// <summary>The paragraphs of the source touched by its characters from inicio to fim, copied whole into the target
+        /// before the paragraph holding the position; the number of characters inserted.</summary>
+        public static byte[] Insert(byte[] destino, int posicao, byte[] origem, int inicio, int fim, out int inseridos)
+        {
+            var copias = new List<Paragraph>();
+            using (var doc = WordprocessingDocument.Open(new MemoryStream(origem), false))
+            {
+                int p = 0;
+                foreach (var paragrafo in doc.MainDocumentPart.Document.Body.Descendants<Paragraph>())
+                {
+                    int proximo = p + Texto(paragrafo).Length + 1;
+                    if (proximo > inicio && p < Math.Max(fim, inicio + 1)) copias.Add((Paragraph)paragrafo.CloneNode(true));
+                    p = proximo;
+                }
+            }
+            inseridos = copias.Sum(c => Texto(c).Length + 1);
+            var memoria = new MemoryStream();
+            memoria.Write(destino, 0, destino.Length);
+            using (var doc = WordprocessingDocument.Open(memoria, true))
+            {
+                var corpo = doc.MainDocumentPart.Document.Body;
+                int p = 0;
+                var antes = corpo.Elements<Paragraph>().FirstOrDefault(par => (p += Texto(par).Length + 1) > posicao);
+                foreach (var copia in copias)
+                {
+                    if (antes != null) antes.InsertBeforeSelf(copia);
+                    else if (corpo.Elements<SectionProperties>().LastOrDefault() is SectionProperties secao) secao.InsertBeforeSelf(copia);
+                    else corpo.Append(copia);
+                }
+                doc.MainDocumentPart.Document.Save();
+            }
+            return memoria.ToArray();
+        }
+
         private sealed class Campo(Run inicio)
         {
             public Run Inicio { get; } = inicio;

@@ -1,8 +1,9 @@
 // Stand-in for DevExpress Rich Text (DevExpress.XtraRichEdit, its API.Native document model, Services, Commands) and
 // DevExpress.Office.Utils: the members the project calls. A document is a Word (.docx) package handled through
 // DocumentFormat.OpenXml: it is loaded and saved as bytes, merged with records (fields filled, see Docx), read as text
-// and simple HTML, and exported to PDF through PDFsharp as its paragraphs' plain text. Editing a document's content
-// (fields, pictures, deleting and inserting ranges) and page layout come with the editor's job and throw until then.
+// and simple HTML, copied in part (whole paragraphs) into another, and exported to PDF through PDFsharp as its
+// paragraphs' plain text. Editing a document's content (fields, pictures, deleting ranges) and page layout come with the
+// editor's job and throw until then.
 using System.Windows.Forms;
 using DevExpress.Office.Internal;
 using DevExpress.XtraRichEdit.API.Native;
@@ -232,7 +233,12 @@ namespace DevExpress.XtraRichEdit.API.Native
                 .Select(m => CreateRange(range.Start.ToInt() + m.Index, m.Length)).ToArray();
         }
         public void Delete(DocumentRange range) => throw new NotImplementedException();
-        public DocumentRange InsertDocumentContent(DocumentPosition pos, DocumentRange range) => throw new NotImplementedException();
+        /// <summary>Puts the paragraphs the range touches (whole) before the paragraph holding the position.</summary>
+        public DocumentRange InsertDocumentContent(DocumentPosition pos, DocumentRange range)
+        {
+            Package = Docx.Insert(Package, pos.ToInt(), range.Start.Document.Package, range.Start.ToInt(), range.End.ToInt(), out int inseridos);
+            return CreateRange(pos.ToInt(), inseridos);
+        }
         /// <summary>Simple HTML of the range: one p element per paragraph, line breaks as br.</summary>
         public string GetHtmlText(DocumentRange range, object uriProvider)
         {
