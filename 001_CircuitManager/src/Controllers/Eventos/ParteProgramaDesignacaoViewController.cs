@@ -70,10 +70,10 @@ namespace CircuitManager.Controllers.Eventos {
 
         private void atualizarProgramaAction_Execute(object sender, SimpleActionExecuteEventArgs e) {
             var parte = (ParteProgramaDesignacao)e.CurrentObject;
-            // A cheap count check against the stored designations skips the scan when nothing
-            // seems to be missing. It counts saved rows for the whole session, so unsaved
-            // additions in this view are not included.
-            int count = View.ObjectSpace.GetObjectsCount(typeof(ParteProgramaDesignacao), CriteriaOperator.Parse("[Parte].[Assembleia].[Oid] = ?", parte.Parte.Assembleia.Oid));
+            // A cheap count check of the stored program items against the part's designations
+            // skips the scan when nothing seems to be missing. It counts saved items only, so
+            // unsaved additions in this view are not included.
+            int count = View.ObjectSpace.GetObjectsCount(typeof(AssembleiaPrograma), CriteriaOperator.Parse("[Assembleia].[Oid] = ?", parte.Parte.Assembleia.Oid));
             if (count != parte.Parte.Designacoes.Count) {
                 // Only program items of this session are considered; items without a session are
                 // excluded before comparing Oids.

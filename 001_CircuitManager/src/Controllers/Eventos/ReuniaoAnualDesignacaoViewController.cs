@@ -187,9 +187,9 @@ namespace CircuitManager.Controllers.Eventos
         private void atualizarProgramaAction_Execute(object sender, SimpleActionExecuteEventArgs e)
         {
             var parteDesignacao = e.CurrentObject as ReuniaoAnualParteProgramaDesignacao;
-            // Counts the stored assignments whose part belongs to this event and compares them
-            // with the loaded collection; missing parts are added only when the counts differ.
-            var qtdLoaded = ObjectSpace.GetObjectsCount(typeof(ReuniaoAnualParteProgramaDesignacao), CriteriaOperator.Parse("[Parte].[Evento].[Oid]", parteDesignacao.Parte.Evento.Oid));
+            // Counts the stored program parts of this event and compares them with the loaded
+            // assignments; missing parts are added only when the counts differ.
+            var qtdLoaded = ObjectSpace.GetObjectsCount(typeof(ReuniaoAnualPrograma), CriteriaOperator.Parse("[Evento].[Oid] = ?", parteDesignacao.Parte.Evento.Oid));
 
             if (qtdLoaded != parteDesignacao.Parte.Designacoes.Count)
             {
