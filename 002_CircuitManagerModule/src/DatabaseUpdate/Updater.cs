@@ -617,7 +617,7 @@ namespace CircuitManager.Module.DatabaseUpdate
 
                     case "Designação de Assistente da Presidência do Congresso":
                         this.CreateEmail(baseContext
-                            .WithDataType(typeof(BusinessObjects.Eventos.Congressos.CongressoPrograma))
+                            .WithDataType(typeof(BusinessObjects.Eventos.Congressos.CongressoPessoa))
                             .WithAssignment("Name", "EmailDesignacaoAssistente")
                         );
                         break;
