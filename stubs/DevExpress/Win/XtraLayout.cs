@@ -139,6 +139,8 @@ namespace DevExpress.XtraLayout
             captions.Clear();
             var area = DisplayRectangle;
             int bottom = Arrange(root, 4, area.Y + 4, ClientSize.Width - 8 - (VerticalScroll.Visible ? 0 : SystemInformation.VerticalScrollBarWidth)) - area.Y;
+            // The captions are kept in content coordinates and drawn at the current scroll position.
+            for (int i = 0; i < captions.Count; i++) captions[i] = (captions[i].Text, new Rectangle(captions[i].Bounds.X, captions[i].Bounds.Y - area.Y, captions[i].Bounds.Width, captions[i].Bounds.Height), captions[i].Group);
             if (AutoScrollMinSize.Height != bottom) AutoScrollMinSize = new Size(0, bottom);
             Invalidate();
         }
@@ -172,8 +174,9 @@ namespace DevExpress.XtraLayout
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            foreach (var (text, bounds, isGroup) in captions)
+            foreach (var (text, conteudo, isGroup) in captions)
             {
+                var bounds = new Rectangle(conteudo.X, conteudo.Y + AutoScrollPosition.Y, conteudo.Width, conteudo.Height);
                 using var font = isGroup ? new Font(Font, FontStyle.Bold) : null;
                 TextRenderer.DrawText(e.Graphics, text, font ?? Font, bounds, ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
                 if (isGroup) e.Graphics.DrawLine(SystemPens.ControlDark, bounds.Left, bounds.Bottom - 1, bounds.Right, bounds.Bottom - 1);

@@ -190,6 +190,8 @@ namespace DevExpress.ExpressApp.Win.Editors
         {
             Grid = new GridControl { Dock = DockStyle.Fill };
             GridView = new GridView(Grid);
+            // As in XAF, a list lets the user select several rows for the actions that take them.
+            GridView.OptionsSelection.MultiSelect = true;
             Grid.MainView = GridView;
             foreach (IModelColumn coluna in ((IEnumerable<IModelColumn>)Model?.Columns ?? Array.Empty<IModelColumn>()).OrderBy(c => c.Index))
             {
@@ -199,6 +201,7 @@ namespace DevExpress.ExpressApp.Win.Editors
                 colunas.Add(new GridColumnWrapper(gc, coluna));
             }
             GridView.FocusedRowChanged += (s, e) => Selecionar(view);
+            Grid.Grid.SelectionChanged += (s, e) => Selecionar(view);
             Grid.DoubleClick += (s, e) => OnProcessSelectedItem();
             Control = Grid;
             Refresh(view);
