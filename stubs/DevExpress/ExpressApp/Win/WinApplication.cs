@@ -251,6 +251,18 @@ namespace DevExpress.ExpressApp.Win
             janela.SetView(view);
             form.ShowView(view);
             form.AdicionarFechar(view);
+            // A dialog controller handed with the view closes the window on OK (saving, as its SaveOnAccept says) and on Cancel.
+            foreach (var controlador in parameters.Controllers.OfType<DialogController>())
+            {
+                controlador.AcceptAction.Execute += (s, e) =>
+                {
+                    if (!controlador.Aceito || !controlador.CanCloseWindow) return;
+                    if (controlador.SaveOnAccept) view.ObjectSpace?.CommitChanges();
+                    form.DialogResult = DialogResult.OK;
+                    form.Close();
+                };
+                controlador.CancelAction.Execute += (s, e) => form.Close();
+            }
             form.ShowDialog(principal?.Template as IWin32Window);
             janela.Dispose();
             (principal?.View)?.Refresh();
