@@ -310,7 +310,8 @@ namespace DevExpress.XtraEditors
             list.Height = Math.Min(240, Math.Max(2, list.Items.Count) * (list.ItemHeight + 4) + 8);
             list.Click += (_, _) =>
             {
-                if (list.SelectedItem is { } s) { EditValue = value(s is DBNull ? null : s); ClosePopup(); }
+                // Focus comes back to this editor, so a scrolled layout keeps it in view.
+                if (list.SelectedItem is { } s) { EditValue = value(s is DBNull ? null : s); ClosePopup(); Focus(); }
             };
             return list;
         }
