@@ -298,6 +298,8 @@ namespace DevExpress.XtraEditors
             // Mono sizes an auto-sized drop-down from the host's preferred size, which is a line high for a list.
             popup = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = true, AutoSize = false, Size = content.Size + new Size(2, 4) };
             popup.Items.Add(new ToolStripControlHost(content) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = content.Size });
+            // Focus comes back to this editor however the drop-down closes, so a scrolled layout keeps it in view.
+            popup.Closed += (_, _) => Focus();
             popup.Show(this, new Point(0, Height));
         }
         public void ClosePopup() { popup?.Close(); popup = null; }
@@ -310,8 +312,7 @@ namespace DevExpress.XtraEditors
             list.Height = Math.Min(240, Math.Max(2, list.Items.Count) * (list.ItemHeight + 4) + 8);
             list.Click += (_, _) =>
             {
-                // Focus comes back to this editor, so a scrolled layout keeps it in view.
-                if (list.SelectedItem is { } s) { EditValue = value(s is DBNull ? null : s); ClosePopup(); Focus(); }
+                if (list.SelectedItem is { } s) { EditValue = value(s is DBNull ? null : s); ClosePopup(); }
             };
             return list;
         }
