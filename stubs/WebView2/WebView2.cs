@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.Web.WebView2 (WinForms control and Core): keeps what it is given, raises the navigation events
-// and hands messages/responses given to its public Raise methods to the handlers; no page is ever loaded or run.
+// and hands messages/responses given to its public Raise methods, or a recorded session's responses (.har) chosen in its
+// context menu, to the handlers; no page is ever loaded or run.
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
@@ -205,6 +206,41 @@ namespace Microsoft.Web.WebView2.WinForms
 
         public Task<string> ExecuteScriptAsync(string script) => (CoreWebView2 ?? throw new InvalidOperationException("CoreWebView2 is not initialized.")).ExecuteScriptAsync(script);
         public void NavigateToString(string htmlContent) { EnsureCore(null); CoreWebView2.NavigateToString(htmlContent); }
+
+        /// <summary>No page is drawn: the control shows its address, and its context menu hands the responses of a recorded
+        /// session (an HTTP Archive, .har, as browsers save it) to CoreWebView2's WebResourceResponseReceived, in their order.</summary>
+        public WebView2()
+        {
+            ContextMenuStrip = new ContextMenuStrip();
+            ContextMenuStrip.Items.Add("Carregar respostas gravadas (.har)...", null, (s, e) => CarregarHar());
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            TextRenderer.DrawText(e.Graphics, $"{_source}\r\n(sem navegador: o botão direito carrega respostas gravadas, .har)", Font, ClientRectangle, ForeColor, TextFormatFlags.WordBreak);
+        }
+
+        private void CarregarHar()
+        {
+            using var dialogo = new OpenFileDialog { Filter = "HTTP Archive (*.har)|*.har" };
+            if (dialogo.ShowDialog(this) != DialogResult.OK) return;
+            EnsureCore(null);
+            using var har = System.Text.Json.JsonDocument.Parse(File.ReadAllText(dialogo.FileName));
+            foreach (var entrada in har.RootElement.GetProperty("log").GetProperty("entries").EnumerateArray())
+            {
+                var pedido = entrada.GetProperty("request");
+                var request = new CoreWebView2WebResourceRequest(pedido.GetProperty("url").GetString(), pedido.GetProperty("method").GetString());
+                foreach (var cabecalho in pedido.GetProperty("headers").EnumerateArray())
+                    request.Headers.SetHeader(cabecalho.GetProperty("name").GetString(), cabecalho.GetProperty("value").GetString());
+                var resposta = entrada.GetProperty("response");
+                var conteudo = resposta.GetProperty("content");
+                string texto = conteudo.TryGetProperty("text", out var t) ? t.GetString() : null;
+                byte[] bytes = texto == null ? null : conteudo.TryGetProperty("encoding", out var codificacao) && codificacao.GetString() == "base64"
+                    ? Convert.FromBase64String(texto) : System.Text.Encoding.UTF8.GetBytes(texto);
+                CoreWebView2.RaiseWebResourceResponseReceived(request, new(resposta.GetProperty("status").GetInt32(), bytes, resposta.GetProperty("statusText").GetString()));
+            }
+        }
 
         void System.ComponentModel.ISupportInitialize.BeginInit() { }
         void System.ComponentModel.ISupportInitialize.EndInit() { }

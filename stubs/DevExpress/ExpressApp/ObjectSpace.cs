@@ -173,7 +173,8 @@ namespace DevExpress.ExpressApp.DC
             get
             {
                 string nome = FindAttribute<XafDefaultPropertyAttribute>()?.Name ?? FindAttribute<DefaultPropertyAttribute>()?.Name;
-                return nome == null ? Members.FirstOrDefault(m => m.Name is "Name" or "Nome" or "Descricao") : FindMember(nome);
+                // A default property naming no member of the class falls back like a class without one.
+                return FindMember(nome) ?? Members.FirstOrDefault(m => m.Name is "Name" or "Nome" or "Descricao");
             }
         }
 
