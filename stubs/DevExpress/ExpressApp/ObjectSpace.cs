@@ -7,6 +7,31 @@ using DevExpress.Xpo;
 
 namespace DevExpress.ExpressApp.Xpo
 {
+    /// <summary>Compiles a criterion expression so that, as XPO evaluates criteria, a member or method reached through a
+    /// null object gives its default value instead of throwing.</summary>
+    internal sealed class SemNulos : System.Linq.Expressions.ExpressionVisitor
+    {
+        public static Func<T, bool> Compilar<T>(System.Linq.Expressions.Expression<Func<T, bool>> criterio) =>
+            new SemNulos().VisitAndConvert(criterio, nameof(Compilar)).Compile();
+
+        private static System.Linq.Expressions.Expression Seguro(System.Linq.Expressions.Expression alvo, System.Linq.Expressions.Expression acesso) =>
+            alvo == null || alvo.Type.IsValueType || alvo is System.Linq.Expressions.ConstantExpression or System.Linq.Expressions.ParameterExpression ? acesso
+                : System.Linq.Expressions.Expression.Condition(System.Linq.Expressions.Expression.Equal(alvo, System.Linq.Expressions.Expression.Constant(null, alvo.Type)),
+                    System.Linq.Expressions.Expression.Default(acesso.Type), acesso);
+
+        protected override System.Linq.Expressions.Expression VisitMember(System.Linq.Expressions.MemberExpression node)
+        {
+            var alvo = Visit(node.Expression);
+            return Seguro(alvo, node.Update(alvo));
+        }
+
+        protected override System.Linq.Expressions.Expression VisitMethodCall(System.Linq.Expressions.MethodCallExpression node)
+        {
+            var alvo = Visit(node.Object);
+            return Seguro(alvo, node.Update(alvo, Visit(node.Arguments)));
+        }
+    }
+
     public class XPObjectSpace : IObjectSpace
     {
         public XPObjectSpace(ITypesInfo typesInfo, UnitOfWork session)
@@ -43,8 +68,10 @@ namespace DevExpress.ExpressApp.Xpo
         public int GetObjectsCount(Type objectType, CriteriaOperator criteria = null) => GetObjects(objectType, criteria).Count;
         public IQueryable<T> GetObjectsQuery<T>(bool inTransaction = false) => GetObjects<T>().AsQueryable();
 
-        public T FirstOrDefault<T>(System.Linq.Expressions.Expression<Func<T, bool>> criteriaExpression) => GetObjects<T>().FirstOrDefault(criteriaExpression.Compile());
-        public T FirstOrDefault<T>(System.Linq.Expressions.Expression<Func<T, bool>> criteriaExpression, bool inTransaction) => FirstOrDefault(criteriaExpression);
+        public T FirstOrDefault<T>(System.Linq.Expressions.Expression<Func<T, bool>> criteriaExpression) => GetObjects<T>().FirstOrDefault(SemNulos.Compilar(criteriaExpression));
+        /// <summary>In a transaction, the objects created in the session and not yet committed are searched too.</summary>
+        public T FirstOrDefault<T>(System.Linq.Expressions.Expression<Func<T, bool>> criteriaExpression, bool inTransaction) =>
+            inTransaction ? GetObjects<T>().Concat(Session.Novos.OfType<T>()).FirstOrDefault(SemNulos.Compilar(criteriaExpression)) : FirstOrDefault(criteriaExpression);
         public T FindObject<T>(CriteriaOperator criteria) => GetObjects<T>(criteria).FirstOrDefault();
         public T FindObject<T>(CriteriaOperator criteria, bool inTransaction) => FindObject<T>(criteria);
         public object FindObject(Type objectType, CriteriaOperator criteria) => GetObjects(objectType, criteria).Cast<object>().FirstOrDefault();

@@ -204,6 +204,16 @@ namespace DevExpress.ExpressApp.Win.Editors
             GridView.FocusedRowChanged += (s, e) => Selecionar(view);
             Grid.Grid.SelectionChanged += (s, e) => Selecionar(view);
             Grid.DoubleClick += (s, e) => OnProcessSelectedItem();
+            // A cell holding a business object shows its class's default property, as the lookups do.
+            GridView.CustomColumnDisplayText += (s, e) =>
+            {
+                object valor = e.Value;
+                for (int nivel = 0; nivel < 3 && valor is DevExpress.Xpo.IXPSimpleObject objeto && XafTypesInfo.Instance.FindTypeInfo(objeto.GetType()).DefaultMember is { } membro; nivel++)
+                {
+                    valor = membro.GetValue(objeto);
+                    e.DisplayText = Convert.ToString(valor);
+                }
+            };
             Control = Grid;
             Refresh(view);
             OnControlsCreated();
