@@ -1,6 +1,7 @@
 using CircuitManager.Controllers;
 using CircuitManager.Forms;
 using CircuitManager.Module.BusinessObjects;
+using CircuitManager.Module.BusinessObjects.Eventos.Congressos;
 using CircuitManager.Win;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
@@ -140,5 +141,49 @@ public sealed class HubImportTests : IDisposable
             var joao = leitura.GetObjects<Irmao>().Single(i => i.Nome == "João Pereira");
             Assert.True(joao.Servo && !joao.Anciao, log);
         }
+    }
+
+    /// <summary>Congresso "Importar Dados do Congresso": the header, the responsibilities, the people with theirs (found
+    /// while still uncommitted) and the speakers' parts arrive as four hub answers and are written to the open congress.</summary>
+    [Fact]
+    public void Importar_dados_do_congresso_writes_the_header_people_responsibilities_and_parts()
+    {
+        const string conv = "5a1b2c3d-0000-4000-8000-000000000001", resp = "6a1b2c3d-0000-4000-8000-000000000001", pedro = "7a1b2c3d-0000-4000-8000-000000000001";
+        IObjectSpace os = application.CreateObjectSpace(typeof(Congresso));
+        var congresso = os.CreateObject<Congresso>();
+        congresso.Name = "Congresso";
+        congresso.Tema = "Tema";
+        congresso.StartDate = new DateTime(2027, 7, 9);
+        os.CommitChanges();
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, congresso, true));
+        var acao = (SimpleAction)frame.GetController<CongressoViewController>().Actions["wizardCongressoAction"];
+        using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        var prazo = DateTime.Now.AddSeconds(30);
+        bool respondido = false;
+        timer.Tick += (_, _) =>
+        {
+            // An error shown by the import (or the deadline) closes every form, so the test fails instead of waiting.
+            if (DateTime.Now > prazo || Application.OpenForms.OfType<QuickInfoForm>().Any()) Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
+            if (Application.OpenForms.OfType<HubForm>().FirstOrDefault() is not { Visible: true } hub || respondido) return;
+            respondido = true;
+            CoreWebView2 core = ((WebView2)hub.Controls.Find("webView", true).Single()).CoreWebView2;
+            string api = $"https://hub.example/convention-information/api/conventions/{conv}";
+            core.RaiseWebResourceResponseReceived(new(api), new(200, $$"""{"name": "Congresso Regional", "startDate": "2027-07-09", "endDate": "2027-07-11", "serviceYear": "2027", "venueName": "Pavilhão"}"""));
+            core.RaiseWebResourceResponseReceived(new("https://hub.example/convention-information/api/responsibilities"), new(200, $$"""[{"responsibilityGuid": "{{resp}}", "description": "Indicador"}]"""));
+            core.RaiseWebResourceResponseReceived(new(api + "/person-responsibilities"), new(200, $$"""{"persons": [{"personGuid": "{{pedro}}", "displayName": "Pedro Lima"}], "personResponsibilities": [{"personGuid": "{{pedro}}", "responsibilityGuid": "{{resp}}"}]}"""));
+            core.RaiseWebResourceResponseReceived(new(api + "/speakers-search/search"), new(200, """[{"programPartAssignmentKey": "k1", "date": "2027-05-14T00:00:00", "time": "09:40:00", "theme": "Sejam corajosos", "outlineNumber": "0", "speaker": {"personGuid": "9a1b2c3d-0000-4000-8000-000000000009", "displayName": "Paulo Orador"}}]"""));
+            hub.Close();
+        };
+        timer.Start();
+        acao.DoExecute();
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(Congresso));
+        var lido = leitura.GetObjects<Congresso>().Single();
+        Assert.Equal(("Congresso Regional", "Pavilhão", 2027), (lido.Name, lido.Local, lido.ServiceYear));
+        var responsabilidade = lido.Responsabilidades.Single(r => r.Pessoa != null);
+        Assert.Equal(("Indicador", "Pedro Lima"), (responsabilidade.Responsabilidade.Descricao, responsabilidade.Pessoa.Nome));
+        var parte = lido.Programas.Single();
+        Assert.Equal((new DateTime(2027, 7, 9), "Sejam corajosos", "Paulo Orador"), (parte.Data.Date, parte.Tema, parte.Designado.Nome));
     }
 }
