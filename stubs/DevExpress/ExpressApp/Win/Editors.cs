@@ -1,5 +1,6 @@
 // Stand-in for DevExpress XAF Win (DevExpress.ExpressApp.Win.Editors, .Layout, .Utils): property editors on the Xtra
-// editors, the grid list editor, the layout of detail views and the controls of views and view items.
+// editors, the grid list editor, the layout of detail views and the controls of views and view items; and the tree list
+// editor of XAF TreeListEditors Win (DevExpress.ExpressApp.TreeListEditors.Win) for lists of tree nodes.
 using System.Collections;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Editors;
@@ -307,8 +308,16 @@ namespace DevExpress.ExpressApp.Editors
             ListView = ViewFactory.CreateListView(Application, modelo, fonte, false);
             Frame = Application.CreateNestedFrame(this, TemplateContext.NestedFrame);
             Frame.SetView(ListView);
-            ListView.CreateControls();
-            return ListView.Control;
+            // As in XAF, the list's controls come when the editor is shown, after ControlCreated: handlers of the list
+            // view's ControlsCreated added then see it.
+            var painel = new Panel { Dock = DockStyle.Fill, Height = 200 };
+            painel.HandleCreated += (s, e) =>
+            {
+                if (ListView.IsControlCreated) return;
+                ListView.CreateControls();
+                painel.Controls.Add((Control)ListView.Control);
+            };
+            return painel;
         }
 
         protected override void ReadValueCore()
@@ -365,6 +374,60 @@ namespace DevExpress.ExpressApp.Win.Layout
             }
             layout.EndUpdate();
             return layout;
+        }
+    }
+}
+
+namespace DevExpress.ExpressApp.TreeListEditors.Win
+{
+    using DevExpress.ExpressApp.Win.Controls;
+    using DevExpress.XtraTreeList.Nodes;
+
+    /// <summary>A list of tree nodes (ITreeNode) in an ObjectTreeList: the objects without a parent, each with its children
+    /// below it; a node's Tag is its object and its text the object's value of the list's first column.</summary>
+    public class TreeListEditor(IModelListView model) : ListEditor(model)
+    {
+        private IBindingList seguida;
+        private ListView vista;
+        public ObjectTreeList TreeList { get; private set; }
+
+        public ObjectTreeList CreateControls(ListView view)
+        {
+            vista = view;
+            TreeList = new ObjectTreeList { Dock = DockStyle.Fill };
+            TreeList.FocusedNodeChanged += (s, e) => { view.SetSelection(e.Node?.Tag, new List<object> { e.Node?.Tag }.Where(o => o != null).ToList()); OnSelectionChanged(); };
+            Control = TreeList;
+            Refresh(view);
+            OnControlsCreated();
+            return TreeList;
+        }
+
+        /// <summary>Builds the nodes again, and follows the member's list: an object added to it is added as a node.</summary>
+        public void Refresh(ListView view)
+        {
+            if (view.CollectionSource is PropertyCollectionSource fonte && fonte.MemberInfo.GetValue(fonte.MasterObject) is IBindingList lista && lista != seguida)
+            {
+                if (seguida != null) seguida.ListChanged -= Mudou;
+                seguida = lista;
+                seguida.ListChanged += Mudou;
+            }
+            TreeList.Nodes.Clear();
+            foreach (var objeto in view.CollectionSource.List.OfType<ITreeNode>().Where(o => o.Parent == null)) Adicionar(objeto, null);
+        }
+
+        private void Mudou(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemAdded && seguida[e.NewIndex] is ITreeNode novo) Adicionar(novo, null);
+            else Refresh(vista);
+        }
+
+        private void Adicionar(ITreeNode objeto, TreeListNode pai)
+        {
+            var coluna = ((IEnumerable<IModelColumn>)Model?.Columns ?? []).OrderBy(c => c.Index).FirstOrDefault();
+            object texto = coluna == null ? null : TypeDescriptor.GetProperties(objeto).Find(coluna.PropertyName, false)?.GetValue(objeto);
+            var no = TreeList.AppendNode(texto ?? objeto.Name, pai);
+            no.Tag = objeto;
+            foreach (var filho in ((IEnumerable)objeto.Children ?? Array.Empty<object>()).OfType<ITreeNode>()) Adicionar(filho, no);
         }
     }
 }

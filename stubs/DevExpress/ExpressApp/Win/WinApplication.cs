@@ -39,9 +39,11 @@ namespace DevExpress.ExpressApp.Win
             ViewControlFactory.Refresher = Atualizar;
             ViewItemControlFactory.Creator = CriarControleItem;
             ViewFactory.PropertyEditorCreator = PropertyEditorFactory.Create;
-            // Lists of events get the scheduler's editor, as the scheduler module gives them.
+            // Lists of events get the scheduler's editor, as the scheduler module gives them, and lists of tree nodes the
+            // tree list editor, as the tree list editors module does.
             ViewFactory.ListEditorCreator = modelo => typeof(DevExpress.Persistent.BaseImpl.Event).IsAssignableFrom(modelo?.ModelClass?.TypeInfo?.Type)
-                ? new DevExpress.ExpressApp.Scheduler.Win.SchedulerListEditor(modelo) : new GridListEditor(modelo);
+                ? new DevExpress.ExpressApp.Scheduler.Win.SchedulerListEditor(modelo)
+                : typeof(DevExpress.Persistent.Base.ITreeNode).IsAssignableFrom(modelo?.ModelClass?.TypeInfo?.Type) ? new DevExpress.ExpressApp.TreeListEditors.Win.TreeListEditor(modelo) : new GridListEditor(modelo);
         }
 
         public event EventHandler<CustomizeTemplateEventArgs> CustomizeTemplate;
@@ -173,6 +175,8 @@ namespace DevExpress.ExpressApp.Win
             {
                 case ListView lista when lista.Editor is GridListEditor grade:
                     return grade.CreateControls(lista);
+                case ListView lista when lista.Editor is DevExpress.ExpressApp.TreeListEditors.Win.TreeListEditor arvore:
+                    return arvore.CreateControls(lista);
                 case DetailView detalhe:
                     var gerente = new WinLayoutManager();
                     detalhe.LayoutManager = gerente;
@@ -200,6 +204,10 @@ namespace DevExpress.ExpressApp.Win
             if (view is ListView lista && lista.Editor is GridListEditor grade && grade.Grid != null)
             {
                 grade.Refresh(lista);
+            }
+            else if (view is ListView arvore && arvore.Editor is DevExpress.ExpressApp.TreeListEditors.Win.TreeListEditor editor && editor.TreeList != null)
+            {
+                editor.Refresh(arvore);
             }
             else if (view is CompositeView composta)
             {
