@@ -1,7 +1,7 @@
 // No DevExpress counterpart: the Word (.docx) work of the Rich Text stand-in, handed on to DocumentFormat.OpenXml:
-// a new document, the text of its paragraphs, and the mail merge that fills its fields (MERGEFIELD with its \@, \#, \*,
-// \b and \f switches, IF comparisons, DATE and TIME; DOCVARIABLE gives an empty result, as for a variable that no
-// handler computes) with a record's values.
+// a new document, the text of its paragraphs (for the editor with fields as their codes, and set back from it), and
+// the mail merge that fills its fields (MERGEFIELD with its \@, \#, \*, \b and \f switches, IF comparisons, DATE and
+// TIME; DOCVARIABLE gives an empty result, as for a variable that no handler computes) with a record's values.
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -42,10 +42,81 @@ namespace DevExpress.Office.Internal
 
         /// <summary>The text of each paragraph of the body (tables' cells included), in document order: runs' text,
         /// tabs as "\t" and line breaks as "\n"; field codes and deleted text are left out.</summary>
-        public static List<string> Paragraphs(byte[] bytes)
+        public static List<string> Paragraphs(byte[] bytes, bool codigos = false)
         {
             using var doc = WordprocessingDocument.Open(new MemoryStream(bytes), false);
-            return doc.MainDocumentPart.Document.Body.Descendants<Paragraph>().Select(Texto).ToList();
+            return doc.MainDocumentPart.Document.Body.Descendants<Paragraph>().Select(p => Texto(p, codigos)).ToList();
+        }
+
+        /// <summary>The document with its paragraphs' text (as Paragraphs gives it with field codes) set to the lines of the
+        /// text: a paragraph whose text changed keeps its properties and its first run's, lines beyond the paragraphs are
+        /// added after the last one, and paragraphs beyond the lines are removed.</summary>
+        public static byte[] SetText(byte[] pacote, string texto)
+        {
+            var linhas = texto.Replace("\r\n", "\n").Split('\n');
+            var memoria = new MemoryStream();
+            memoria.Write(pacote, 0, pacote.Length);
+            using (var doc = WordprocessingDocument.Open(memoria, true))
+            {
+                var corpo = doc.MainDocumentPart.Document.Body;
+                var paragrafos = corpo.Descendants<Paragraph>().ToList();
+                Paragraph anterior = null;
+                for (int i = 0; i < Math.Max(linhas.Length, paragrafos.Count); i++)
+                {
+                    if (i >= linhas.Length) { paragrafos[i].Remove(); continue; }
+                    var p = i < paragrafos.Count ? paragrafos[i] : null;
+                    if (p == null)
+                    {
+                        p = new Paragraph();
+                        if (anterior != null) anterior.InsertAfterSelf(p); else corpo.PrependChild(p);
+                    }
+                    anterior = p;
+                    if (Texto(p, true) == linhas[i]) continue;
+                    var propriedades = p.Descendants<RunProperties>().FirstOrDefault();
+                    foreach (var filho in p.ChildElements.Where(c => c is not ParagraphProperties).ToList()) filho.Remove();
+                    p.Append(Campos(linhas[i], propriedades));
+                }
+                doc.MainDocumentPart.Document.Save();
+            }
+            return memoria.ToArray();
+        }
+
+        /// <summary>The runs of a line: each "{code}" a field (fields inside it nested in its code), a brace without its pair
+        /// plain text.</summary>
+        private static List<Run> Campos(string linha, RunProperties propriedades)
+        {
+            var pares = new HashSet<int>();
+            var abertas = new Stack<int>();
+            for (int i = 0; i < linha.Length; i++)
+            {
+                if (linha[i] == '{') abertas.Push(i);
+                else if (linha[i] == '}' && abertas.Count > 0) { pares.Add(abertas.Pop()); pares.Add(i); }
+            }
+            var runs = new List<Run>();
+            var parte = new StringBuilder();
+            int nivel = 0;
+            void Fechar()
+            {
+                if (parte.Length > 0) runs.Add(nivel == 0 ? Run(parte.ToString(), propriedades) : Run(new FieldCode(parte.ToString()) { Space = SpaceProcessingModeValues.Preserve }, propriedades));
+                parte.Clear();
+            }
+            for (int i = 0; i < linha.Length; i++)
+            {
+                if (!pares.Contains(i)) { parte.Append(linha[i]); continue; }
+                Fechar();
+                runs.Add(Run(new FieldChar { FieldCharType = linha[i] == '{' ? FieldCharValues.Begin : FieldCharValues.End }, propriedades));
+                nivel += linha[i] == '{' ? 1 : -1;
+            }
+            Fechar();
+            return runs;
+        }
+
+        private static Run Run(OpenXmlElement conteudo, RunProperties propriedades)
+        {
+            var run = new Run();
+            if (propriedades != null) run.Append(propriedades.CloneNode(true));
+            run.Append(conteudo);
+            return run;
         }
 
         /// <summary>The page width of each section, in documents (1/300 inch); Word's 12240 twips (8.5 in) where a section
@@ -57,12 +128,26 @@ namespace DevExpress.Office.Internal
             return secoes.DefaultIfEmpty(null).Select(s => (s?.GetFirstChild<PageSize>()?.Width?.Value ?? 12240u) * 300f / 1440f).ToList();
         }
 
-        private static string Texto(Paragraph p)
+        /// <summary>The paragraph's text; with codigos, each field as its code in braces in place of its result.</summary>
+        private static string Texto(Paragraph p, bool codigos = false)
         {
             var texto = new StringBuilder();
+            var campos = new Stack<bool>();   // the complex fields open, each true once in its result
             foreach (var e in p.Descendants())
             {
                 if (e.Ancestors<Paragraph>().First() != p) continue;
+                if (codigos)
+                {
+                    bool oculto = campos.Contains(true) || e.Ancestors<SimpleField>().Any();
+                    var marca = (e as FieldChar)?.FieldCharType?.Value;
+                    if (marca == FieldCharValues.Begin) { if (!oculto) texto.Append('{'); campos.Push(false); }
+                    else if (marca == FieldCharValues.Separate && campos.Count > 0) { campos.Pop(); campos.Push(true); }
+                    else if (marca == FieldCharValues.End && campos.Count > 0) { campos.Pop(); if (!campos.Contains(true) && !e.Ancestors<SimpleField>().Any()) texto.Append('}'); }
+                    else if (oculto) continue;
+                    else if (e is SimpleField s) texto.Append('{').Append(s.Instruction?.Value).Append('}');
+                    else if (e is FieldCode c) texto.Append(c.Text);
+                    if (marca != null || e is SimpleField or FieldCode) continue;
+                }
                 if (e is W.Text t) texto.Append(t.Text);
                 else if (e is TabChar) texto.Append('\t');
                 else if (e is Break or CarriageReturn) texto.Append('\n');

@@ -2,8 +2,8 @@
 // DevExpress.Office.Utils: the members the project calls. A document is a Word (.docx) package handled through
 // DocumentFormat.OpenXml: it is loaded and saved as bytes, merged with records (fields filled, see Docx), read as text
 // and simple HTML, copied in part (whole paragraphs) into another, and exported to PDF through PDFsharp as its
-// paragraphs' plain text. Editing a document's content (fields, pictures, deleting ranges) and page layout come with the
-// editor's job and throw until then.
+// paragraphs' plain text. The editor is a RichTextBox showing the paragraphs as lines, fields as their codes in braces;
+// its document inserts fields and deletes ranges in that text. Pictures and page layout throw.
 using System.Windows.Forms;
 using DevExpress.Office.Internal;
 using DevExpress.XtraRichEdit.API.Native;
@@ -82,18 +82,97 @@ namespace DevExpress.XtraRichEdit
         public void Dispose() { }
     }
 
-    /// <summary>The rich text editor: a plain control keeping its document, view type, spell checker and options.</summary>
-    public class RichEditControl : Control
+    /// <summary>The rich text editor: a RichTextBox showing its document's paragraphs as lines, fields as their codes in
+    /// braces ({ MERGEFIELD Nome }); edits go back into the document paragraph by paragraph. With a spell checker that
+    /// checks it (AsYouType, or options set for it), words its dictionaries lack are marked red a moment after typing.</summary>
+    public class RichEditControl : RichTextBox
     {
-        public Document Document { get; } = new();
+        private readonly System.Windows.Forms.Timer revisao = new() { Interval = 500 };
+        private DevExpress.XtraSpellChecker.SpellChecker spellChecker;
+        private bool carregando, marcando;
+
+        public RichEditControl()
+        {
+            Document = new EditorDocument(this);
+            revisao.Tick += (s, e) => { revisao.Stop(); MarcarErros(); };
+        }
+
+        public Document Document { get; }
+        /// <summary>The document as a Word package; bytes that are not one load an empty document.</summary>
+        public byte[] OpenXmlBytes
+        {
+            get => Document.Package;
+            set
+            {
+                Document.Package = Docx.IsDocx(value) ? (byte[])value.Clone() : Docx.Create();
+                carregando = true;
+                Text = string.Join("\n", Docx.Paragraphs(Document.Package, true));
+                carregando = false;
+            }
+        }
         public RichEditViewType ActiveViewType { get; set; } = RichEditViewType.PrintLayout;
-        public DevExpress.XtraSpellChecker.SpellChecker SpellChecker { get; set; }
+        public DevExpress.XtraSpellChecker.SpellChecker SpellChecker { get => spellChecker; set { spellChecker = value; revisao.Stop(); revisao.Start(); } }
         public RichEditControlOptions Options { get; } = new();
         public event CalculateDocumentVariableEventHandler CalculateDocumentVariable;
         /// <summary>The horizontal resolution of the screen.</summary>
         public float DpiX { get { using var g = Graphics.FromHwnd(IntPtr.Zero); return g.DpiX; } }
-        /// <summary>Raised by field calculation (DOCVARIABLE fields) in the editor, which comes with the editor's job.</summary>
+        /// <summary>Raised by field calculation (DOCVARIABLE fields), which the editor does not do: it shows field codes.</summary>
         protected virtual void OnCalculateDocumentVariable(CalculateDocumentVariableEventArgs e) => CalculateDocumentVariable?.Invoke(this, e);
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            if (marcando) return;
+            if (!carregando) Document.Package = Docx.SetText(Document.Package, Text);
+            base.OnTextChanged(e);
+            revisao.Stop();
+            revisao.Start();
+        }
+
+        /// <summary>Colours red and underlines the words outside field codes that the spell checker's dictionaries lack.</summary>
+        private async void MarcarErros()
+        {
+            var verificador = SpellChecker;
+            if (verificador == null || verificador.SpellCheckMode != DevExpress.XtraSpellChecker.SpellCheckMode.AsYouType && !verificador.ControlOptions.ContainsKey(this)) return;
+            var listas = await verificador.WordLists;
+            if (IsDisposed || listas.Count == 0) return;
+            marcando = true;
+            int inicio = SelectionStart, tamanho = SelectionLength;
+            SelectAll();
+            SelectionColor = ForeColor;
+            SelectionFont = Font;
+            int nivel = 0;
+            foreach (System.Text.RegularExpressions.Match palavra in System.Text.RegularExpressions.Regex.Matches(Text, @"[{}]|\p{L}+"))
+            {
+                if (palavra.Value == "{") nivel++;
+                else if (palavra.Value == "}") nivel = Math.Max(0, nivel - 1);
+                else if (nivel == 0 && !listas.Any(l => l.Check(palavra.Value)))
+                {
+                    Select(palavra.Index, palavra.Length);
+                    SelectionColor = Color.Red;
+                    SelectionFont = new Font(Font, FontStyle.Underline);
+                }
+            }
+            Select(inicio, tamanho);
+            marcando = false;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) revisao.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>The editor's document: its text is the editor's (paragraph marks as line ends), the caret the editor's.</summary>
+    internal sealed class EditorDocument(RichEditControl editor) : Document
+    {
+        internal override string Marked => editor.Text.Replace("\r\n", "\n").Replace('\n', '\r') + "\r";
+        public override DocumentPosition CaretPosition => CreateRange(editor.SelectionStart, 0).Start;
+        internal override void Replace(int start, int length, string text)
+        {
+            editor.Select(start, length);
+            editor.SelectedText = text;
+        }
     }
 
     public class RichEditControlOptions
@@ -180,8 +259,16 @@ namespace DevExpress.XtraRichEdit.API.Native
 
     public class FieldCollection
     {
-        public Field Create(DocumentPosition start, string code) => throw new NotImplementedException();
-        public void Update() => throw new NotImplementedException();
+        private readonly SubDocument _document;
+        internal FieldCollection(SubDocument document) => _document = document;
+        /// <summary>Puts the field, as its code in braces, at the position.</summary>
+        public Field Create(DocumentPosition start, string code)
+        {
+            _document.Replace(start.ToInt(), 0, "{" + code + "}");
+            return new Field(_document.CreateRange(start.ToInt() + 1, code.Length));
+        }
+        /// <summary>Nothing to do: field results are worked out by the mail merge.</summary>
+        public void Update() { }
     }
 
     public class Shape
@@ -210,11 +297,11 @@ namespace DevExpress.XtraRichEdit.API.Native
     {
         private int _updateLevel;
         private byte[] _package;
-        internal SubDocument() { }
+        internal SubDocument() => Fields = new(this);
         internal byte[] Package { get => _package ??= Docx.Create(); set => _package = value; }
-        private string Marked => string.Join("\r", Docx.Paragraphs(Package)) + "\r";
+        internal virtual string Marked => string.Join("\r", Docx.Paragraphs(Package)) + "\r";
         public DocumentRange Range => CreateRange(0, Marked.Length);
-        public FieldCollection Fields { get; } = new();
+        public FieldCollection Fields { get; }
         public ShapeCollection Shapes { get; } = new();
         public void BeginUpdate() => _updateLevel++;
         public void EndUpdate() { if (_updateLevel > 0) _updateLevel--; }
@@ -232,7 +319,9 @@ namespace DevExpress.XtraRichEdit.API.Native
             return System.Text.RegularExpressions.Regex.Matches(parte, padrao, opcoes).Cast<System.Text.RegularExpressions.Match>()
                 .Select(m => CreateRange(range.Start.ToInt() + m.Index, m.Length)).ToArray();
         }
-        public void Delete(DocumentRange range) => throw new NotImplementedException();
+        public void Delete(DocumentRange range) => Replace(range.Start.ToInt(), range.Length, "");
+        /// <summary>Puts the text in place of the characters from start: only the editor's document is edited so.</summary>
+        internal virtual void Replace(int start, int length, string text) => throw new NotImplementedException();
         /// <summary>Puts the paragraphs the range touches (whole) before the paragraph holding the position.</summary>
         public DocumentRange InsertDocumentContent(DocumentPosition pos, DocumentRange range)
         {
@@ -251,7 +340,7 @@ namespace DevExpress.XtraRichEdit.API.Native
 
     public class Document : SubDocument
     {
-        public DocumentPosition CaretPosition => Range.Start;
+        public virtual DocumentPosition CaretPosition => Range.Start;
         /// <summary>The document's sections with their page width (in documents, 1/300 inch).</summary>
         public IList<Section> Sections => Docx.PageWidths(Package).Select(w => { var s = new Section(); s.Page.Width = w; return s; }).ToList();
     }

@@ -1,5 +1,6 @@
 // Stand-in for DevExpress Spell Checker (DevExpress.XtraSpellChecker and its Native namespace): keeps its settings,
-// dictionaries and the controls given to it; checking words comes with the documents job.
+// dictionaries and the controls given to it; its Hunspell dictionaries are read with WeCantSpell.Hunspell, and the rich
+// text editor (RichEdit.cs) marks the words they lack.
 using System.Globalization;
 using System.Windows.Forms;
 
@@ -31,6 +32,15 @@ namespace DevExpress.XtraSpellChecker
         /// <summary>The spelling options set for each control.</summary>
         public Dictionary<Control, OptionsSpelling> ControlOptions { get; } = new();
         public void SetSpellCheckerOptions(Control control, OptionsSpelling options) => ControlOptions[control] = options;
+
+        private Task<List<WeCantSpell.Hunspell.WordList>> wordLists;
+        /// <summary>The dictionaries' word lists, read once away from the UI thread; a dictionary whose files are missing is
+        /// left out.</summary>
+        internal Task<List<WeCantSpell.Hunspell.WordList>> WordLists => wordLists ??= Task.Run(() => Dictionaries.Select(d =>
+        {
+            try { return WeCantSpell.Hunspell.WordList.CreateFromFiles(d.DictionaryPath, d.GrammarPath); }
+            catch (IOException) { return null; }
+        }).Where(l => l != null).ToList());
     }
 }
 

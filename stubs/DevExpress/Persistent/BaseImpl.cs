@@ -109,7 +109,7 @@ namespace DevExpress.Persistent.BaseImpl
             set => SetPropertyValue(nameof(DataType), ref dataType, value);
         }
 
-        [Size(SizeAttribute.Unlimited)]
+        [Size(SizeAttribute.Unlimited), EditorAlias(EditorAliases.RichTextPropertyEditor)]
         public byte[] Template
         {
             get => template;

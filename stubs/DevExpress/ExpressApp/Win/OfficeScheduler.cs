@@ -1,5 +1,5 @@
 // Stand-in for DevExpress XAF Win Office and Scheduler (DevExpress.ExpressApp.Office.Win, DevExpress.ExpressApp.Scheduler.Win):
-// the rich text property editor with its customization event, the ribbon merge controller, the scheduler list editor and
+// the rich text property editor (reading and writing its member) with its customization event, the ribbon merge controller, the scheduler list editor and
 // the label and status editors of appointments.
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
@@ -30,11 +30,31 @@ namespace DevExpress.ExpressApp.Office.Win
         }
     }
 
-    /// <summary>A byte[] or string member edited in a rich text control.</summary>
+    /// <summary>A byte[] (Word document) or string (plain text) member edited in a rich text control.</summary>
     public class RichTextPropertyEditor(Type objectType, IModelMemberViewItem model) : PropertyEditor(objectType, model)
     {
+        private bool lendo;
         public RichEditControl RichEditControl => (RichEditControl)Control;
-        protected override object CreateControlCore() => new RichEditControl { Dock = DockStyle.Fill, Height = 320 };
+        private bool Texto => MemberInfo?.MemberType == typeof(string);
+
+        protected override object CreateControlCore()
+        {
+            var editor = new RichEditControl { Dock = DockStyle.Fill, Height = 320 };
+            editor.TextChanged += (s, e) => { if (!lendo) OnControlValueChanged(); };
+            return editor;
+        }
+
+        protected override void OnControlCreated() => ReadValue();
+
+        protected override void ReadValueCore()
+        {
+            lendo = true;
+            if (Texto) RichEditControl.Text = PropertyValue as string ?? "";
+            else RichEditControl.OpenXmlBytes = PropertyValue as byte[];
+            lendo = false;
+        }
+
+        protected override object GetControlValueCore() => Texto ? RichEditControl.Text : RichEditControl.OpenXmlBytes;
     }
 
     /// <summary>Merges the rich text editor's ribbon pages into the window's ribbon.</summary>
