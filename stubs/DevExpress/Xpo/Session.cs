@@ -383,9 +383,30 @@ namespace DevExpress.Xpo
         private IQueryable<T> Fonte => new XPCollection(session, typeof(T)).Cast<T>().ToList().AsQueryable();
         public Type ElementType => typeof(T);
         public System.Linq.Expressions.Expression Expression => Fonte.Expression;
-        public IQueryProvider Provider => Fonte.Provider;
+        public IQueryProvider Provider => new NullSafeProvider(Fonte.Provider);
         public IEnumerator<T> GetEnumerator() => Fonte.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>XPO runs a query in the database, where a path through a null reference gives null; here the objects are queried in memory, so such a path gives its type's default.</summary>
+        private sealed class NullSafeProvider(IQueryProvider fonte) : IQueryProvider
+        {
+            public IQueryable CreateQuery(System.Linq.Expressions.Expression e) => fonte.CreateQuery(new NullSafe().Visit(e));
+            public IQueryable<TE> CreateQuery<TE>(System.Linq.Expressions.Expression e) => fonte.CreateQuery<TE>(new NullSafe().Visit(e));
+            public object Execute(System.Linq.Expressions.Expression e) => fonte.Execute(new NullSafe().Visit(e));
+            public TR Execute<TR>(System.Linq.Expressions.Expression e) => fonte.Execute<TR>(new NullSafe().Visit(e));
+        }
+
+        private sealed class NullSafe : System.Linq.Expressions.ExpressionVisitor
+        {
+            protected override System.Linq.Expressions.Expression VisitMember(System.Linq.Expressions.MemberExpression m)
+            {
+                var alvo = Visit(m.Expression);
+                var acesso = m.Update(alvo);
+                if (alvo == null || alvo.Type.IsValueType || alvo is System.Linq.Expressions.ParameterExpression or System.Linq.Expressions.ConstantExpression) return acesso;
+                return System.Linq.Expressions.Expression.Condition(System.Linq.Expressions.Expression.ReferenceEqual(alvo, System.Linq.Expressions.Expression.Constant(null, alvo.Type)),
+                    System.Linq.Expressions.Expression.Default(acesso.Type), acesso);
+            }
+        }
     }
 
     /// <summary>Rows of chosen properties (expressions) of the objects of a class that the criteria allow.</summary>
