@@ -143,7 +143,8 @@ namespace DevExpress.ExpressApp.Win.Editors
         protected override BaseEdit CreateEditor()
         {
             var editor = new LookupEdit();
-            editor.Properties.DisplayMember = null;
+            // The items show their class's default property, as XAF's lookups do.
+            editor.Properties.DisplayMember = MemberInfo?.MemberTypeInfo?.DefaultMember?.Name;
             editor.Properties.NullText = "";
             editor.Properties.DataSource = new BindingSource { DataSource = Opcoes() };
             return editor;
@@ -202,7 +203,13 @@ namespace DevExpress.ExpressApp.Win.Editors
             }
             GridView.FocusedRowChanged += (s, e) => Selecionar(view);
             Grid.Grid.SelectionChanged += (s, e) => Selecionar(view);
-            Grid.DoubleClick += (s, e) => OnProcessSelectedItem();
+            Grid.DoubleClick += (s, e) =>
+            {
+                // A row opens; below the rows stands for the grid's new-item row.
+                Point ponto = Grid.Grid.PointToClient(System.Windows.Forms.Control.MousePosition);
+                if (Grid.Grid.HitTest(ponto.X, ponto.Y).Type == DataGridViewHitTestType.Cell) OnProcessSelectedItem();
+                else if (Grid.Grid.HitTest(ponto.X, ponto.Y).Type == DataGridViewHitTestType.None) NewItemRowDoubleClick?.Invoke(this, EventArgs.Empty);
+            };
             Control = Grid;
             Refresh(view);
             OnControlsCreated();
@@ -229,6 +236,8 @@ namespace DevExpress.ExpressApp.Win.Editors
         }
 
         public override IList GetSelectedObjects() => GridView.GetSelectedRows().Select(GridView.GetRow).ToList();
+
+        public event EventHandler NewItemRowDoubleClick;
     }
 
     public class GridColumnWrapper(DevExpress.XtraGrid.Columns.GridColumn column, IModelColumn model) : ColumnWrapper
@@ -308,7 +317,24 @@ namespace DevExpress.ExpressApp.Editors
             Frame = Application.CreateNestedFrame(this, TemplateContext.NestedFrame);
             Frame.SetView(ListView);
             ListView.CreateControls();
-            return ListView.Control;
+            // The nested frame's actions ("Novo", the controllers' own) in a bar above the grid, as XAF's nested list toolbar.
+            var botoes = new DevExpress.ExpressApp.Win.ActionButtonsPanel(Frame, a => a.Category != "ViewsNavigation");
+            var painel = new Panel { Dock = DockStyle.Fill };
+            ((Control)ListView.Control).Dock = DockStyle.Fill;
+            painel.Controls.Add((Control)ListView.Control);
+            painel.Controls.Add(botoes);
+            ListView.SelectionChanged += (s, e) => botoes.AtualizarEstado();
+            // In-place lists (IEditorInLoco hides New's button) add a row at the new-item row through the New action.
+            if (ListView.Editor is DevExpress.ExpressApp.Win.Editors.GridListEditor grade)
+            {
+                grade.NewItemRowDoubleClick += (s, e) =>
+                {
+                    var novo = Frame.GetController<DevExpress.ExpressApp.SystemModule.NewObjectViewController>()?.NewObjectAction;
+                    if (novo != null && novo.Active && novo.Items.Count > 0) DevExpress.ExpressApp.Win.ActionButtonsPanel.ExecutarEscolha(novo, novo.Items[0]);
+                };
+            }
+            botoes.Recriar();
+            return painel;
         }
 
         protected override void ReadValueCore()

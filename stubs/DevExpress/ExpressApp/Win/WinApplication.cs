@@ -266,6 +266,8 @@ namespace DevExpress.ExpressApp.Win
             form.ShowDialog(principal?.Template as IWin32Window);
             janela.Dispose();
             (principal?.View)?.Refresh();
+            // A nested list that opened the dialog shows what it saved or added.
+            if (showViewSource?.SourceFrame is NestedFrame { View: { } origem }) origem.Refresh();
         }
 
         public override void ShowPopup(PopupWindowShowAction action, CustomizePopupWindowParamsEventArgs parameters, Func<Window, bool> accepted, Action cancelled)
