@@ -7,8 +7,8 @@ using DevExpress.Xpo;
 
 namespace DevExpress.ExpressApp.Xpo
 {
-    /// <summary>Compiles a criterion expression so that, as XPO evaluates criteria, a member or method reached through a
-    /// null object gives its default value instead of throwing.</summary>
+    /// <summary>Rewrites an expression (a criterion, a query) so that, as XPO evaluates it, a member or method reached
+    /// through a null object gives its default value instead of throwing.</summary>
     internal sealed class SemNulos : System.Linq.Expressions.ExpressionVisitor
     {
         public static Func<T, bool> Compilar<T>(System.Linq.Expressions.Expression<Func<T, bool>> criterio) =>

@@ -383,9 +383,18 @@ namespace DevExpress.Xpo
         private IQueryable<T> Fonte => new XPCollection(session, typeof(T)).Cast<T>().ToList().AsQueryable();
         public Type ElementType => typeof(T);
         public System.Linq.Expressions.Expression Expression => Fonte.Expression;
-        public IQueryProvider Provider => Fonte.Provider;
+        public IQueryProvider Provider => new NullSafeProvider(Fonte.Provider);
         public IEnumerator<T> GetEnumerator() => Fonte.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>XPO runs a query in the database, where a path through a null reference gives null; here the objects are queried in memory, so such a path gives its type's default.</summary>
+        private sealed class NullSafeProvider(IQueryProvider fonte) : IQueryProvider
+        {
+            public IQueryable CreateQuery(System.Linq.Expressions.Expression e) => fonte.CreateQuery(new DevExpress.ExpressApp.Xpo.SemNulos().Visit(e));
+            public IQueryable<TE> CreateQuery<TE>(System.Linq.Expressions.Expression e) => fonte.CreateQuery<TE>(new DevExpress.ExpressApp.Xpo.SemNulos().Visit(e));
+            public object Execute(System.Linq.Expressions.Expression e) => fonte.Execute(new DevExpress.ExpressApp.Xpo.SemNulos().Visit(e));
+            public TR Execute<TR>(System.Linq.Expressions.Expression e) => fonte.Execute<TR>(new DevExpress.ExpressApp.Xpo.SemNulos().Visit(e));
+        }
     }
 
     /// <summary>Rows of chosen properties (expressions) of the objects of a class that the criteria allow.</summary>

@@ -204,7 +204,13 @@ namespace DevExpress.ExpressApp.Win.Editors
             }
             GridView.FocusedRowChanged += (s, e) => Selecionar(view);
             Grid.Grid.SelectionChanged += (s, e) => Selecionar(view);
-            Grid.DoubleClick += (s, e) => OnProcessSelectedItem();
+            Grid.DoubleClick += (s, e) =>
+            {
+                // A row opens; below the rows stands for the grid's new-item row.
+                Point ponto = Grid.Grid.PointToClient(System.Windows.Forms.Control.MousePosition);
+                if (Grid.Grid.HitTest(ponto.X, ponto.Y).Type == DataGridViewHitTestType.Cell) OnProcessSelectedItem();
+                else if (Grid.Grid.HitTest(ponto.X, ponto.Y).Type == DataGridViewHitTestType.None) NewItemRowDoubleClick?.Invoke(this, EventArgs.Empty);
+            };
             // A cell holding a business object shows its class's default property, as the lookups do.
             GridView.CustomColumnDisplayText += (s, e) =>
             {
@@ -241,6 +247,8 @@ namespace DevExpress.ExpressApp.Win.Editors
         }
 
         public override IList GetSelectedObjects() => GridView.GetSelectedRows().Select(GridView.GetRow).ToList();
+
+        public event EventHandler NewItemRowDoubleClick;
     }
 
     public class GridColumnWrapper(DevExpress.XtraGrid.Columns.GridColumn column, IModelColumn model) : ColumnWrapper
@@ -319,15 +327,32 @@ namespace DevExpress.ExpressApp.Editors
             ListView = ViewFactory.CreateListView(Application, modelo, fonte, false);
             Frame = Application.CreateNestedFrame(this, TemplateContext.NestedFrame);
             Frame.SetView(ListView);
+            // The nested frame's actions ("Novo", the controllers' own) in a bar above the grid, as XAF's nested list toolbar.
+            var botoes = new DevExpress.ExpressApp.Win.ActionButtonsPanel(Frame, a => a.Category != "ViewsNavigation");
+            var painel = new Panel { Dock = DockStyle.Fill, Height = 200 };
+            painel.Controls.Add(botoes);
             // As in XAF, the list's controls come when the editor is shown, after ControlCreated: handlers of the list
             // view's ControlsCreated added then see it.
-            var painel = new Panel { Dock = DockStyle.Fill, Height = 200 };
             painel.HandleCreated += (s, e) =>
             {
                 if (ListView.IsControlCreated) return;
                 ListView.CreateControls();
-                painel.Controls.Add((Control)ListView.Control);
+                var lista = (Control)ListView.Control;
+                lista.Dock = DockStyle.Fill;
+                painel.Controls.Add(lista);
+                lista.BringToFront();
             };
+            ListView.SelectionChanged += (s, e) => botoes.AtualizarEstado();
+            // In-place lists (IEditorInLoco hides New's button) add a row at the new-item row through the New action.
+            if (ListView.Editor is DevExpress.ExpressApp.Win.Editors.GridListEditor grade)
+            {
+                grade.NewItemRowDoubleClick += (s, e) =>
+                {
+                    var novo = Frame.GetController<DevExpress.ExpressApp.SystemModule.NewObjectViewController>()?.NewObjectAction;
+                    if (novo != null && novo.Active && novo.Items.Count > 0) DevExpress.ExpressApp.Win.ActionButtonsPanel.ExecutarEscolha(novo, novo.Items[0]);
+                };
+            }
+            botoes.Recriar();
             return painel;
         }
 
