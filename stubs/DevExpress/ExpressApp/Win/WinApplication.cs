@@ -305,6 +305,7 @@ namespace DevExpress.ExpressApp.Win
     {
         private readonly Frame frame;
         private readonly Func<ActionBase, bool> filtro;
+        private IObjectSpace espaco;
 
         public ActionButtonsPanel(Frame frame, Func<ActionBase, bool> filtro)
         {
@@ -351,7 +352,19 @@ namespace DevExpress.ExpressApp.Win
                 Controls.Add(Botao(acao));
             }
             ResumeLayout();
+            // The actions' criteria are evaluated again when the view's objects change, as when the selection does.
+            if (espaco != null)
+            {
+                espaco.ObjectChanged -= ObjetoAlterado;
+            }
+            espaco = frame.View?.ObjectSpace;
+            if (espaco != null)
+            {
+                espaco.ObjectChanged += ObjetoAlterado;
+            }
         }
+
+        private void ObjetoAlterado(object sender, ObjectChangedEventArgs e) => AtualizarEstado();
 
         private Control Botao(ActionBase acao)
         {
