@@ -176,6 +176,17 @@ namespace DevExpress.ExpressApp.Win
                 case DetailView detalhe:
                     var gerente = new WinLayoutManager();
                     detalhe.LayoutManager = gerente;
+                    // Editors show the values code sets on the object, leaving alone the one being typed in.
+                    if (detalhe.ObjectSpace != null)
+                    {
+                        detalhe.ObjectSpace.ObjectChanged += (s, e) =>
+                        {
+                            foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => p.CurrentObject == e.Object && p.Control is Control { ContainsFocus: false, IsDisposed: false }))
+                            {
+                                editor.ReadValue();
+                            }
+                        };
+                    }
                     return gerente.Layout(detalhe);
                 case DashboardView painel:
                     var fluxo = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.LeftToRight, WrapContents = true };
