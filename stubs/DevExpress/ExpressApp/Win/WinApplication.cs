@@ -176,6 +176,11 @@ namespace DevExpress.ExpressApp.Win
                 case DetailView detalhe:
                     var gerente = new WinLayoutManager();
                     detalhe.LayoutManager = gerente;
+                    // A view opened in View mode (e.g. "Visita Anterior") shows its editors read-only.
+                    foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => detalhe.ViewEditMode == ViewEditMode.View))
+                    {
+                        editor.AllowEdit = false;
+                    }
                     // Editors show the values code sets on the object, leaving alone the one being typed in.
                     if (detalhe.ObjectSpace != null)
                     {
