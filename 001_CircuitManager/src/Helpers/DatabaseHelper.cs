@@ -174,7 +174,8 @@ DETACH DATABASE plaintext;
             exportKey = validation.key;
         }
 
-        var currentDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule!.FileName!);
+        // The program's folder; under Mono the process's main module is the runtime, not this exe.
+        var currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
         var updaterPath = Path.Combine(currentDirectory!, "CircuitManagerRestore.exe");
 
         if (!File.Exists(updaterPath))
