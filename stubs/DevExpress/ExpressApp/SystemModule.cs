@@ -392,6 +392,32 @@ namespace DevExpress.ExpressApp.SystemModule
         public SimpleAction RefreshAction { get; }
     }
 
+    /// <summary>Deletes the selected objects once the user confirms; a root view saves at once (a detail view then closes).</summary>
+    public class DeleteObjectsViewController : ViewController<ObjectView>
+    {
+        public DeleteObjectsViewController()
+        {
+            DeleteAction = new SimpleAction(this, "Delete", "Edit") { Caption = "Excluir", ConfirmationMessage = "Deseja excluir o(s) registro(s) selecionado(s)?", SelectionDependencyType = SelectionDependencyType.RequireMultipleObjects };
+            DeleteAction.Execute += (s, e) =>
+            {
+                ObjectSpace.Delete(e.SelectedObjects);
+                if (!View.IsRoot)
+                {
+                    View.Refresh();
+                    return;
+                }
+                ObjectSpace.CommitChanges();
+                if (View is DetailView)
+                {
+                    View.Close();
+                    return;
+                }
+                View.Refresh();
+            };
+        }
+        public SimpleAction DeleteAction { get; }
+    }
+
     /// <summary>Arranging a dashboard's items (the layout here is fixed).</summary>
     public class DashboardCustomizationController : ViewController<DashboardView>
     {
