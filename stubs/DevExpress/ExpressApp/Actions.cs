@@ -302,6 +302,25 @@ namespace DevExpress.ExpressApp.Actions
         public Type ValueType { get; }
         public object Value { get; set; }
         public string NullValuePrompt { get; set; }
+        public event EventHandler<ParametrizedActionExecuteEventArgs> Execute;
+
+        /// <summary>Runs the action with the value typed in its box.</summary>
+        public void DoExecute(object value)
+        {
+            if (!IniciarExecucao())
+            {
+                return;
+            }
+            Value = value;
+            var args = new ParametrizedActionExecuteEventArgs(this, SelectionContext, value);
+            Execute?.Invoke(this, args);
+            ConcluirExecucao(args);
+        }
+    }
+
+    public class ParametrizedActionExecuteEventArgs(ActionBase action, ISelectionContext context, object value) : SimpleActionExecuteEventArgs(action, context)
+    {
+        public object ParameterCurrentValue { get; } = value;
     }
 }
 

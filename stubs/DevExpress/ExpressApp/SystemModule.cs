@@ -418,6 +418,27 @@ namespace DevExpress.ExpressApp.SystemModule
         public SimpleAction DeleteAction { get; }
     }
 
+    /// <summary>Searches a list: "Pesquisar" keeps the rows whose visible text members contain what was typed; empty shows all.</summary>
+    public class FilterController : ViewController<ListView>
+    {
+        public FilterController()
+        {
+            FullTextFilterAction = new ParametrizedAction(this, "FullTextSearch", "FullTextSearch", typeof(string)) { Caption = "Pesquisar" };
+            FullTextFilterAction.Execute += (s, e) =>
+            {
+                string texto = e.ParameterCurrentValue as string;
+                View.CollectionSource.Criteria.Remove("SearchCriteria");
+                if (!string.IsNullOrWhiteSpace(texto))
+                {
+                    View.CollectionSource.Criteria["SearchCriteria"] = CriteriaOperator.Or(View.ObjectTypeInfo.Members.Where(m => m.MemberType == typeof(string) && m.IsPersistent && m.IsVisible)
+                        .Select(m => (CriteriaOperator)new FunctionOperator(FunctionOperatorType.Contains, new OperandProperty(m.Name), new OperandValue(texto.Trim()))));
+                }
+                View.Refresh();
+            };
+        }
+        public ParametrizedAction FullTextFilterAction { get; }
+    }
+
     /// <summary>Arranging a dashboard's items (the layout here is fixed).</summary>
     public class DashboardCustomizationController : ViewController<DashboardView>
     {

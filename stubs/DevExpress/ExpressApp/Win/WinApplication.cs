@@ -384,6 +384,24 @@ namespace DevExpress.ExpressApp.Win
 
         private Control Botao(ActionBase acao)
         {
+            if (acao is ParametrizedAction parametro)
+            {
+                // A box with the action's caption beside it: Enter runs the action with what was typed (e.g. "Pesquisar").
+                var caixa = new TextBox { Width = 180 };
+                caixa.KeyDown += (s, e) =>
+                {
+                    if (e.KeyCode == Keys.Enter)
+                    {
+                        e.SuppressKeyPress = true;
+                        parametro.Value = caixa.Text;
+                        Executar(parametro, caixa);
+                    }
+                };
+                var painel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Tag = acao, Enabled = acao.Enabled && acao.SelectionAllows() };
+                painel.Controls.Add(new Label { Text = acao.Caption, AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
+                painel.Controls.Add(caixa);
+                return painel;
+            }
             var botao = new SimpleButton { Text = acao.Caption, AutoSize = true, Tag = acao, Enabled = acao.Enabled && acao.SelectionAllows() };
             if (!string.IsNullOrEmpty(acao.ToolTip))
             {
@@ -421,6 +439,9 @@ namespace DevExpress.ExpressApp.Win
                         break;
                     case PopupWindowShowAction popup:
                         popup.ShowPopupWindow();
+                        break;
+                    case ParametrizedAction parametro:
+                        parametro.DoExecute(parametro.Value);
                         break;
                     case SingleChoiceAction escolha:
                         var menu = new ContextMenuStrip();
