@@ -191,12 +191,39 @@ namespace DevExpress.XtraEditors
         public TextEdit()
         {
             MaskBox = new TextBox { Dock = DockStyle.Fill };
-            MaskBox.TextChanged += (_, e) => { if (!updating) SetEditValue(ParseText(MaskBox.Text), false); OnTextChanged(e); };
+            MaskBox.TextChanged += (_, e) => { if (!updating && !Mascarar()) SetEditValue(ParseText(MaskBox.Text), false); OnTextChanged(e); };
             MaskBox.KeyDown += (_, e) => OnKeyDown(e);
             Controls.Add(MaskBox);
             Size = new Size(100, MaskBox.PreferredHeight);
         }
         protected TextBox MaskBox { get; }
+
+        /// <summary>
+        /// A simple digit mask ("(99) 99999-9999", "00.000-000") lays the typed digits into its places with its literals
+        /// between them; true when the text was rewritten (its own change then stores the value).
+        /// </summary>
+        private bool Mascarar()
+        {
+            string mascara = Properties.Mask.EditMask;
+            if (string.IsNullOrEmpty(mascara) || !mascara.Any(c => c is '0' or '9') || mascara.Any(char.IsLetter))
+            {
+                return false;
+            }
+            var digitos = new Queue<char>(MaskBox.Text.Where(char.IsDigit));
+            var texto = new System.Text.StringBuilder();
+            foreach (char c in mascara.TakeWhile(_ => digitos.Count > 0))
+            {
+                texto.Append(c is '0' or '9' ? digitos.Dequeue() : c);
+            }
+            if (texto.ToString() == MaskBox.Text)
+            {
+                return false;
+            }
+            MaskBox.Text = texto.ToString();
+            MaskBox.SelectionStart = MaskBox.Text.Length;
+            return true;
+        }
+
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemTextEdit();
         public new RepositoryItemTextEdit Properties => (RepositoryItemTextEdit)base.Properties;
         public override string Text { get => MaskBox?.Text ?? ""; set => EditValue = value; }
@@ -759,7 +786,7 @@ namespace DevExpress.XtraEditors.Repository
 
 namespace DevExpress.XtraEditors.Mask
 {
-    /// <summary>Mask settings are kept; the stand-in editors do not enforce them while typing.</summary>
+    /// <summary>Mask settings; a text editor lays typed digits into a simple digit mask, other masks are only kept.</summary>
     public class MaskProperties
     {
         public string EditMask { get; set; } = "";
