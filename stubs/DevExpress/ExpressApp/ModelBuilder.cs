@@ -124,6 +124,19 @@ namespace DevExpress.ExpressApp
             int indice = 0;
             foreach (PropertyInfo p in propriedades.Where(p => Visible(p, true)))
             {
+                if (Expandido(p))
+                {
+                    // An aggregated reference shows its object's members in place (XAF's default in detail views), e.g. Endereco.CEP.
+                    foreach (PropertyInfo membro in p.PropertyType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(m => m.DeclaringType == p.PropertyType && Visible(m, true)))
+                    {
+                        var aninhado = (IModelPropertyEditor)((ModelNode)det.Items).AddNode(typeof(IModelPropertyEditor), p.Name + "." + membro.Name);
+                        aninhado.PropertyName = p.Name + "." + membro.Name;
+                        aninhado.Caption = Caption(membro);
+                        aninhado.Index = indice++;
+                        aninhado.AllowEdit = membro.CanWrite && membro.GetSetMethod() != null;
+                    }
+                    continue;
+                }
                 var item = (IModelPropertyEditor)((ModelNode)det.Items).AddNode(typeof(IModelPropertyEditor), p.Name);
                 Preencher(item, imodel, p, indice++);
             }
@@ -152,6 +165,10 @@ namespace DevExpress.ExpressApp
                 }
             }
         }
+
+        private static bool Expandido(PropertyInfo p) =>
+            p.IsDefined(typeof(DevExpress.Xpo.AggregatedAttribute), true) && typeof(DevExpress.Xpo.IXPSimpleObject).IsAssignableFrom(p.PropertyType)
+            && (p.GetCustomAttribute<ExpandObjectMembersAttribute>(true)?.ExpandingMode ?? ExpandObjectMembers.InDetailView) is ExpandObjectMembers.InDetailView or ExpandObjectMembers.Always;
 
         private static int Profundidade(Type t)
         {

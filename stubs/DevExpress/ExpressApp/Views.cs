@@ -386,7 +386,7 @@ namespace DevExpress.ExpressApp.Editors
             {
                 try
                 {
-                    return valorAtual == null ? null : MemberInfo?.GetValue(valorAtual);
+                    return valorAtual == null ? null : MemberInfo?.GetValue(Dono());
                 }
                 catch (System.Reflection.TargetInvocationException erro)
                 {
@@ -395,7 +395,25 @@ namespace DevExpress.ExpressApp.Editors
                     return null;
                 }
             }
-            set => MemberInfo?.SetValue(valorAtual, value);
+            set
+            {
+                if (Dono() is { } dono)
+                {
+                    MemberInfo?.SetValue(dono, value);
+                }
+            }
+        }
+
+        /// <summary>The object that holds the member: the view's object, or for a path (Endereco.CEP) the object at its start.</summary>
+        private object Dono()
+        {
+            object dono = valorAtual;
+            string[] partes = PropertyName?.Split('.') ?? Array.Empty<string>();
+            for (int i = 0; i < partes.Length - 1 && dono != null; i++)
+            {
+                dono = XafTypesInfo.Instance.FindTypeInfo(dono.GetType())?.FindMember(partes[i])?.GetValue(dono);
+            }
+            return dono;
         }
 
         /// <summary>Shows the object's value in the control.</summary>
