@@ -83,8 +83,9 @@ namespace DevExpress.XtraGrid
             Grid.MouseDown += (_, e) => OnMouseDown(e);
             Grid.KeyDown += (_, e) => { OnKeyDown(e); mainView?.OnKeyDown(e); };
         }
-        // Mono lays out the children of a plain Control only once they have handles.
-        protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); BeginInvoke(new Action(PerformLayout)); }
+        // Mono lays out the children of a plain Control only once they have handles. The view renders again then, so
+        // options set after its controls were made (headers, indicator by the list controllers) show from the start.
+        protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); BeginInvoke(new Action(() => { mainView?.RefreshData(); PerformLayout(); })); }
         public object DataSource
         {
             get => dataSource;
