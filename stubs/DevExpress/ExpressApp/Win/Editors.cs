@@ -240,6 +240,11 @@ namespace DevExpress.ExpressApp.Win.Editors
         public override string Caption { get => Column.Caption; set => Column.Caption = value; }
         public override bool Visible => Column.Visible;
         public override int Width { get => Column.Width; set => Column.Width = value; }
+        // Sorting and grouping set by controllers (INoSort lists) go to the grid column.
+        public override bool AllowSortingChange { get => Column.OptionsColumn.AllowSort; set => Column.OptionsColumn.AllowSort = value; }
+        public override int SortIndex { get => Column.SortIndex; set => Column.SortIndex = value; }
+        public override DevExpress.Data.ColumnSortOrder SortOrder { get => Column.SortOrder; set => Column.SortOrder = value; }
+        public override int GroupIndex { get => Column.GroupIndex; set => Column.GroupIndex = value; }
     }
 
 
