@@ -180,6 +180,22 @@ namespace DevExpress.ExpressApp.Win
                 case DetailView detalhe:
                     var gerente = new WinLayoutManager();
                     detalhe.LayoutManager = gerente;
+                    // A view opened in View mode (e.g. "Visita Anterior") shows its editors read-only.
+                    foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => detalhe.ViewEditMode == ViewEditMode.View))
+                    {
+                        editor.AllowEdit = false;
+                    }
+                    // Editors show the values code sets on the object, leaving alone the one being typed in.
+                    if (detalhe.ObjectSpace != null)
+                    {
+                        detalhe.ObjectSpace.ObjectChanged += (s, e) =>
+                        {
+                            foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => p.CurrentObject == e.Object && p.Control is Control { ContainsFocus: false, IsDisposed: false }))
+                            {
+                                editor.ReadValue();
+                            }
+                        };
+                    }
                     return gerente.Layout(detalhe);
                 case DashboardView painel:
                     var fluxo = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.LeftToRight, WrapContents = true };
@@ -315,6 +331,7 @@ namespace DevExpress.ExpressApp.Win
     {
         private readonly Frame frame;
         private readonly Func<ActionBase, bool> filtro;
+        private IObjectSpace espaco;
 
         public ActionButtonsPanel(Frame frame, Func<ActionBase, bool> filtro)
         {
@@ -361,10 +378,40 @@ namespace DevExpress.ExpressApp.Win
                 Controls.Add(Botao(acao));
             }
             ResumeLayout();
+            // The actions' criteria are evaluated again when the view's objects change, as when the selection does.
+            if (espaco != null)
+            {
+                espaco.ObjectChanged -= ObjetoAlterado;
+            }
+            espaco = frame.View?.ObjectSpace;
+            if (espaco != null)
+            {
+                espaco.ObjectChanged += ObjetoAlterado;
+            }
         }
+
+        private void ObjetoAlterado(object sender, ObjectChangedEventArgs e) => AtualizarEstado();
 
         private Control Botao(ActionBase acao)
         {
+            if (acao is ParametrizedAction parametro)
+            {
+                // A box with the action's caption beside it: Enter runs the action with what was typed (e.g. "Pesquisar").
+                var caixa = new TextBox { Width = 180 };
+                caixa.KeyDown += (s, e) =>
+                {
+                    if (e.KeyCode == Keys.Enter)
+                    {
+                        e.SuppressKeyPress = true;
+                        parametro.Value = caixa.Text;
+                        Executar(parametro, caixa);
+                    }
+                };
+                var painel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Tag = acao, Enabled = acao.Enabled && acao.SelectionAllows() };
+                painel.Controls.Add(new Label { Text = acao.Caption, AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
+                painel.Controls.Add(caixa);
+                return painel;
+            }
             var botao = new SimpleButton { Text = acao.Caption, AutoSize = true, Tag = acao, Enabled = acao.Enabled && acao.SelectionAllows() };
             if (!string.IsNullOrEmpty(acao.ToolTip))
             {
@@ -402,6 +449,9 @@ namespace DevExpress.ExpressApp.Win
                         break;
                     case PopupWindowShowAction popup:
                         popup.ShowPopupWindow();
+                        break;
+                    case ParametrizedAction parametro:
+                        parametro.DoExecute(parametro.Value);
                         break;
                     case SingleChoiceAction escolha:
                         var menu = new ContextMenuStrip();
