@@ -143,7 +143,8 @@ namespace DevExpress.ExpressApp.Win.Editors
         protected override BaseEdit CreateEditor()
         {
             var editor = new LookupEdit();
-            editor.Properties.DisplayMember = null;
+            // As in XAF, the choices show their type's default property.
+            editor.Properties.DisplayMember = MemberInfo?.MemberTypeInfo?.DefaultMember?.Name;
             editor.Properties.NullText = "";
             editor.Properties.DataSource = new BindingSource { DataSource = Opcoes() };
             return editor;
