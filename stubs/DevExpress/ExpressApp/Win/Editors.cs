@@ -35,6 +35,13 @@ namespace DevExpress.ExpressApp.Win.Editors
     public class LookupEdit : LookUpEdit
     {
         public LookupEdit() => Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+        /// <summary>The choices, read again at each drop-down, as the criteria may name the object's current values.</summary>
+        public Func<IList> Opcoes;
+        public override void ShowPopup()
+        {
+            if (Opcoes != null) Properties.DataSource = new BindingSource { DataSource = Opcoes() };
+            base.ShowPopup();
+        }
     }
     public class RepositoryItemTimeSpanEdit : DevExpress.XtraEditors.Repository.RepositoryItemTimeSpanEdit { }
 
@@ -147,6 +154,7 @@ namespace DevExpress.ExpressApp.Win.Editors
             editor.Properties.DisplayMember = MemberInfo?.MemberTypeInfo?.DefaultMember?.Name;
             editor.Properties.NullText = "";
             editor.Properties.DataSource = new BindingSource { DataSource = Opcoes() };
+            editor.Opcoes = Opcoes;
             return editor;
         }
 
