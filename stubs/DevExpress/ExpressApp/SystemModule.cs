@@ -100,10 +100,13 @@ namespace DevExpress.ExpressApp.SystemModule
         private void Criar(object sender, SingleChoiceActionExecuteEventArgs e)
         {
             Type tipo = (e.SelectedChoiceActionItem?.Data as Type) ?? View.ObjectTypeInfo.Type;
-            IObjectSpace os = Application.CreateObjectSpace(tipo);
+            // A nested list's object goes into its owner's collection, in the owner's object space.
+            var fonte = (View as ListView)?.CollectionSource as PropertyCollectionSource;
+            IObjectSpace os = fonte != null ? View.ObjectSpace : Application.CreateObjectSpace(tipo);
             object novo = os.CreateObject(tipo);
+            (fonte?.MemberInfo.GetValue(fonte.MasterObject) as System.Collections.IList)?.Add(novo);
             ObjectCreated?.Invoke(this, new ObjectCreatedEventArgs(novo, os));
-            e.ShowViewParameters.CreatedView = Application.CreateDetailView(os, novo, true);
+            e.ShowViewParameters.CreatedView = Application.CreateDetailView(os, novo, fonte == null);
             e.ShowViewParameters.TargetWindow = TargetWindow.NewModalWindow;
         }
     }

@@ -317,7 +317,24 @@ namespace DevExpress.ExpressApp.Editors
             Frame = Application.CreateNestedFrame(this, TemplateContext.NestedFrame);
             Frame.SetView(ListView);
             ListView.CreateControls();
-            return ListView.Control;
+            // As in XAF, the nested list has its own frame's actions above it; the list shows what they changed.
+            var acoes = new Win.ActionButtonsPanel(Frame, a => a.Category != "PopupActions");
+            acoes.Recriar();
+            // In-place lists, whose New button the program hides, get XAF's new-item row: a button stands in for it.
+            if (Frame.GetController<DevExpress.ExpressApp.SystemModule.NewObjectViewController>()?.NewObjectAction is { } novo && novo.Active && !acoes.Controls.Cast<Control>().Any(c => c.Tag == novo))
+            {
+                var linha = new SimpleButton { Text = "Nova linha", AutoSize = true };
+                linha.Click += (s, e) => Win.ActionButtonsPanel.ExecutarEscolha(novo, novo.Items.FirstOrDefault());
+                acoes.Controls.Add(linha);
+            }
+            foreach (Control botao in acoes.Controls.Cast<Control>()) botao.Click += (s, e) => ListView.Refresh();
+            ListView.SelectionChanged += (s, e) => acoes.AtualizarEstado();
+            var grade = (Control)ListView.Control;
+            var painel = new Panel { Size = grade.Size };
+            grade.Dock = DockStyle.Fill;
+            painel.Controls.Add(grade);
+            painel.Controls.Add(acoes);
+            return painel;
         }
 
         protected override void ReadValueCore()
