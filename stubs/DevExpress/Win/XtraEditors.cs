@@ -298,8 +298,9 @@ namespace DevExpress.XtraEditors
             // Mono sizes an auto-sized drop-down from the host's preferred size, which is a line high for a list.
             popup = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = true, AutoSize = false, Size = content.Size + new Size(2, 4) };
             popup.Items.Add(new ToolStripControlHost(content) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = content.Size });
-            // Focus comes back to this editor however the drop-down closes, so a scrolled layout keeps it in view.
-            popup.Closed += (_, _) => Focus();
+            // Focus comes back to this editor however the drop-down closes, so a scrolled layout keeps it in view. Mono's
+            // drop-down keeps the keyboard after Close (only a click outside lets it go), so it is let go here first.
+            popup.Closed += (s, _) => { typeof(ToolStrip).GetProperty("KeyboardActive", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.SetValue(s, false); Focus(); };
             popup.Show(this, new Point(0, Height));
         }
         public void ClosePopup() { popup?.Close(); popup = null; }
