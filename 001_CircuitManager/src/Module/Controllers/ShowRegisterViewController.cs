@@ -29,9 +29,9 @@ public class ShowRegisterViewController : ViewController
     void showDetailViewAction_CustomizePopupWindowParams(object sender, CustomizePopupWindowParamsEventArgs e)
     {
         var currentObj = (IShowRegister)View.CurrentObject;
-        // Type.GetType returns null when the name can't be resolved, and a short name resolves
-        // only for types in the calling assembly or mscorlib.
-        var type = Type.GetType(currentObj.ObjectTypeName);
+        // The name is a full name without its assembly, which Type.GetType resolves only in the
+        // calling assembly or mscorlib; the types info finds it in the module that declares it.
+        var type = XafTypesInfo.Instance.FindTypeInfo(currentObj.ObjectTypeName).Type;
         var os = Application.CreateObjectSpace(type);
         var objectTrip = os.GetObjectByKey(type, currentObj.ObjectOid);
 
