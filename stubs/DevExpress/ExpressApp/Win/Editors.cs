@@ -63,8 +63,7 @@ namespace DevExpress.ExpressApp.Win.Editors
         protected override object CreateControlCore()
         {
             BaseEdit editor = CreateEditor();
-            // As in XAF, a detail view shown for viewing only (ViewEditMode.View) edits nothing.
-            editor.Properties.ReadOnly = !AllowEdit || MemberInfo == null || MemberInfo.IsReadOnly || View is DetailView { ViewEditMode: ViewEditMode.View };
+            editor.Properties.ReadOnly = !AllowEdit || MemberInfo == null || MemberInfo.IsReadOnly;
             editor.EditValueChanged += (s, e) => { if (!lendo) OnControlValueChanged(); };
             return editor;
         }
