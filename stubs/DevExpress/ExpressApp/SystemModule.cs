@@ -485,7 +485,9 @@ namespace DevExpress.ExpressApp.ReportsV2
             relatorio.DataSource = e.SelectedObjects;
             string arquivo = Path.Combine(Path.GetTempPath(), dados.DisplayName + ".pdf");
             relatorio.ExportToPdf(arquivo);
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(arquivo) { UseShellExecute = true });
+            // The preview is the system's PDF viewer; with none (as on a bare Linux), the file's place is told.
+            try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(arquivo) { UseShellExecute = true }); }
+            catch (System.ComponentModel.Win32Exception) { Application.ShowViewStrategy.ShowMessage($"Relatório gravado em {arquivo}", InformationType.Info); }
         }
     }
 }
