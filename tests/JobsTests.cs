@@ -120,4 +120,71 @@ public sealed class JobsTests : IDisposable
         Assert.Equal("José Souza", leitura.GetObjects<Congregacao>().Single().Coordenador.Nome);
         Assert.Single(leitura.GetObjects<Irmao>(DevExpress.Data.Filtering.CriteriaOperator.Parse("Nome Like 'José%'")));
     }
+
+    /// <summary>Makes, through "Gerar Itinerário", the one visit of a one-week series to congregation "Central".</summary>
+    private Visita UmaVisita(IObjectSpace os)
+    {
+        var serie = os.CreateObject<Serie>();
+        serie.Circuito = NovoCircuito(os);
+        serie.Inicio = serie.Fim = new DateTime(2027, 1, 5);
+        var congregacao = os.CreateObject<Congregacao>();
+        congregacao.Nome = "Central";
+        congregacao.Circuito = serie.Circuito;
+        os.CommitChanges();
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, serie, true));
+        ((SimpleAction)frame.GetController<ItinerarioViewController>().Actions.Single()).DoExecute();
+        os.Refresh();
+        var visita = os.GetObjects<Visita>().Single();
+        visita.Congregacao = os.GetObjects<Congregacao>().Single();
+        return visita;
+    }
+
+    [Fact]
+    public void A_parallel_visit_opened_gets_its_substitute_report_and_its_activity_rows()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Visita));
+        var visita = UmaVisita(os);
+        visita.SupSubstitutoParalelo = os.CreateObject<Irmao>();
+        visita.SupSubstitutoParalelo.Nome = "João Substituto";
+        visita.SupSubstitutoParalelo.Congregacao = visita.Congregacao;
+        os.CommitChanges();
+        application.CreateFrame(TemplateContext.View).SetView(application.CreateDetailView(os, visita, true));
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(Visita));
+        var lida = leitura.GetObjectByKey<Visita>(visita.Oid);
+        Assert.NotNull(lida.RelatorioSubstituto);
+        Assert.NotEmpty(lida.Atividades);
+    }
+
+    [Fact]
+    public void Joining_an_activity_to_a_system_one_moves_its_visit_rows_and_deletes_it()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Atividade));
+        var visita = UmaVisita(os);
+        var destino = os.GetObjects<Atividade>(DevExpress.Data.Filtering.CriteriaOperator.Parse("Bloqueado = True And Tipo Is Not Null")).First();
+        var origem = os.CreateObject<Atividade>();
+        origem.Descricao = "Batizados recentes";
+        origem.Tipo = destino.Tipo;
+        var linha = os.CreateObject<VisitaAtividade>();
+        linha.Visita = visita;
+        linha.Atividade = origem;
+        linha.Valor = 3;
+        os.CommitChanges();
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, origem, true));
+        var acao = (SingleChoiceAction)frame.GetController<AtividadeUnirViewController>().Actions.Single();
+        using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        // "Yes" to the confirmation that shows what the merge will do.
+        timer.Tick += (_, _) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
+            .Where(f => f.Text == acao.Caption).ToList().ForEach(f => f.DialogResult = System.Windows.Forms.DialogResult.Yes);
+        timer.Start();
+        acao.DoExecute(acao.Items.SelectMany(p => p.Items).Single(i => Equals(i.Data, destino.Oid)));
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(Atividade));
+        Assert.Empty(leitura.GetObjects<Atividade>(DevExpress.Data.Filtering.CriteriaOperator.Parse("Descricao = 'Batizados recentes'")));
+        var movida = leitura.GetObjects<VisitaAtividade>().Single(v => v.Visita.Oid == visita.Oid && v.Atividade.Oid == destino.Oid);
+        Assert.Equal(3, movida.Valor);
+    }
 }
+
