@@ -404,18 +404,18 @@ namespace DevExpress.ExpressApp.SystemModule
             DeleteAction.Execute += (s, e) =>
             {
                 ObjectSpace.Delete(e.SelectedObjects);
-                if (!View.IsRoot)
+                if (View.IsRoot)
                 {
-                    View.Refresh();
-                    return;
+                    ObjectSpace.CommitChanges();
                 }
-                ObjectSpace.CommitChanges();
-                if (View is DetailView)
+                if (View.IsRoot && View is DetailView)
                 {
                     View.Close();
-                    return;
                 }
-                View.Refresh();
+                else
+                {
+                    View.Refresh();
+                }
             };
         }
         public SimpleAction DeleteAction { get; }

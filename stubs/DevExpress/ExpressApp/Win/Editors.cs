@@ -216,8 +216,9 @@ namespace DevExpress.ExpressApp.Win.Editors
             {
                 // A row opens; below the rows stands for the grid's new-item row.
                 Point ponto = Grid.Grid.PointToClient(System.Windows.Forms.Control.MousePosition);
-                if (Grid.Grid.HitTest(ponto.X, ponto.Y).Type == DataGridViewHitTestType.Cell) OnProcessSelectedItem();
-                else if (Grid.Grid.HitTest(ponto.X, ponto.Y).Type == DataGridViewHitTestType.None) NewItemRowDoubleClick?.Invoke(this, EventArgs.Empty);
+                var alvo = Grid.Grid.HitTest(ponto.X, ponto.Y).Type;
+                if (alvo == DataGridViewHitTestType.Cell) OnProcessSelectedItem();
+                else if (alvo == DataGridViewHitTestType.None) NewItemRowDoubleClick?.Invoke(this, EventArgs.Empty);
             };
             // A cell holding a business object shows its class's default property, as the lookups do.
             GridView.CustomColumnDisplayText += (s, e) =>

@@ -181,9 +181,12 @@ namespace DevExpress.ExpressApp.Win
                     var gerente = new WinLayoutManager();
                     detalhe.LayoutManager = gerente;
                     // A view opened in View mode (e.g. "Visita Anterior") shows its editors read-only.
-                    foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => detalhe.ViewEditMode == ViewEditMode.View))
+                    if (detalhe.ViewEditMode == ViewEditMode.View)
                     {
-                        editor.AllowEdit = false;
+                        foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>())
+                        {
+                            editor.AllowEdit = false;
+                        }
                     }
                     // Editors show the values code sets on the object, leaving alone the one being typed in.
                     if (detalhe.ObjectSpace != null)
