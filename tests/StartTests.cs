@@ -59,6 +59,7 @@ public sealed class StartTests : IDisposable
             Assert.False(AppInformation.FirstAccess);
             var circuito = Assert.Single(os.GetObjects<Circuito>());
             Assert.Equal("SP-012", circuito.Descricao);
+            Assert.True(circuito.Ativo);
             var erro = Assert.Throws<UserFriendlyException>(() => Entrar(os, new CircuitLogonParameters { Circuito = circuito, UserName = "ana", Password = "errada" }));
             Assert.Contains("Senha não conferem", erro.Message);
             Assert.IsType<ApplicationUser>(Entrar(os, new CircuitLogonParameters { Circuito = circuito, UserName = "ana", Password = "certa" }));

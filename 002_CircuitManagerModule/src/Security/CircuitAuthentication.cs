@@ -107,12 +107,9 @@ namespace CircuitManager.Module.Security
                 user = UpdaterUserHelper.CreateFirstUser(objectSpace, customLogonParameters.UserName, customLogonParameters.Password);
                 var circuito = UpdaterUserHelper.CreateFirstCircuit(objectSpace, customLogonParameters.NovoCircuito, customLogonParameters.Numero);
 
-                // Sets the same values AtivarCircuito would, but here the Partes and Circuitos SQL
-                // updates do not run.
-                AppInformation.CircuitoName = circuito.Descricao;
-                AppInformation.CircuitoId = circuito.Oid;
-
+                // The new circuit is activated once LembrarEntrada has saved it, so its SQL finds the row.
                 LembrarEntrada(objectSpace, user, circuito, customLogonParameters.LoginRede);
+                AtivarCircuito(objectSpace, circuito);
             }
             else
             {
