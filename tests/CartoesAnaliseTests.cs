@@ -89,4 +89,22 @@ public sealed class CartoesAnaliseTests : IDisposable
         Assert.DoesNotContain(avisos, a => a.Contains("P.Regulares"));
         os.CommitChanges();
     }
+
+    [Fact]
+    public void The_cards_an_import_writes_read_back_from_their_folder_with_the_same_months_and_totals()
+    {
+        using var os = new XPObjectSpace(XafTypesInfo.Instance, new UnitOfWork(camada));
+        var visita = os.CreateObject<Visita>();
+        visita.Data = new DateTime(2025, 3, 11);
+        using var importado = new AnaliseCartoes(visita);
+        importado.Importar(exportacao);
+
+        // "Cartões S-21 (PDF)..." on the folder where the import wrote one card per publisher.
+        using var lido = new AnaliseCartoes(visita);
+        lido.CarregarPastaCartoes(Path.Combine(Path.GetTempPath(), "CircuitManager", visita.Oid.ToString("N"), "Cartões"));
+
+        Assert.Equal(new[] { "Bruno Lima" }, lido.Etiquetas.Single(e => e.Descricao == "Total de anciãos").Publicadores.Select(p => p.Nome));
+        Assert.Equal(new[] { "Ana Souza" }, lido.Etiquetas.Single(e => e.Descricao == "Total de pioneiros regulares").Publicadores.Select(p => p.Nome));
+        Assert.Equal(importado.Lancamentos!.SomaCartoes, lido.Lancamentos!.SomaCartoes);
+    }
 }

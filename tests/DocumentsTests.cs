@@ -129,6 +129,22 @@ public sealed class DocumentsTests : IDisposable
     }
 
     [Fact]
+    public void An_assignment_report_names_the_brother_chosen_or_else_the_speaker_from_outside()
+    {
+        var relatorio = os.GetObjects<ReportDataV2>().Single(r => r.DisplayName == "Designação da Assembleia");
+        var escolhido = os.CreateObject<CircuitManager.Module.BusinessObjects.Eventos.ParteProgramaDesignacao>();
+        escolhido.Designado = os.CreateObject<Irmao>();
+        escolhido.Designado.Nome = "Paulo Orador";
+        var deFora = os.CreateObject<CircuitManager.Module.BusinessObjects.Eventos.ParteProgramaDesignacao>();
+        deFora.DesignadoNome = "Carlos de Fora";
+
+        string texto = Texto(VisitaDocumentHelper.ReportToFile(ReportDataProvider.ReportsStorage, relatorio, Path.Combine(pasta, "designacao.pdf"), [escolhido, deFora], null, false));
+
+        Assert.Contains("Designado: Paulo Orador", texto);
+        Assert.Contains("Designado: Carlos de Fora", texto);
+    }
+
+    [Fact]
     public void Two_PDFs_merge_into_one_with_the_pages_of_both()
     {
         var cartas = Cartas();

@@ -158,6 +158,57 @@ public sealed class JobsTests : IDisposable
     }
 
     [Fact]
+    public void A_parallel_visit_takes_its_congregations_latest_visit_as_the_previous_one()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Visita));
+        var visita = UmaVisita(os);
+        var norte = os.CreateObject<Congregacao>();
+        norte.Nome = "Norte";
+        norte.Circuito = visita.Congregacao.Circuito;
+        norte.Numero = 2;
+        norte.Parte = os.CreateObject<Parte>();
+        norte.Parte.Descricao = "Parte 1";
+        var anterior = os.CreateObject<Visita>();
+        anterior.Congregacao = norte;
+        anterior.Data = new DateTime(2026, 6, 2);
+        anterior.Tipo = visita.Tipo;
+        var substituto = os.CreateObject<Irmao>();
+        substituto.Nome = "João Substituto";
+        substituto.Congregacao = norte;
+        os.CommitChanges();
+        Assert.Same(anterior, norte.Visitas.Single());
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, visita, true));
+        var acao = (PopupWindowShowAction)frame.GetController<VisitaAdicionalViewController>().Actions.Single();
+        IObjectSpace dialogo = application.CreateObjectSpace(typeof(VisitaPararelaDialogObject));
+        Window janela = application.CreatePopupWindow(TemplateContext.PopupWindow, null);
+        janela.SetView(application.CreateDetailView(dialogo, new VisitaPararelaDialogObject { Congregacao = dialogo.GetObject(norte), SupSubstitutoParalelo = dialogo.GetObject(substituto) }));
+        Assert.True(acao.DoExecute(janela));
+
+        var paralela = norte.Visitas.Single(v => v != anterior);
+        Assert.Same(anterior, paralela.VisitaAnterior);
+    }
+
+    [Fact]
+    public void The_nested_lists_of_IHideToolBar_types_show_no_toolbar()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Visita));
+        var visita = UmaVisita(os);
+        os.CommitChanges();
+        var view = application.CreateDetailView(os, visita, true);
+        application.CreateFrame(TemplateContext.View).SetView(view);
+        view.CreateControls();
+        System.Windows.Forms.Control Barra(string membro)
+        {
+            var lista = (DevExpress.ExpressApp.Editors.ListPropertyEditor)view.FindItem(membro);
+            _ = ((System.Windows.Forms.Control)lista.Control).Handle;
+            return (System.Windows.Forms.Control)lista.Frame.Template;
+        }
+        Assert.False(Barra(nameof(Visita.Cartoes)).Visible);
+        Assert.True(Barra(nameof(Visita.Atividades)).Visible);
+    }
+
+    [Fact]
     public void Joining_an_activity_to_a_system_one_moves_its_visit_rows_and_deletes_it()
     {
         IObjectSpace os = application.CreateObjectSpace(typeof(Atividade));

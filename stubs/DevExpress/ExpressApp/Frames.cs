@@ -353,6 +353,12 @@ namespace DevExpress.ExpressApp.Templates
 
     public interface IWindowTemplate : IFrameTemplate { }
 
+    /// <summary>A template whose actions toolbar can be hidden.</summary>
+    public interface ISupportActionsToolbarVisibility
+    {
+        void SetVisible(bool isVisible);
+    }
+
     public interface ISupportStoreSettings
     {
         event EventHandler SettingsReloaded;

@@ -18,6 +18,10 @@ namespace DevExpress.Pdf
         internal Sharp.PdfDictionary Dictionary { get; set; }
         public string Name { get; set; }
         public PdfFormFieldType Type { get; set; }
+        /// <summary>A text field's text.</summary>
+        public string Text => PdfForms.GetValue(Dictionary);
+        /// <summary>A check box's state name ("Yes", "Off", ...).</summary>
+        public string State => PdfForms.GetValue(Dictionary);
     }
 
     public class PdfAnnotation { }

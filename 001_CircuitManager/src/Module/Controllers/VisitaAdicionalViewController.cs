@@ -84,9 +84,9 @@ namespace CircuitManager.Module.Controllers
             visitaParalela.Congregacao = ObjectSpace.GetObject(visitaParalelaDialogObject.Congregacao);
             visitaParalela.Serie = visita.Serie;
             visitaParalela.Tipo = visita.Tipo;
-            // Links to the congregation's visit with the latest DataFinal, or to none if it has no
-            // visits.
-            visitaParalela.VisitaAnterior = visitaParalela.Congregacao?.Visitas.OrderBy(o => o.DataFinal).LastOrDefault();
+            // Links to the congregation's visit with the latest DataFinal before this one joined it,
+            // or to none if it had no visits.
+            visitaParalela.VisitaAnterior = visitaParalela.Congregacao?.Visitas.Where(o => o != visitaParalela).OrderBy(o => o.DataFinal).LastOrDefault();
             visitaParalela.Concluida = false;
             visitaParalela.AvisoEnviadoBetel = false;
             visitaParalela.AvisoEnviadoCongregacao = false;

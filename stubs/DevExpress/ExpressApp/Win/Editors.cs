@@ -343,6 +343,7 @@ namespace DevExpress.ExpressApp.Editors
             Frame.SetView(ListView);
             // The nested frame's actions ("Novo", the controllers' own) in a bar above the grid, as XAF's nested list toolbar.
             var botoes = new DevExpress.ExpressApp.Win.ActionButtonsPanel(Frame, a => a.Category != "ViewsNavigation");
+            Frame.SetTemplate(botoes);
             var painel = new Panel { Dock = DockStyle.Fill, Height = 200 };
             painel.Controls.Add(botoes);
             // As in XAF, the list's controls come when the editor is shown, after ControlCreated: handlers of the list

@@ -330,7 +330,8 @@ namespace DevExpress.ExpressApp.Win
     }
 
     /// <summary>The buttons of a frame's actions: the active actions that fit the view, enabled for its selection.</summary>
-    public class ActionButtonsPanel : FlowLayoutPanel
+    /// <summary>A frame's actions as buttons; a nested frame has it as its template, whose toolbar can be hidden.</summary>
+    public class ActionButtonsPanel : FlowLayoutPanel, IWindowTemplate, ISupportActionsToolbarVisibility
     {
         private readonly Frame frame;
         private readonly Func<ActionBase, bool> filtro;
@@ -435,6 +436,9 @@ namespace DevExpress.ExpressApp.Win
                 }
             }
         }
+
+        void IFrameTemplate.SetView(View view) { }
+        public void SetVisible(bool isVisible) => Visible = isVisible;
 
         /// <summary>Runs an action as its button would: a simple one at once, a choice one from a menu of its items, a popup one in a dialog.</summary>
         public static void Executar(ActionBase acao, Control origem)
