@@ -197,6 +197,7 @@ namespace DevExpress.XtraWaitForm
         public ProgressPanel()
         {
             DoubleBuffered = true; ResizeRedraw = true;
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true); // a transparent background is taken, as the designer sets it
             Appearance.Changed += (_, _) => { Appearance.ApplyTo(this); Invalidate(); };
             Size = new Size(246, 66);
         }
