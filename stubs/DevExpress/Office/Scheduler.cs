@@ -179,7 +179,9 @@ namespace DevExpress.XtraScheduler.iCalendar
                 if (ev.UniqueIdentifier?.Value is { } uid) Line("UID:" + Text(uid));
                 Line("DTSTAMP:" + Utc(DateTime.Now));
                 Line(ev.AllDay ? "DTSTART;VALUE=DATE:" + ev.Start.ToString("yyyyMMdd") : "DTSTART:" + Utc(ev.Start));
-                Line(ev.AllDay ? "DTEND;VALUE=DATE:" + ev.End.ToString("yyyyMMdd") : "DTEND:" + Utc(ev.End));
+                // An all-day DTEND is the day after the last day (the one the end falls in; an end at midnight closes the day before).
+                var dia = (ev.End > ev.Start ? ev.End.AddTicks(-1) : ev.Start).Date.AddDays(1);
+                Line(ev.AllDay ? "DTEND;VALUE=DATE:" + dia.ToString("yyyyMMdd") : "DTEND:" + Utc(ev.End));
                 if (!string.IsNullOrEmpty(ev.Summary)) Line("SUMMARY:" + Text(ev.Summary));
                 if (!string.IsNullOrEmpty(ev.Description)) Line("DESCRIPTION:" + Text(ev.Description));
                 if (!string.IsNullOrEmpty(ev.Location)) Line("LOCATION:" + Text(ev.Location));
