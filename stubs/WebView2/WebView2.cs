@@ -109,6 +109,8 @@ namespace Microsoft.Web.WebView2.Core
         public List<string> PostedStringMessages { get; } = new();
         /// <summary>Scripts given to ExecuteScriptAsync, in order.</summary>
         public List<string> ExecutedScripts { get; } = new();
+        /// <summary>The responses of a loaded recording (.har), by URL.</summary>
+        public Dictionary<string, CoreWebView2WebResourceResponseView> RecordedResponses { get; } = new();
 
         public event EventHandler<CoreWebView2NavigationStartingEventArgs> NavigationStarting;
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
@@ -129,10 +131,21 @@ namespace Microsoft.Web.WebView2.Core
         public void PostWebMessageAsJson(string webMessageAsJson) => PostedJsonMessages.Add(webMessageAsJson);
         public void PostWebMessageAsString(string webMessageAsString) => PostedStringMessages.Add(webMessageAsString);
 
-        /// <summary>Records the script; its result is the JSON text queued with QueueScriptResult (none queued: NotImplementedException).</summary>
+        /// <summary>Records the script; its result is the JSON text queued with QueueScriptResult (none queued: NotImplementedException).
+        /// With a recording loaded, the hub import's fetch script is answered from it as the page would: its hubFetch message
+        /// with the request's id, the recorded status and body (404 when the recording holds no answer for the URL).</summary>
         public Task<string> ExecuteScriptAsync(string javaScript)
         {
             ExecutedScripts.Add(javaScript);
+            var fetch = System.Text.RegularExpressions.Regex.Match(javaScript, @"^fetch\((""(?:[^""\\]|\\.)*"").*?type: 'hubFetch', id: '(\w+)'", System.Text.RegularExpressions.RegexOptions.Singleline);
+            if (fetch.Success && RecordedResponses.Count > 0)
+            {
+                var url = new Uri(new Uri(Source), System.Text.Json.JsonSerializer.Deserialize<string>(fetch.Groups[1].Value)).AbsoluteUri;
+                var status = RecordedResponses.TryGetValue(url, out var resposta) ? resposta.StatusCode : 404;
+                var body = status is >= 200 and < 300 && resposta.GetContentAsync().Result is { } conteudo ? new StreamReader(conteudo).ReadToEnd() : null;
+                RaiseWebMessageReceived(Source, System.Text.Json.JsonSerializer.Serialize(new { type = "hubFetch", id = fetch.Groups[2].Value, status, body }));
+                return Task.FromResult("{}");
+            }
             return _scriptResults.Count > 0 ? Task.FromResult(_scriptResults.Dequeue())
                 : Task.FromException<string>(new NotImplementedException("No script engine in the WebView2 stand-in; queue a result with QueueScriptResult."));
         }
@@ -227,6 +240,8 @@ namespace Microsoft.Web.WebView2.WinForms
             if (dialogo.ShowDialog(this) != DialogResult.OK) return;
             EnsureCore(null);
             using var har = System.Text.Json.JsonDocument.Parse(File.ReadAllText(dialogo.FileName));
+            // Every response is kept before any is handed on: the program's own fetch scripts may ask for any of them meanwhile.
+            var respostas = new List<(CoreWebView2WebResourceRequest, CoreWebView2WebResourceResponseView)>();
             foreach (var entrada in har.RootElement.GetProperty("log").GetProperty("entries").EnumerateArray())
             {
                 var pedido = entrada.GetProperty("request");
@@ -238,8 +253,9 @@ namespace Microsoft.Web.WebView2.WinForms
                 string texto = conteudo.TryGetProperty("text", out var t) ? t.GetString() : null;
                 byte[] bytes = texto == null ? null : conteudo.TryGetProperty("encoding", out var codificacao) && codificacao.GetString() == "base64"
                     ? Convert.FromBase64String(texto) : System.Text.Encoding.UTF8.GetBytes(texto);
-                CoreWebView2.RaiseWebResourceResponseReceived(request, new(resposta.GetProperty("status").GetInt32(), bytes, resposta.GetProperty("statusText").GetString()));
+                respostas.Add((request, CoreWebView2.RecordedResponses[request.Uri] = new(resposta.GetProperty("status").GetInt32(), bytes, resposta.GetProperty("statusText").GetString())));
             }
+            foreach (var (request, response) in respostas) CoreWebView2.RaiseWebResourceResponseReceived(request, response);
         }
 
         void System.ComponentModel.ISupportInitialize.BeginInit() { }
