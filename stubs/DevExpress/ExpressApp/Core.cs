@@ -15,6 +15,7 @@ namespace DevExpress.ExpressApp
         event EventHandler<System.ComponentModel.CancelEventArgs> Committing;
         event EventHandler<ObjectChangedEventArgs> ObjectChanged;
         event EventHandler Disposed;
+        event EventHandler Reloaded;
         T CreateObject<T>();
         object CreateObject(Type type);
         IList<T> GetObjects<T>();

@@ -50,6 +50,7 @@ namespace DevExpress.ExpressApp.Xpo
         public event EventHandler<CancelEventArgs> Committing;
         public event EventHandler<ObjectChangedEventArgs> ObjectChanged;
         public event EventHandler Disposed;
+        public event EventHandler Reloaded;
 
         public T CreateObject<T>() => (T)CreateObject(typeof(T));
 
@@ -119,7 +120,13 @@ namespace DevExpress.ExpressApp.Xpo
 
         public void Rollback() => Session.RollbackTransaction();
         public void Rollback(bool askConfirmation) => Rollback();
-        public void Refresh() => Session.RollbackTransaction();
+        /// <summary>Drops the changes (as Rollback) and reads the objects again from the database; the views show them anew.</summary>
+        public void Refresh()
+        {
+            Session.RollbackTransaction();
+            Session.Reler();
+            Reloaded?.Invoke(this, EventArgs.Empty);
+        }
         public object ReloadObject(object obj) { Session.Reload(obj); return obj; }
 
         public void Dispose()

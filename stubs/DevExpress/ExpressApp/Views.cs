@@ -48,6 +48,8 @@ namespace DevExpress.ExpressApp
             if (Control == null)
             {
                 Control = ViewControlFactory.Create(this);
+                // As XAF's views, a view shows its objects anew once its object space has read them again.
+                if (ObjectSpace != null) ObjectSpace.Reloaded += (s, e) => Refresh();
                 ControlsCreated?.Invoke(this, EventArgs.Empty);
                 Frame?.NotifyControlsCreated();
             }

@@ -82,6 +82,8 @@ namespace DevExpress.Xpo
         /// <summary>Reads the rows of a class (or the one row with the key) and returns its live objects.</summary>
         private List<object> Carregar(XPClassInfo classe, object chave)
         {
+            bool reler = relendo;
+            relendo = false;
             var resultado = new List<object>();
             if (!classe.IsPersistent)
             {
@@ -131,12 +133,15 @@ namespace DevExpress.Xpo
                     }
                     object valorChave = SqliteStore.FromDb(linha[coluna], raiz.KeyProperty.MemberType);
                     string id = Chave(raiz, valorChave);
-                    if (identidade.TryGetValue(id, out object vivo))
+                    // Read again (Reler), or changed by another session while this one has no changes (XPO's default
+                    // optimistic-locking read behaviour), a live object is filled anew from its row.
+                    if (identidade.TryGetValue(id, out object vivo) && !reler && !(vivo is XPBaseObject v && novos.Count + alterados.Count + excluidos.Count == 0
+                        && linha.TryGetValue("OptimisticLockField", out object trava) && trava != null && Convert.ToInt32(trava, CultureInfo.InvariantCulture) != v.TravaOtimista))
                     {
                         resultado.Add(vivo);
                         continue;
                     }
-                    var obj = (XPBaseObject)Activator.CreateInstance(real.ClassType, this);
+                    var obj = vivo as XPBaseObject ?? (XPBaseObject)Activator.CreateInstance(real.ClassType, this);
                     obj.IniciarCarregado(this);
                     identidade[id] = obj;
                     var completa = new Dictionary<string, object>(linha, StringComparer.OrdinalIgnoreCase);
@@ -240,6 +245,29 @@ namespace DevExpress.Xpo
             }
             obj.Colecoes.Clear();
             alterados.Remove(obj);
+        }
+
+        private bool relendo;
+
+        /// <summary>Reads every object the session holds again from the database, as XPO's reload: what other sessions
+        /// saved shows, the loaded lists are read anew, and an object whose row is gone leaves the session.</summary>
+        internal void Reler()
+        {
+            var vivos = identidade.ToList();
+            var relidos = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            foreach (XPClassInfo raiz in vivos.Select(p => ((XPBaseObject)p.Value).ClassInfo.RootClass).Distinct().ToList())
+            {
+                relendo = true;
+                relidos.UnionWith(Carregar(raiz, null));
+            }
+            foreach (var par in vivos)
+            {
+                ((XPBaseObject)par.Value).Colecoes.Clear();
+                if (!relidos.Contains(par.Value))
+                {
+                    identidade.Remove(par.Key);
+                }
+            }
         }
 
         /// <summary>The objects of a one-to-many list (those whose reference points at the owner) or of a many-to-many list (through the link table).</summary>

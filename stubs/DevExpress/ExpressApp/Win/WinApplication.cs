@@ -292,7 +292,9 @@ namespace DevExpress.ExpressApp.Win
             }
             form.ShowDialog(principal?.Template as IWin32Window);
             janela.Dispose();
-            (principal?.View)?.Refresh();
+            // The main view shows what the dialog saved in its own object space: its objects are read again.
+            if (principal?.View?.ObjectSpace is { IsModified: false } espaco && espaco != view.ObjectSpace) espaco.Refresh();
+            else (principal?.View)?.Refresh();
             // A nested list that opened the dialog shows what it saved or added.
             if (showViewSource?.SourceFrame is NestedFrame { View: { } origem }) origem.Refresh();
         }
@@ -326,6 +328,8 @@ namespace DevExpress.ExpressApp.Win
             }
             form.ShowDialog(Application.MainWindow?.Template as IWin32Window);
             janela.Dispose();
+            // The view the action ran from shows what the popup's Execute did to its objects.
+            (action.Controller?.Frame?.View)?.Refresh();
         }
     }
 
