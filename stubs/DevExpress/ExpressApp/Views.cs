@@ -442,10 +442,11 @@ namespace DevExpress.ExpressApp.Editors
 
         protected virtual object GetControlValueCore() => PropertyValue;
 
-        protected void OnControlValueChanged()
+        /// <summary>Tells that the control's value changed; it is written into the object now, or later (post false) when the editor posts it.</summary>
+        protected void OnControlValueChanged(bool post = true)
         {
             ControlValueChanged?.Invoke(this, EventArgs.Empty);
-            WriteValue();
+            if (post) WriteValue();
         }
     }
 

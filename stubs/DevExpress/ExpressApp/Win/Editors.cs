@@ -49,7 +49,7 @@ namespace DevExpress.ExpressApp.Win.Editors
     /// <summary>A property editor whose control is an Xtra editor bound to the member.</summary>
     public abstract class DXPropertyEditor : PropertyEditor
     {
-        private bool lendo;
+        private bool lendo, pendente;
 
         protected DXPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model)
         {
@@ -64,8 +64,22 @@ namespace DevExpress.ExpressApp.Win.Editors
         {
             BaseEdit editor = CreateEditor();
             editor.Properties.ReadOnly = !AllowEdit || MemberInfo == null || MemberInfo.IsReadOnly;
-            editor.EditValueChanged += (s, e) => { if (!lendo) OnControlValueChanged(); };
+            // As XAF's editors, the value reaches the object when the editor is left or Enter is pressed; an ImmediatePostData member's at once.
+            bool imediato = MemberInfo?.FindAttribute<ImmediatePostDataAttribute>()?.Value == true;
+            editor.EditValueChanged += (s, e) => { if (!lendo) { pendente = !imediato; OnControlValueChanged(imediato); } };
+            editor.Leave += (s, e) => PostValue();
+            editor.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) PostValue(); };
             return editor;
+        }
+
+        /// <summary>Writes a value typed and not yet handed to the object (before an action reads the object).</summary>
+        public void PostValue()
+        {
+            if (pendente)
+            {
+                pendente = false;
+                WriteValue();
+            }
         }
 
         protected override void OnControlCreated() => ReadValue();
@@ -73,6 +87,7 @@ namespace DevExpress.ExpressApp.Win.Editors
         protected override void ReadValueCore()
         {
             lendo = true;
+            pendente = false;
             try
             {
                 Control.EditValue = ToEditor(PropertyValue);

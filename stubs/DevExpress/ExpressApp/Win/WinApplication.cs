@@ -447,6 +447,11 @@ namespace DevExpress.ExpressApp.Win
             {
                 return;
             }
+            // A value still in its editor (Enter on a dialog's default button leaves no editor) reaches the object before the action reads it.
+            foreach (DXPropertyEditor editor in (acao.Controller?.Frame?.View as CompositeView)?.GetItems<DXPropertyEditor>() ?? [])
+            {
+                editor.PostValue();
+            }
             try
             {
                 switch (acao)
