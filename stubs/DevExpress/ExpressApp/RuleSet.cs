@@ -132,8 +132,11 @@ namespace DevExpress.Persistent.Validation
                         yield return (id, a.TargetContextIDs, a.TargetCriteria, Mensagem(a, "Já existe um registro com estes valores."), (out string e) =>
                         {
                             e = null;
-                            var partes = u.TargetProperties.Split(';', ',').Select(s => s.Trim()).Where(s => s.Length > 0)
-                                .Select(n => (CriteriaOperator)new BinaryOperator(n, CriteriaOperator.Parse("[" + n + "]").Evaluate(alvo))).ToArray();
+                            var valores = u.TargetProperties.Split(';', ',').Select(s => s.Trim()).Where(s => s.Length > 0)
+                                .Select(n => (Nome: n, Valor: CriteriaOperator.Parse("[" + n + "]").Evaluate(alvo))).ToList();
+                            // As XAF's SkipNullOrEmptyValues: a combination with an empty value is not checked.
+                            if (a.SkipNullOrEmptyValues && valores.Any(v => Vazio(v.Valor))) return true;
+                            var partes = valores.Select(v => (CriteriaOperator)new BinaryOperator(v.Nome, v.Valor)).ToArray();
                             return !os.GetObjects(tipo, CriteriaOperator.And(partes)).Cast<object>().Any(x => !ReferenceEquals(x, alvo));
                         });
                         break;
