@@ -187,8 +187,19 @@ namespace DevExpress.ExpressApp.Win.Editors
                 criterio = System.Text.RegularExpressions.Regex.Replace(criterio, @"'@This\.([A-Za-z0-9_.]+)'", m =>
                     DevExpress.Data.Filtering.CriteriaOperator.Parse(m.Groups[1].Value).Evaluate(CurrentObject) is object v ? (v is string s ? "'" + s.Replace("'", "''") + "'" : Convert.ToString(os.GetKeyValue(v) ?? v, System.Globalization.CultureInfo.InvariantCulture).Insert(0, "'") + "'") : "null");
             }
-            var lista = os.GetObjects(MemberInfo.MemberType, DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio)).Cast<object>().ToList();
-            return lista;
+            // A DataSourceProperty names the list the choices come from (a path from the object); the criteria filter it.
+            var fonte = MemberInfo.FindAttribute<DataSourcePropertyAttribute>();
+            if (fonte == null)
+            {
+                return os.GetObjects(MemberInfo.MemberType, DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio)).Cast<object>().ToList();
+            }
+            object colecao = CurrentObject;
+            foreach (string parte in fonte.DataSourceProperty.Split('.'))
+            {
+                colecao = colecao == null ? null : XafTypesInfo.Instance.FindTypeInfo(colecao.GetType()).FindMember(parte)?.GetValue(colecao);
+            }
+            var filtro = DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio);
+            return ((IEnumerable)colecao ?? new object[0]).Cast<object>().Where(o => ReferenceEquals(filtro, null) || DevExpress.Data.Filtering.CriteriaEvaluator.Verdadeiro(filtro.Evaluate(o))).ToList();
         }
     }
 
