@@ -433,13 +433,25 @@ namespace DevExpress.ExpressApp.SystemModule
                 View.CollectionSource.Criteria.Remove("SearchCriteria");
                 if (!string.IsNullOrWhiteSpace(texto))
                 {
-                    View.CollectionSource.Criteria["SearchCriteria"] = CriteriaOperator.Or(View.ObjectTypeInfo.Members.Where(m => m.MemberType == typeof(string) && m.IsPersistent && m.IsVisible)
-                        .Select(m => (CriteriaOperator)new FunctionOperator(FunctionOperatorType.Contains, new OperandProperty(m.Name), new OperandValue(texto.Trim()))));
+                    View.CollectionSource.Criteria["SearchCriteria"] = CriteriaOperator.Or(View.ObjectTypeInfo.Members.Where(m => m.IsPersistent && m.IsVisible).Select(Texto).Where(c => c != null)
+                        .Select(c => (CriteriaOperator)new FunctionOperator(FunctionOperatorType.Contains, new OperandProperty(c), new OperandValue(texto.Trim()))));
                 }
                 View.Refresh();
             };
         }
         public ParametrizedAction FullTextFilterAction { get; }
+
+        /// <summary>The path of the text a member shows: a text member itself, a reference its class's default property (as the grid shows it).</summary>
+        private static string Texto(DevExpress.ExpressApp.DC.IMemberInfo membro)
+        {
+            string caminho = membro.Name;
+            for (int nivel = 0; nivel < 3 && typeof(DevExpress.Xpo.IXPSimpleObject).IsAssignableFrom(membro.MemberType) && membro.MemberTypeInfo.DefaultMember is { } padrao; nivel++)
+            {
+                membro = padrao;
+                caminho += "." + padrao.Name;
+            }
+            return membro.MemberType == typeof(string) ? caminho : null;
+        }
     }
 
     /// <summary>Arranging a dashboard's items (the layout here is fixed).</summary>
