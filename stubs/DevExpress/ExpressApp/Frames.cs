@@ -81,6 +81,8 @@ namespace DevExpress.ExpressApp
             foreach (Controller c in controladores)
             {
                 c.Desativar();
+                // As XAF's new frame for each view: what a controller's Active held for the former view does not stay.
+                c.Active.Clear();
             }
             View = view;
             if (view != null)
