@@ -49,7 +49,7 @@ namespace DevExpress.ExpressApp.Win.Editors
     /// <summary>A property editor whose control is an Xtra editor bound to the member.</summary>
     public abstract class DXPropertyEditor : PropertyEditor
     {
-        private bool lendo;
+        private bool lendo, pendente;
 
         protected DXPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model)
         {
@@ -64,8 +64,22 @@ namespace DevExpress.ExpressApp.Win.Editors
         {
             BaseEdit editor = CreateEditor();
             editor.Properties.ReadOnly = !AllowEdit || MemberInfo == null || MemberInfo.IsReadOnly;
-            editor.EditValueChanged += (s, e) => { if (!lendo) OnControlValueChanged(); };
+            // As XAF's editors, the value reaches the object when the editor is left or Enter is pressed; an ImmediatePostData member's at once.
+            bool imediato = MemberInfo?.FindAttribute<ImmediatePostDataAttribute>()?.Value == true;
+            editor.EditValueChanged += (s, e) => { if (!lendo) { pendente = !imediato; OnControlValueChanged(imediato); } };
+            editor.Leave += (s, e) => PostValue();
+            editor.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) PostValue(); };
             return editor;
+        }
+
+        /// <summary>Writes a value typed and not yet handed to the object (before an action reads the object).</summary>
+        public void PostValue()
+        {
+            if (pendente)
+            {
+                pendente = false;
+                WriteValue();
+            }
         }
 
         protected override void OnControlCreated() => ReadValue();
@@ -73,6 +87,7 @@ namespace DevExpress.ExpressApp.Win.Editors
         protected override void ReadValueCore()
         {
             lendo = true;
+            pendente = false;
             try
             {
                 Control.EditValue = ToEditor(PropertyValue);
@@ -172,8 +187,19 @@ namespace DevExpress.ExpressApp.Win.Editors
                 criterio = System.Text.RegularExpressions.Regex.Replace(criterio, @"'@This\.([A-Za-z0-9_.]+)'", m =>
                     DevExpress.Data.Filtering.CriteriaOperator.Parse(m.Groups[1].Value).Evaluate(CurrentObject) is object v ? (v is string s ? "'" + s.Replace("'", "''") + "'" : Convert.ToString(os.GetKeyValue(v) ?? v, System.Globalization.CultureInfo.InvariantCulture).Insert(0, "'") + "'") : "null");
             }
-            var lista = os.GetObjects(MemberInfo.MemberType, DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio)).Cast<object>().ToList();
-            return lista;
+            // A DataSourceProperty names the list the choices come from (a path from the object); the criteria filter it.
+            var fonte = MemberInfo.FindAttribute<DataSourcePropertyAttribute>();
+            if (fonte == null)
+            {
+                return os.GetObjects(MemberInfo.MemberType, DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio)).Cast<object>().ToList();
+            }
+            object colecao = CurrentObject;
+            foreach (string parte in fonte.DataSourceProperty.Split('.'))
+            {
+                colecao = colecao == null ? null : XafTypesInfo.Instance.FindTypeInfo(colecao.GetType()).FindMember(parte)?.GetValue(colecao);
+            }
+            var filtro = DevExpress.Data.Filtering.CriteriaOperator.Parse(criterio);
+            return ((IEnumerable)colecao ?? new object[0]).Cast<object>().Where(o => ReferenceEquals(filtro, null) || DevExpress.Data.Filtering.CriteriaEvaluator.Verdadeiro(filtro.Evaluate(o))).ToList();
         }
     }
 
