@@ -75,7 +75,8 @@ namespace DevExpress.XtraTreeList
         public TreeListNode this[int index] => Items[index];
         public void Clear() => Items.Clear();
         public void Add(TreeListNode node) { if (node != null && !Items.Contains(node)) Items.Add(node); }
-        public IEnumerator<TreeListNode> GetEnumerator() => Items.GetEnumerator();
+        /// <summary>Walks the selection as it was when the walk began: focusing or rebuilding nodes meanwhile does not disturb it.</summary>
+        public IEnumerator<TreeListNode> GetEnumerator() => Items.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
