@@ -522,7 +522,9 @@ namespace DevExpress.ExpressApp.Win
     public class MainForm : RibbonForm, IWindowTemplate, IActionControlsSite, ISupportStoreSettings
     {
         private readonly Window janela;
-        private readonly TreeView navegacao = new() { Dock = DockStyle.Left, Width = 230, HideSelection = false };
+        // The navigation tree is hosted in a tree list, the control the Outlook layout looks for to put its folders in.
+        private readonly DevExpress.XtraTreeList.TreeList lista = new() { Dock = DockStyle.Left, Width = 230 };
+        private TreeView navegacao => lista.View;
         private readonly Panel conteudo = new() { Dock = DockStyle.Fill };
         private readonly ActionButtonsPanel botoes;
         private readonly LabelControl mensagem = new() { Dock = DockStyle.Bottom, AutoSize = false, Height = 22, Visible = false };
@@ -541,7 +543,7 @@ namespace DevExpress.ExpressApp.Win
             Controls.Add(conteudo);
             Controls.Add(botoes);
             Controls.Add(mensagem);
-            Controls.Add(navegacao);
+            Controls.Add(lista);
             Controls.SetChildIndex(conteudo, 0);
             navegacao.AfterSelect += (s, e) =>
             {
