@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.Utils (appearance, images, SVG and HTML templates), DevExpress.LookAndFeel, DevExpress.Skins, DevExpress.Images and DevExpress.Data: the members the program calls, with no skin engine (look-and-feel calls store the name; colours come from the system palette).
+// Stand-in for DevExpress.Utils (appearance, images, SVG and HTML templates), DevExpress.LookAndFeel, DevExpress.Skins, DevExpress.Images and DevExpress.Data: the members the program calls, with no skin engine (look-and-feel calls store the name; colours come from the system palette, or its dark counterpart under the "Darkness" palette).
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -510,14 +510,54 @@ namespace DevExpress.LookAndFeel
         {
             ActiveSkinName = skinName;
             ActiveSvgPaletteName = paletteName ?? "";
+            if (this == Default) foreach (Form form in Application.OpenForms) Paleta.Pintar(form);
             StyleChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
     public static class LookAndFeelHelper
     {
-        /// <summary>No skin repaints the system colours, so the system colour is the answer.</summary>
-        public static Color GetSystemColor(UserLookAndFeel lookAndFeel, Color color) => color;
+        /// <summary>The dark palette ("Darkness") gives the dark counterpart of the light system colours; any other gives the system colour.</summary>
+        public static Color GetSystemColor(UserLookAndFeel lookAndFeel, Color color) => lookAndFeel.ActiveSvgPaletteName == "Darkness" ? Paleta.Trocar(color, true) : color;
+    }
+
+    /// <summary>The only skin painted: the dark palette ("Darkness") of the default look-and-feel swaps the usual light backgrounds and
+    /// dark text of the windows and of the controls added to them later for dark backgrounds and light text; another palette swaps them
+    /// back. Colours set to anything else are left alone.</summary>
+    internal static class Paleta
+    {
+        static readonly (Color Clara, Color Escura)[] Pares =
+        [
+            (SystemColors.Control, Color.FromArgb(45, 45, 48)), (SystemColors.Window, Color.FromArgb(30, 30, 30)), (SystemColors.AppWorkspace, Color.FromArgb(37, 37, 38)),
+            (SystemColors.ControlText, Color.FromArgb(241, 241, 241)), (SystemColors.WindowText, Color.FromArgb(241, 241, 241))
+        ];
+        internal static Color Trocar(Color cor, bool escura) =>
+            Pares.Where(p => (escura ? p.Clara : p.Escura).ToArgb() == cor.ToArgb()).Select(p => escura ? p.Escura : p.Clara).DefaultIfEmpty(cor).First();
+        static bool Escura => UserLookAndFeel.Default.ActiveSvgPaletteName == "Darkness";
+        internal static void Pintar(Control controle)
+        {
+            bool escura = Escura;
+            Color fundo = Trocar(controle.BackColor, escura), texto = Trocar(controle.ForeColor, escura);
+            if (fundo != controle.BackColor) controle.BackColor = fundo;
+            if (texto != controle.ForeColor) controle.ForeColor = texto;
+            if (controle is ToolStrip faixa)
+            {
+                // A tool strip keeps colours of its own for itself and its items; only the system renderer paints its background with them.
+                (faixa.BackColor, faixa.ForeColor) = (Trocar(faixa.BackColor, escura), Trocar(faixa.ForeColor, escura));
+                if (escura) faixa.RenderMode = ToolStripRenderMode.System;
+                faixa.Invalidate();
+            }
+            if (controle is DataGridView grade)
+            {
+                grade.BackgroundColor = Trocar(grade.BackgroundColor, escura);
+                foreach (var estilo in new[] { grade.DefaultCellStyle, grade.ColumnHeadersDefaultCellStyle, grade.RowHeadersDefaultCellStyle })
+                    (estilo.BackColor, estilo.ForeColor) = (Trocar(estilo.BackColor, escura), Trocar(estilo.ForeColor, escura));
+            }
+            controle.ControlAdded -= Adicionado;
+            controle.ControlAdded += Adicionado;
+            foreach (Control filho in controle.Controls) Pintar(filho);
+        }
+        static void Adicionado(object sender, ControlEventArgs e) => Pintar(e.Control);
     }
 
     /// <summary>Skin colour names, mapped onto the plain palette used by the stand-in.</summary>

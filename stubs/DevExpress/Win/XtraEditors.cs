@@ -47,6 +47,8 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get; } = new();
         public FormBorderEffect FormBorderEffect { get; set; }
         public UserLookAndFeel LookAndFeel { get; } = new();
+        /// <summary>A window opened under the dark palette is painted with it before its Load handlers add their views.</summary>
+        protected override void OnLoad(EventArgs e) { Paleta.Pintar(this); base.OnLoad(e); }
     }
 
     public class XtraUserControl : UserControl
@@ -526,6 +528,8 @@ namespace DevExpress.XtraEditors
         }
         Image Image(string key) => HtmlImages is ImageCollection c ? c.Images[key] : null;
         protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); if (view != null && view.Width != ClientSize.Width) Relayout(); }
+        /// <summary>The text colour is laid out with the view, so a new one (the dark palette's) lays it out again.</summary>
+        protected override void OnForeColorChanged(EventArgs e) { base.OnForeColorChanged(e); if (view != null) Relayout(); }
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
