@@ -333,8 +333,8 @@ namespace DevExpress.ExpressApp.Win
         }
     }
 
-    /// <summary>The buttons of a frame's actions: the active actions that fit the view, enabled for its selection.</summary>
-    /// <summary>A frame's actions as buttons; a nested frame has it as its template, whose toolbar can be hidden.</summary>
+    /// <summary>The buttons of a frame's actions: the active actions that fit the view, enabled for its selection. A nested frame
+    /// has it as its template, whose toolbar can be hidden.</summary>
     public class ActionButtonsPanel : FlowLayoutPanel, IWindowTemplate, ISupportActionsToolbarVisibility
     {
         private readonly Frame frame;
