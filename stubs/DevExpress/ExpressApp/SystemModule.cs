@@ -421,6 +421,59 @@ namespace DevExpress.ExpressApp.SystemModule
         public SimpleAction DeleteAction { get; }
     }
 
+    /// <summary>"Vincular" and "Desvincular" of a nested list whose collection is many-to-many or not aggregated: existing objects
+    /// that the collection does not hold (and its DataSourceCriteria allows) are added to it, the selected ones taken out without
+    /// being deleted; the master's save keeps both.</summary>
+    public class LinkUnlinkController : ViewController<ListView>
+    {
+        public LinkUnlinkController()
+        {
+            LinkAction = new PopupWindowShowAction(this, "Link", "Link") { Caption = "Vincular" };
+            LinkAction.CustomizePopupWindowParams += (s, e) =>
+            {
+                var fonte = (PropertyCollectionSource)View.CollectionSource;
+                Type tipo = fonte.ObjectTypeInfo.Type;
+                IObjectSpace os = Application.CreateObjectSpace(tipo);
+                string id = Application.FindLookupListViewId(tipo);
+                var chaves = Colecao.Cast<object>().Select(ObjectSpace.GetKeyValue).ToList();
+                var cs = Application.CreateCollectionSource(os, tipo, id);
+                cs.Criteria["Link"] = CriteriaOperator.And(CriteriaOperator.Parse(fonte.MemberInfo.FindAttribute<DevExpress.Persistent.Base.DataSourceCriteriaAttribute>()?.DataSourceCriteria),
+                    chaves.Count == 0 ? null : new NotOperator(new InOperator(fonte.ObjectTypeInfo.KeyMember.Name, chaves)));
+                e.View = Application.CreateListView(id, cs, true);
+                e.DialogController.SaveOnAccept = false;
+            };
+            LinkAction.Execute += (s, e) =>
+            {
+                foreach (object objeto in e.PopupWindowViewSelectedObjects)
+                {
+                    Colecao.Add(ObjectSpace.GetObject(objeto));
+                }
+            };
+            UnlinkAction = new SimpleAction(this, "Unlink", "Link") { Caption = "Desvincular", SelectionDependencyType = SelectionDependencyType.RequireMultipleObjects };
+            UnlinkAction.Execute += (s, e) =>
+            {
+                foreach (object objeto in e.SelectedObjects.Cast<object>().ToList())
+                {
+                    Colecao.Remove(objeto);
+                }
+            };
+        }
+
+        public PopupWindowShowAction LinkAction { get; }
+        public SimpleAction UnlinkAction { get; }
+
+        private IList Colecao => (IList)((PropertyCollectionSource)View.CollectionSource).MemberInfo.GetValue(((PropertyCollectionSource)View.CollectionSource).MasterObject);
+
+        protected override void OnActivated()
+        {
+            base.OnActivated();
+            var membro = (View.CollectionSource as PropertyCollectionSource)?.MemberInfo;
+            bool ligavel = membro is { IsAssociation: true } && (!membro.IsAggregated || membro.AssociatedMemberInfo?.IsList == true);
+            LinkAction.Active["Link"] = ligavel;
+            UnlinkAction.Active["Link"] = ligavel;
+        }
+    }
+
     /// <summary>Searches a list: "Pesquisar" keeps the rows whose visible text members contain what was typed; empty shows all.</summary>
     public class FilterController : ViewController<ListView>
     {

@@ -303,6 +303,7 @@ namespace DevExpress.Xpo.Metadata
             {
                 ((XPBaseObject)item).ColecaoSeCarregada(outro.Name)?.Sincronizar(dono, true);
                 ((XPBaseObject)item).Session?.MarcarAlterado(item);
+                ((XPBaseObject)dono).Session?.MarcarAlterado(dono);
             }
             else if (!ReferenceEquals(outro.GetValue(item), dono))
             {
@@ -321,6 +322,7 @@ namespace DevExpress.Xpo.Metadata
             {
                 ((XPBaseObject)item).ColecaoSeCarregada(outro.Name)?.Sincronizar(dono, false);
                 ((XPBaseObject)item).Session?.MarcarAlterado(item);
+                ((XPBaseObject)dono).Session?.MarcarAlterado(dono);
             }
             else if (ReferenceEquals(outro.GetValue(item), dono))
             {

@@ -165,6 +165,14 @@ namespace DevExpress.Xpo
     {
         protected internal readonly List<object> Itens = new();
         protected internal bool Carregada;
+        /// <summary>The objects linked and unlinked since the last save: a many-to-many list writes only these rows.</summary>
+        protected internal readonly HashSet<object> Ligados = new(), Desligados = new();
+
+        protected void Anotar(object item, bool adicionar)
+        {
+            (adicionar ? Ligados : Desligados).Add(item);
+            (adicionar ? Desligados : Ligados).Remove(item);
+        }
 
         protected XPCollection() { }
         public XPCollection(Session session, Type objType) : this(session, objType, null) { }
@@ -231,10 +239,11 @@ namespace DevExpress.Xpo
             if (adicionar && !Itens.Contains(item))
             {
                 Itens.Add(item);
+                Anotar(item, true);
             }
-            else if (!adicionar)
+            else if (!adicionar && Itens.Remove(item))
             {
-                Itens.Remove(item);
+                Anotar(item, false);
             }
         }
 
@@ -328,6 +337,7 @@ namespace DevExpress.Xpo
                 return Itens.IndexOf(newObject);
             }
             Itens.Add(newObject);
+            Anotar(newObject, true);
             membro?.AoAdicionar(dono, newObject);
             CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.AfterAdd, newObject));
             AvisarMudanca();
@@ -339,6 +349,7 @@ namespace DevExpress.Xpo
             Carregar();
             if (Itens.Remove(theObject))
             {
+                Anotar(theObject, false);
                 membro?.AoRemover(dono, theObject);
                 CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.AfterRemove, theObject));
                 AvisarMudanca();

@@ -388,6 +388,11 @@ namespace DevExpress.Xpo
                 {
                     novos.Remove(obj);
                     alterados.Remove(obj);
+                    foreach (XPCollection colecao in obj.Colecoes.Values)
+                    {
+                        colecao.Ligados.Clear();
+                        colecao.Desligados.Clear();
+                    }
                     identidade[Chave(obj.ClassInfo, obj.ClassInfo.KeyProperty.GetValue(obj))] = obj;
                 }
                 foreach (XPBaseObject obj in apagar)
@@ -465,23 +470,25 @@ namespace DevExpress.Xpo
             }
         }
 
-        /// <summary>Writes the link rows of the many-to-many lists that were loaded or changed in memory.</summary>
+        /// <summary>Writes the link rows that the many-to-many lists gained or lost in memory, leaving the others as they are.</summary>
         private void GravarListas(SqliteStore store, XPBaseObject obj)
         {
             foreach (XPMemberInfo lista in obj.ClassInfo.Members.Where(m => m.IsManyToMany))
             {
-                if (obj.ColecaoSeCarregada(lista.Name) is not XPCollection colecao || !colecao.Carregada)
+                if (obj.ColecaoSeCarregada(lista.Name) is not XPCollection colecao)
                 {
                     continue;
                 }
                 IntermediateTable ligacao = IntermediateTable.For(lista);
                 object chave = obj.ClassInfo.KeyProperty.GetValue(obj);
-                store.Execute($"DELETE FROM [{ligacao.Name}] WHERE [{ligacao.OwnerColumn}] = @p0", [chave]);
-                foreach (object item in colecao.Itens.Where(i => !excluidos.Contains(i)))
+                foreach (object item in colecao.Ligados.Concat(colecao.Desligados))
                 {
                     object outra = ((XPBaseObject)item).ClassInfo.KeyProperty.GetValue(item);
                     store.Execute($"DELETE FROM [{ligacao.Name}] WHERE [{ligacao.OwnerColumn}] = @p0 AND [{ligacao.ElementColumn}] = @p1", [chave, outra]);
-                    store.Execute($"INSERT INTO [{ligacao.Name}] ([{ligacao.OwnerColumn}], [{ligacao.ElementColumn}], [OptimisticLockField]) VALUES (@p0, @p1, 0)", [chave, outra]);
+                    if (colecao.Ligados.Contains(item) && !excluidos.Contains(item))
+                    {
+                        store.Execute($"INSERT INTO [{ligacao.Name}] ([{ligacao.OwnerColumn}], [{ligacao.ElementColumn}], [OptimisticLockField]) VALUES (@p0, @p1, 0)", [chave, outra]);
+                    }
                 }
             }
         }

@@ -292,6 +292,13 @@ namespace DevExpress.ExpressApp.Win
             }
             form.ShowDialog(principal?.Template as IWin32Window);
             janela.Dispose();
+            // A nested list's new object closed unsaved leaves the list as it was.
+            if (showViewSource?.SourceAction?.Id == "New" && view is DetailView { IsRoot: false } && view.ObjectSpace.IsNewObject(view.CurrentObject)
+                && showViewSource.SourceFrame is NestedFrame { View: ListView { CollectionSource: PropertyCollectionSource fonte } })
+            {
+                (fonte.MemberInfo.GetValue(fonte.MasterObject) as IList)?.Remove(view.CurrentObject);
+                view.ObjectSpace.Delete(view.CurrentObject);
+            }
             // The main view shows what the dialog saved in its own object space: its objects are read again.
             if (principal?.View?.ObjectSpace is { IsModified: false } espaco && espaco != view.ObjectSpace) espaco.Refresh();
             else (principal?.View)?.Refresh();
