@@ -2,6 +2,7 @@
 // collection sources, written from the project's callers. A view reads its items from its model node; the Win layer
 // builds the controls.
 using System.Collections;
+using System.ComponentModel;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Editors;
@@ -488,6 +489,27 @@ namespace DevExpress.ExpressApp.Editors
         protected void OnSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
         public virtual void Refresh() { }
         public virtual void Dispose() { }
+
+        private IBindingList seguida;
+        private ListChangedEventHandler aoMudar;
+
+        /// <summary>A nested list follows its master's collection: what the program adds to it or takes from it reaches <paramref name="mudou"/> while the list's control lives.</summary>
+        protected void Seguir(ListView view, ListChangedEventHandler mudou)
+        {
+            aoMudar = mudou;
+            if (view.CollectionSource is PropertyCollectionSource fonte && fonte.MemberInfo.GetValue(fonte.MasterObject) is IBindingList lista && lista != seguida)
+            {
+                if (seguida != null) seguida.ListChanged -= Mudou;
+                seguida = lista;
+                seguida.ListChanged += Mudou;
+            }
+        }
+
+        private void Mudou(object sender, ListChangedEventArgs e)
+        {
+            if (Control is System.Windows.Forms.Control { IsDisposed: true }) seguida.ListChanged -= Mudou;
+            else aoMudar(sender, e);
+        }
     }
 
     public abstract class ColumnWrapper

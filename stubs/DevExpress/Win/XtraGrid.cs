@@ -338,7 +338,9 @@ namespace DevExpress.XtraGrid.Views.Base
                 if (row is null) return null;
                 var p = TypeDescriptor.GetProperties(row).Find(part, false);
                 if (p == null) return null;
-                row = p.GetValue(row);
+                // A getter that throws (a row not filled in yet) shows an empty cell.
+                try { row = p.GetValue(row); }
+                catch (System.Reflection.TargetInvocationException) { return null; }
             }
             return row;
         }

@@ -211,6 +211,31 @@ namespace DevExpress.ExpressApp.Win.Editors
         protected override object GetControlValueCore() => PropertyValue;
     }
 
+    /// <summary>A Type member: a choice of the application's business classes by their captions.</summary>
+    public class TypePropertyEditor(Type objectType, IModelMemberViewItem model) : DXPropertyEditor(objectType, model)
+    {
+        private sealed class Classe(IModelClass modelo)
+        {
+            public Type Tipo => modelo.TypeInfo.Type;
+            public override string ToString() => modelo.Caption;
+        }
+
+        private List<Classe> classes = new();
+
+        protected override BaseEdit CreateEditor()
+        {
+            var editor = new ComboBoxEdit();
+            editor.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
+            classes = ((IEnumerable<IModelClass>)Application?.Model.BOModel ?? []).Where(c => c.TypeInfo is { IsPersistent: true, IsAbstract: false })
+                .Select(c => new Classe(c)).OrderBy(c => c.ToString()).ToList();
+            editor.Properties.Items.AddRange(classes);
+            return editor;
+        }
+
+        protected override object ToEditor(object value) => classes.FirstOrDefault(c => c.Tipo == value as Type);
+        protected override object FromEditor(object value) => (value as Classe)?.Tipo;
+    }
+
     public class GridListEditor : ColumnsListEditor
     {
         private readonly List<ColumnWrapper> colunas = new();
@@ -276,6 +301,7 @@ namespace DevExpress.ExpressApp.Win.Editors
 
         public virtual void Refresh(ListView view)
         {
+            Seguir(view, (s, e) => Refresh(view));
             List = new ProxyCollection(view.ObjectSpace, view.ObjectTypeInfo, view.CollectionSource.List);
             Grid.DataSource = List;
             Selecionar(view);
@@ -336,6 +362,7 @@ namespace DevExpress.ExpressApp.Win.Editors
             if (t == typeof(DateTime)) return new DatePropertyEditor(objectType, model);
             if (t == typeof(TimeSpan)) return new TimeSpanPropertyEditor(objectType, model);
             if (t.IsEnum) return new EnumPropertyEditor(objectType, model);
+            if (t == typeof(Type)) return new TypePropertyEditor(objectType, model);
             if (t == typeof(int) || t == typeof(long) || t == typeof(short)) return new IntegerPropertyEditor(objectType, model);
             if (t == typeof(decimal) || t == typeof(double) || t == typeof(float)) return new DecimalPropertyEditor(objectType, model);
             if (typeof(DevExpress.Xpo.IXPSimpleObject).IsAssignableFrom(t) && !membro.IsAggregated) return new LookupPropertyEditor(objectType, model);
@@ -464,13 +491,10 @@ namespace DevExpress.ExpressApp.TreeListEditors.Win
     /// below it; a node's Tag is its object and its text the object's value of the list's first column.</summary>
     public class TreeListEditor(IModelListView model) : ListEditor(model)
     {
-        private IBindingList seguida;
-        private ListView vista;
         public ObjectTreeList TreeList { get; private set; }
 
         public ObjectTreeList CreateControls(ListView view)
         {
-            vista = view;
             TreeList = new ObjectTreeList { Dock = DockStyle.Fill };
             TreeList.FocusedNodeChanged += (s, e) => { view.SetSelection(e.Node?.Tag, new List<object> { e.Node?.Tag }.Where(o => o != null).ToList()); OnSelectionChanged(); };
             Control = TreeList;
@@ -482,20 +506,13 @@ namespace DevExpress.ExpressApp.TreeListEditors.Win
         /// <summary>Builds the nodes again, and follows the member's list: an object added to it is added as a node.</summary>
         public void Refresh(ListView view)
         {
-            if (view.CollectionSource is PropertyCollectionSource fonte && fonte.MemberInfo.GetValue(fonte.MasterObject) is IBindingList lista && lista != seguida)
+            Seguir(view, (s, e) =>
             {
-                if (seguida != null) seguida.ListChanged -= Mudou;
-                seguida = lista;
-                seguida.ListChanged += Mudou;
-            }
+                if (e.ListChangedType == ListChangedType.ItemAdded && ((IList)s)[e.NewIndex] is ITreeNode novo) Adicionar(novo, null);
+                else Refresh(view);
+            });
             TreeList.Nodes.Clear();
             foreach (var objeto in view.CollectionSource.List.OfType<ITreeNode>().Where(o => o.Parent == null)) Adicionar(objeto, null);
-        }
-
-        private void Mudou(object sender, ListChangedEventArgs e)
-        {
-            if (e.ListChangedType == ListChangedType.ItemAdded && seguida[e.NewIndex] is ITreeNode novo) Adicionar(novo, null);
-            else Refresh(vista);
         }
 
         private void Adicionar(ITreeNode objeto, TreeListNode pai)
