@@ -25,6 +25,18 @@ namespace DevExpress.Persistent.BaseImpl
             base.AfterConstruction();
             oid = Guid.NewGuid();
         }
+
+        /// <summary>The value of the class's default property as text, as XAF gives it; where that names no member or is empty, the type's name.</summary>
+        public override string ToString()
+        {
+            object valor = this;
+            string nome = DevExpress.ExpressApp.XafTypesInfo.Instance.FindTypeInfo(GetType()).FindAttribute<System.ComponentModel.DefaultPropertyAttribute>()?.Name;
+            foreach (string parte in nome?.Split('.') ?? [])
+            {
+                valor = valor == null ? null : DevExpress.ExpressApp.XafTypesInfo.Instance.FindTypeInfo(valor.GetType()).FindMember(parte)?.GetValue(valor);
+            }
+            return nome != null && Convert.ToString(valor) is { Length: > 0 } texto ? texto : base.ToString();
+        }
     }
 
     [Persistent("ReportDataV2")]
