@@ -240,10 +240,12 @@ namespace DevExpress.Xpo
             {
                 Itens.Add(item);
                 Anotar(item, true);
+                AvisarMudanca();
             }
             else if (!adicionar && Itens.Remove(item))
             {
                 Anotar(item, false);
+                AvisarMudanca();
             }
         }
 

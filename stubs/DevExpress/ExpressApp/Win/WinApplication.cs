@@ -188,16 +188,18 @@ namespace DevExpress.ExpressApp.Win
                             editor.AllowEdit = false;
                         }
                     }
-                    // Editors show the values code sets on the object, leaving alone the one being typed in.
+                    // Editors show the values code sets on the object, leaving alone the one being typed in, and the object as saved.
                     if (detalhe.ObjectSpace != null)
                     {
-                        detalhe.ObjectSpace.ObjectChanged += (s, e) =>
+                        void Reler(object objeto)
                         {
-                            foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => p.CurrentObject == e.Object && p.Control is Control { ContainsFocus: false, IsDisposed: false }))
+                            foreach (PropertyEditor editor in detalhe.GetItems<PropertyEditor>().Where(p => p.CurrentObject == objeto && p.Control is Control { ContainsFocus: false, IsDisposed: false }))
                             {
                                 editor.ReadValue();
                             }
-                        };
+                        }
+                        detalhe.ObjectSpace.ObjectChanged += (s, e) => Reler(e.Object);
+                        detalhe.ObjectSpace.Committed += (s, e) => Reler(detalhe.CurrentObject);
                     }
                     return gerente.Layout(detalhe);
                 case DashboardView painel:
