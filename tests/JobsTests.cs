@@ -1,5 +1,7 @@
 using CircuitManager.Module;
 using CircuitManager.Module.BusinessObjects;
+using CircuitManager.Module.BusinessObjects.Escolas.EMR;
+using CircuitManager.Module.BusinessObjects.Eventos;
 using CircuitManager.Module.Controllers;
 using CircuitManager.Module.Helpers;
 using CircuitManager.Win;
@@ -52,6 +54,60 @@ public sealed class JobsTests : IDisposable
         using IObjectSpace leitura = application.CreateObjectSpace(typeof(Visita));
         var datas = leitura.GetObjects<Visita>().Select(v => v.Data).OrderBy(d => d).ToList();
         Assert.Equal(new[] { 5, 12, 19, 26 }.Select(d => new DateTime(2027, 1, d)), datas);
+    }
+
+    [Fact]
+    public void Gerar_cartas_on_two_assemblies_writes_one_letter_each_named_by_its_theme()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Carta));
+        var circuito = NovoCircuito(os);
+        var assembleias = new[] { "Confie em Jeová", "Seja corajoso" }.Select(tema =>
+        {
+            var assembleia = os.CreateObject<Assembleia>();
+            assembleia.Circuito = circuito;
+            assembleia.Tema = tema;
+            assembleia.Texto = "Sl 27:14";
+            assembleia.AnoInicial = 2026;
+            assembleia.AnoFinal = 2027;
+            return assembleia;
+        }).ToList();
+        os.CommitChanges();
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, os.GetObjects<Carta>().Single(c => c.Name == "Carta Livre"), true));
+        // The popup's list with both assemblies chosen, accepted.
+        var escolha = application.CreateListView(os, typeof(Assembleia), true);
+        var janela = new Window(application, TemplateContext.View, false);
+        janela.SetView(escolha);
+        escolha.SetSelection(assembleias[0], assembleias);
+        try
+        {
+            ((PopupWindowShowAction)frame.GetController<CircuitManager.Controllers.CartaViewController>().Actions["dadosCartaAction"]).DoExecute(janela);
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            // The last step opens the folder in Windows Explorer, which this machine does not have.
+        }
+
+        Assert.Equal(new[] { "Carta Livre - Confie em Jeová.pdf", "Carta Livre - Seja corajoso.pdf" },
+            Directory.GetFiles(Util.DiretorioCarta(), "Carta Livre - *.pdf").Select(Path.GetFileName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void An_EMR_school_saved_with_an_instructor_still_has_him_in_a_new_object_space()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(EscolaMinisterioReino));
+        var escola = os.CreateObject<EscolaMinisterioReino>();
+        escola.Circuito = NovoCircuito(os);
+        var instrutor = os.CreateObject<Irmao>();
+        instrutor.Nome = "Rui Alves";
+        instrutor.Anciao = true;
+        escola.Instrutores.Add(instrutor);
+        // His side of the association, read before the save as a view of him reads it.
+        _ = instrutor.EscolaMinisterioReino.Count;
+        os.CommitChanges();
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(EscolaMinisterioReino));
+        Assert.Equal("Rui Alves", leitura.GetObjects<EscolaMinisterioReino>().Single().Instrutores.Single().Nome);
     }
 
     [Fact]
