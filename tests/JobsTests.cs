@@ -79,14 +79,9 @@ public sealed class JobsTests : IDisposable
         var janela = new Window(application, TemplateContext.View, false);
         janela.SetView(escolha);
         escolha.SetSelection(assembleias[0], assembleias);
-        try
-        {
-            ((PopupWindowShowAction)frame.GetController<CircuitManager.Controllers.CartaViewController>().Actions["dadosCartaAction"]).DoExecute(janela);
-        }
-        catch (System.ComponentModel.Win32Exception)
-        {
-            // The last step opens the folder in Windows Explorer, which this machine does not have.
-        }
+        ((PopupWindowShowAction)frame.GetController<CircuitManager.Controllers.CartaViewController>().Actions["dadosCartaAction"]).DoExecute(janela);
+        // The letters' folder opened in the program's viewer.
+        System.Windows.Forms.Application.OpenForms.OfType<CircuitManager.Forms.PDFViewerForm>().ToList().ForEach(j => j.Close());
 
         Assert.Equal(new[] { "Carta Livre - Confie em Jeová.pdf", "Carta Livre - Seja corajoso.pdf" },
             Directory.GetFiles(Util.DiretorioCarta(), "Carta Livre - *.pdf").Select(Path.GetFileName).OrderBy(n => n));
