@@ -104,7 +104,7 @@ namespace DevExpress.ExpressApp.SystemModule
             var fonte = (View as ListView)?.CollectionSource as PropertyCollectionSource;
             IObjectSpace os = fonte != null ? View.ObjectSpace : Application.CreateObjectSpace(tipo);
             object novo = os.CreateObject(tipo);
-            (fonte?.MemberInfo.GetValue(fonte.MasterObject) as IList)?.Add(novo);
+            fonte?.Colecao?.Add(novo);
             ObjectCreated?.Invoke(this, new ObjectCreatedEventArgs(novo, os));
             e.ShowViewParameters.CreatedView = Application.CreateDetailView(os, novo, fonte == null);
             e.ShowViewParameters.TargetWindow = TargetWindow.NewModalWindow;
@@ -462,7 +462,7 @@ namespace DevExpress.ExpressApp.SystemModule
         public PopupWindowShowAction LinkAction { get; }
         public SimpleAction UnlinkAction { get; }
 
-        private IList Colecao => (IList)((PropertyCollectionSource)View.CollectionSource).MemberInfo.GetValue(((PropertyCollectionSource)View.CollectionSource).MasterObject);
+        private IList Colecao => ((PropertyCollectionSource)View.CollectionSource).Colecao;
 
         protected override void OnActivated()
         {

@@ -284,6 +284,8 @@ namespace DevExpress.ExpressApp
         public event EventHandler MasterObjectChanged;
         public IMemberInfo MemberInfo { get; } = memberInfo;
         public Type MasterObjectType { get; } = masterObjectType;
+        /// <summary>The master's collection itself, which the nested list's actions change.</summary>
+        internal IList Colecao => MemberInfo.GetValue(MasterObject) as IList;
 
         public override IList List
         {
@@ -497,7 +499,7 @@ namespace DevExpress.ExpressApp.Editors
         protected void Seguir(ListView view, ListChangedEventHandler mudou)
         {
             aoMudar = mudou;
-            if (view.CollectionSource is PropertyCollectionSource fonte && fonte.MemberInfo.GetValue(fonte.MasterObject) is IBindingList lista && lista != seguida)
+            if (view.CollectionSource is PropertyCollectionSource fonte && fonte.Colecao is IBindingList lista && lista != seguida)
             {
                 if (seguida != null) seguida.ListChanged -= Mudou;
                 seguida = lista;

@@ -298,7 +298,7 @@ namespace DevExpress.ExpressApp.Win
             if (showViewSource?.SourceAction?.Id == "New" && view is DetailView { IsRoot: false } && view.ObjectSpace.IsNewObject(view.CurrentObject)
                 && showViewSource.SourceFrame is NestedFrame { View: ListView { CollectionSource: PropertyCollectionSource fonte } })
             {
-                (fonte.MemberInfo.GetValue(fonte.MasterObject) as IList)?.Remove(view.CurrentObject);
+                fonte.Colecao?.Remove(view.CurrentObject);
                 view.ObjectSpace.Delete(view.CurrentObject);
             }
             // The main view shows what the dialog saved in its own object space: its objects are read again.
