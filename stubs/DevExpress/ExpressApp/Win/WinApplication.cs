@@ -415,6 +415,8 @@ namespace DevExpress.ExpressApp.Win
             {
                 // A box with the action's caption beside it: Enter runs the action with what was typed (e.g. "Pesquisar").
                 var caixa = new TextBox { Width = 180 };
+                // Enter stays with the box, even where a pop-up's OK is the form's AcceptButton.
+                caixa.PreviewKeyDown += (s, e) => e.IsInputKey |= e.KeyCode == Keys.Enter;
                 caixa.KeyDown += (s, e) =>
                 {
                     if (e.KeyCode == Keys.Enter)
