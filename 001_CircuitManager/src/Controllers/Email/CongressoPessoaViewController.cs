@@ -54,9 +54,8 @@ namespace CircuitManager.Controllers.Email
         {
             try
             {
-                // Only the current object is used, although the action requires several selected
-                // objects; other selected rows get no PDF.
-                var pessoa = e.CurrentObject as CongressoPessoa;
+                // Every selected object gets its own PDF.
+                var pessoas = e.SelectedObjects.Cast<CongressoPessoa>().ToList();
 
                 // Throws if no Configuracao exists, because FirstOrDefault returns null before the
                 // property is read; the catch then shows the exception message.
@@ -70,8 +69,11 @@ namespace CircuitManager.Controllers.Email
                 // The path uses the Congresso's folder and includes the service year and person
                 // name, so each assistant gets a separate PDF that is replaced when it is
                 // generated again.
-                var filename = Path.Combine(Util.DiretorioCongresso(pessoa.Congresso), $"Designação de Assistente da Presidência do Congresso {pessoa.Congresso.ServiceYear} - {pessoa.Nome}.pdf");
-                ShowReportStorage<CongressoPessoa[]>(reportData, filename, new CongressoPessoa[] { pessoa }, true);
+                foreach (var pessoa in pessoas)
+                {
+                    var filename = Path.Combine(Util.DiretorioCongresso(pessoa.Congresso), $"Designação de Assistente da Presidência do Congresso {pessoa.Congresso.ServiceYear} - {pessoa.Nome}.pdf");
+                    ShowReportStorage<CongressoPessoa[]>(reportData, filename, new CongressoPessoa[] { pessoa }, true);
+                }
 
             }
             catch (Exception ex)
