@@ -37,6 +37,7 @@ public class ConviteEscolaViewController : ViewController
   private void ConvitesAction_Execute(object sender, SimpleActionExecuteEventArgs e)
   {
     var pioneiro = e.CurrentObject as TurmaPioneiro;
+    if (pioneiro == null) return;
     // Every selected student is written to the current object's class folder.
     var diretorio = Util.DiretorioEscolaTurma(pioneiro.Turma);
     var items = e.SelectedObjects;
