@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CircuitManager.Module.BusinessObjects;
@@ -39,6 +40,7 @@ public class DesignacoesEscolaViewController : ViewController
   private void DesignacoesAction_Execute(object sender, SimpleActionExecuteEventArgs e)
   {
     var designacao = e.CurrentObject as TurmaDesignacao;
+    if (designacao == null) return;
     // The folder is taken from the current object's Turma and used for every selected item, so all
     // files land in that one class folder.
     var diretorio = Util.DiretorioEscolaTurma(designacao.Turma);
@@ -56,14 +58,19 @@ public class DesignacoesEscolaViewController : ViewController
       return;
     }
 
+    var usados = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
     foreach (var item in items)
     {
       var d = item as TurmaDesignacao;
       // Entries with no assignee are skipped silently, and the success message is shown anyway.
       if (d.Designado1 == null) continue;
-      // The file name comes only from the assignee's name, so two selected assignments for the
-      // same person write to the same file and the last one wins.
-      var filename = Path.Combine(diretorio, "Designação - " + Util.NormalizeFilename(d.Designado1.Nome) + ".pdf");
+      // The file name comes from the assignee's name; repeated names in the same run get a
+      // numbered suffix so each assignment keeps its own file.
+      var nome = "Designação - " + Util.NormalizeFilename(d.Designado1.Nome);
+      var filename = Path.Combine(diretorio, nome + ".pdf");
+      for (var n = 2; usados.Contains(filename); n++)
+        filename = Path.Combine(diretorio, nome + " (" + n + ").pdf");
+      usados.Add(filename);
       DesignacaoEscola(d, config.RelatorioEscolaDesignacao, filename);
     }
 
