@@ -133,6 +133,9 @@ public class EmailEscolaViewController : ViewController
         })
         .ToList();
 
+      // Repeated names in the same run get a numbered suffix, as in the "Designações" action, so
+      // each assignment keeps its own file.
+      var usados = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
       foreach (var designacao in designacoes)
       {
         var emailDraft = new EmailDraft
@@ -148,11 +151,16 @@ public class EmailEscolaViewController : ViewController
           emailDraft.Subject = modelo.Name;
           emailDraft.Body = DocumentHelper.MailMergeToHtml(modelo.Template, item.Designacao);
 
+          var nome = "Designação - " + Util.NormalizeFilename(item.Designado.Nome);
+          var filename = Path.Combine(fullPath, nome + ".pdf");
+          for (var n = 2; usados.Contains(filename); n++)
+            filename = Path.Combine(fullPath, nome + " (" + n + ").pdf");
+          usados.Add(filename);
           emailDraft.Files.Add(new EmailAttachment(
             DesignacaoEscola(
               item.Designacao,
               config.RelatorioEscolaDesignacao,
-              Path.Combine(fullPath, "Designação - " + Util.NormalizeFilename(item.Designado.Nome) + ".pdf"))));
+              filename)));
         }
 
         emailDrafts.Add(emailDraft);
