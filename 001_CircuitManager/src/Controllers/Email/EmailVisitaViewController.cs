@@ -160,6 +160,11 @@ namespace CircuitManager.Controllers.Email
                 // Accompanied visits use a separate template. Whichever template is chosen
                 // supplies both the subject (its Name) and the merged HTML body.
                 var model = visita.Acompanhado ? config.EmailVisitaAcompanhado : config.EmailVisita;
+                if (model == null)
+                {
+                    Application.ShowViewStrategy.ShowMessage("O modelo de email do aviso da visita não foi configurado! Abra a tela de configurações e informe o modelo!", InformationType.Warning, 10000, InformationPosition.Bottom);
+                    return;
+                }
 
                 emailDraft.Subject = model.Name;
                 emailDraft.Body = DocumentHelper.MailMergeToHtml(model.Template, visita);
@@ -235,6 +240,11 @@ namespace CircuitManager.Controllers.Email
                     Destinations = new string[] { $"{ config.CodigoPais}{visita.Congregacao.Numero}@congregacoes.example" },
                     Files = new List<EmailAttachment>()
                 };
+                if (config.EmailPosVisita == null)
+                {
+                    Application.ShowViewStrategy.ShowMessage("O modelo de email do relatório da visita não foi configurado! Abra a tela de configurações e informe o modelo!", InformationType.Warning, 10000, InformationPosition.Bottom);
+                    return;
+                }
                 emailDraft.Subject = config.EmailPosVisita.Name;
                 emailDraft.Body = DocumentHelper.MailMergeToHtml(config.EmailPosVisita.Template, visita);
                 // A failure while generating the final report only shows its message. Execution
