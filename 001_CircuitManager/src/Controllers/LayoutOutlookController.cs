@@ -351,7 +351,7 @@ public class LayoutOutlookController : WindowController
         // The startup item is a leaf that may sit inside any group. It is put first as a module of
         // its own and is left out of the group trees.
         inicio = ItemInicial(acao);
-        modulos = acao.Items.Where(Ativo).ToList();
+        modulos = acao.Items.Where(i => Ativo(i) && i != inicio).ToList();
         if (inicio != null)
         {
             modulos.Insert(0, inicio);
