@@ -343,6 +343,7 @@ public class RichEditExtensionViewController : ViewController
             // Merged data is turned on so the IF result shows at once instead of the raw field
             // code.
             CurrentRichEditControl.Options.MailMerge.ViewMergedData = true;
+            position.EndUpdateDocument(sub);
             return;
         }
 
@@ -467,9 +468,9 @@ public class RichEditExtensionViewController : ViewController
             item.ControlCreated -= DragDropViewController_ControlCreated;
         }
 
-        // The cast gives null when "Itens" is missing or is not a ListPropertyEditor, and reading
-        // ListView then throws.
-        if ((item as ListPropertyEditor).ListView != null)
+        // The cast gives null when "Itens" is missing or is not a ListPropertyEditor, and the
+        // unsubscribe below is then skipped.
+        if ((item as ListPropertyEditor)?.ListView != null)
         {
             (item as ListPropertyEditor).ListView.ControlsCreated -= ListView_ControlsCreated;
         }
