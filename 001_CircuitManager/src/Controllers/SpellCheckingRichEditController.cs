@@ -13,7 +13,6 @@ namespace CircuitManager.Controllers;
 /// </summary>
 public class SpellCheckingRichEditController : ViewController
 {
-    RichEditControl richEditControl;
     protected override void OnActivated()
     {
         base.OnActivated();
@@ -32,7 +31,7 @@ public class SpellCheckingRichEditController : ViewController
     /// </summary>
     async void Controller_CustomizeRichEditControl(object sender, CustomizeRichEditEventArgs e)
     {
-        richEditControl = e.RichEditControl;
+        var richEditControl = e.RichEditControl;
 
 
         // The checker is attached only after the dictionaries have finished loading.
