@@ -30,6 +30,8 @@ namespace CircuitManager.Forms
 
                     OnPropertyChanged("File");
                     OnPropertyChanged("Folder");
+                    OnPropertyChanged("FolderName");
+                    OnPropertyChanged("FolderEnabled");
                     OnPropertyChanged("Visibility");
                     OnPropertyChanged("FileName");
                     OnPropertyChanged("LastWriteTime");
