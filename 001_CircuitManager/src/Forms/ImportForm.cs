@@ -100,6 +100,7 @@ namespace CircuitManager.Forms
             // counts are recalculated from the current data each time.
             if (e.Page == treeListPage)
             {
+                importTreeList.ClearNodes();
                 PopulateTreeList();
             }
         }
@@ -193,7 +194,8 @@ namespace CircuitManager.Forms
             }
 
             //Load blank person page
-            if (personsImportRoot == null || prePersonsImportRoot.HasNextPage)
+            var nextIsTree = wizardControl.Pages.IndexOf(treeListPage) == wizardControl.Pages.IndexOf(e.Page) + 1;
+            if (nextIsTree && (e.Page.GetType() == typeof(PersonImportPage) ? prePersonsImportRoot.HasNextPage : personsImportRoot == null))
             {
                 LoadPersonPages();
                 return;
@@ -201,7 +203,7 @@ namespace CircuitManager.Forms
 
             // Reached only when persons exist and the last page had no successor, so the wizard
             // jumps straight to the tree page instead of its default next page.
-            if (e.Page.GetType() == typeof(PersonImportPage))
+            if (e.Page.GetType() == typeof(PersonImportPage) && !nextIsTree)
             {
                 wizardControl.SelectedPage = treeListPage;
                 e.Handled = true;
@@ -354,7 +356,7 @@ namespace CircuitManager.Forms
                 }
                 else
                 {
-                    personsImportRoot.Persons.AddRange(prePersonsImportRoot.Persons);
+                    personsImportRoot.Persons.AddRange(prePersonsImportRoot.Persons.Where(p => !personsImportRoot.Persons.Any(m => m.PersonGuid == p.PersonGuid)).ToList());
                     personsImportRoot.HasNextPage = prePersonsImportRoot.HasNextPage;
                 }
             }
@@ -384,9 +386,9 @@ namespace CircuitManager.Forms
                 {
                     // On the final page the persons merged so far plus this page must equal
                     // TotalCount. For example, 120 merged and 30 here pass only when TotalCount is
-                    // 150. When nothing has been merged yet, the left side is null and never
-                    // equals TotalCount, so a lone final page fails this check.
-                    if (personsImportRoot?.Persons?.Count + preData.Persons.Count != preData.TotalCount)
+                    // 150. When nothing has been merged yet, only this page's persons are compared
+                    // with TotalCount; persons of this page merged on an earlier pass count once.
+                    if ((personsImportRoot?.Persons?.Count(p => !preData.Persons.Any(m => m.PersonGuid == p.PersonGuid)) ?? 0) + preData.Persons.Count != preData.TotalCount)
                     {
                         pagePersonValidation = (false, "O total de pessoas importadas está incorreto. \r\n" +
                             $"Por favor, verifique se não há mais pessoas a serem carregadas e tente novamente.");

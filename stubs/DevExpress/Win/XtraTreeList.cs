@@ -180,6 +180,7 @@ namespace DevExpress.XtraTreeList
             (parentNode?.Nodes ?? Nodes).Add(node);
             return node;
         }
+        public void ClearNodes() => Nodes.Clear();
         public void ExpandAll() => View.ExpandAll();
         static IEnumerable<TreeListNode> All(TreeListNodes nodes) => nodes.SelectMany(n => All(n.Nodes).Prepend(n));
         public List<TreeListNode> GetAllCheckedNodes() => All(Nodes).Where(n => n.Checked).ToList();
