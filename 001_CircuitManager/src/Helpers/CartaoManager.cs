@@ -213,9 +213,6 @@ namespace CircuitManager.Helpers
                             Publicador publicadorExistente = Publicadores.FirstOrDefault(a => a.Nome == nome && a.DataNascimento == dtn);
                             if (publicadorExistente != null)
                             {
-                                publicador.Removido = true;
-                                publicador.RemovidoSegundoCartao = true;
-
                                 // A publisher can hold at most two cards. A third card with the
                                 // same name and birth date is reported as a duplicate.
                                 if (publicadorExistente.SegundoCartao != null)
@@ -223,6 +220,9 @@ namespace CircuitManager.Helpers
 
                                 if (publicadorExistente.PrimeiroCartao.Ano == ano)
                                     throw new Exception($"O ano do primeiro e segundo cartão do(a) publicador(a) {nome} precisam ser diferentes. Por favor, verifique!");
+
+                                publicador.Removido = true;
+                                publicador.RemovidoSegundoCartao = true;
 
                                 // Keeps the more recent year in PrimeiroCartao and the older one
                                 // in SegundoCartao.
@@ -284,14 +284,14 @@ namespace CircuitManager.Helpers
                             Publicador publicadorExistente = Publicadores.FirstOrDefault(a => a.Nome == nome && a.DataNascimento == dtn);
                             if (publicadorExistente != null)
                             {
-                                publicador.Removido = true;
-                                publicador.RemovidoSegundoCartao = true;
-
                                 if (publicadorExistente.SegundoCartao != null)
                                     throw new Exception($"Parece que há duplicidade nos cartões do(a) publicador(a) {nome}. Por favor, verifique!");
 
                                 if (publicadorExistente.PrimeiroCartao.Ano == ano)
                                     throw new Exception($"O ano do primeiro e segundo cartão do(a) publicador(a) {nome} precisam ser diferentes. Por favor, verifique!");
+
+                                publicador.Removido = true;
+                                publicador.RemovidoSegundoCartao = true;
 
                                 if (publicadorExistente.PrimeiroCartao.Ano > cartaoPublicador.Ano)
                                     publicadorExistente.SegundoCartao = cartaoPublicador;
@@ -800,9 +800,10 @@ namespace CircuitManager.Helpers
                     publicadorTarget.SegundoCartao = publicador.PrimeiroCartao;
                 else
                 {
-                    // The source card is older here, yet the target's own first card moves to
-                    // SegundoCartao, and PrimeiroCartao is left unchanged.
+                    // The source card is newer here, so the target's own first card moves to
+                    // SegundoCartao and the source card becomes PrimeiroCartao.
                     publicadorTarget.SegundoCartao = publicadorTarget.PrimeiroCartao;
+                    publicadorTarget.PrimeiroCartao = publicador.PrimeiroCartao;
                 }
 
                 if (publicador.PrimeiroCartao.Editavel)
@@ -827,6 +828,11 @@ namespace CircuitManager.Helpers
         {
             publicador.SegundoCartao = null;
             Publicador publicadorReassociar = Publicadores.FirstOrDefault(f => f.PrimeiroCartao.FileName == cartao.FileName);
+            if (publicadorReassociar == null)
+            {
+                publicadorReassociar = Publicadores.FirstOrDefault(f => f != publicador && f.PrimeiroCartao == publicador.PrimeiroCartao);
+                publicador.PrimeiroCartao = cartao;
+            }
             publicadorReassociar.Removido = false;
             publicadorReassociar.RemovidoSegundoCartao = false;
             publicador.Relatorios.Clear();
