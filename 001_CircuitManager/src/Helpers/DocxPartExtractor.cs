@@ -32,7 +32,7 @@ namespace CircuitManager.Helpers
                 int endRangePosition;
                 if (!string.IsNullOrEmpty(searchTextEnd))
                 {
-                    var closestEndRage = document.FindAll(searchTextEnd, searchOptions).FirstOrDefault();
+                    var closestEndRage = document.FindAll(searchTextEnd, searchOptions).FirstOrDefault(r => r.Start.ToInt() >= startRange.End.ToInt());
                     if (closestEndRage == null)
                         return null;
                     endRangePosition = closestEndRage.Start.ToInt() - 2;
