@@ -151,7 +151,7 @@ namespace CircuitManager.Helpers {
                             // File name is the title-cased weekday in the current culture plus the
                             // theme, so two "O"/"P" parts on the same day with the same theme
                             // write to the same file.
-                            var designacao = Path.Combine(directory, $"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(programa.Data.ToString("dddd"))} - {programa.Tema}.pdf");
+                            var designacao = Path.Combine(directory, Util.NormalizeFilename($"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(programa.Data.ToString("dddd"))} - {programa.Tema}.pdf"));
                             var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao.Abreviatura == programa.Participacao.Abreviatura)?.DesignacaoCongresso;
                             if (jwReport == null) {
                                 application.ShowViewStrategy.ShowMessage("O relatório de Designações do Congresso não foi configurado! Abra a tela de configurações e informe o relatório!", InformationType.Warning, 10000, InformationPosition.Top);
@@ -338,7 +338,7 @@ namespace CircuitManager.Helpers {
                     // Only "O" and "P" parts produce a draft; every other part, including those
                     // with no participation, is silently skipped.
                     if (parte.Participacao.Abreviatura == "O" || parte.Participacao.Abreviatura == "P") {
-                    var designacao = Path.Combine(directory, $"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(parte.Data.ToString("dddd"))} - {parte.Tema}.pdf");
+                    var designacao = Path.Combine(directory, Util.NormalizeFilename($"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(parte.Data.ToString("dddd"))} - {parte.Tema}.pdf"));
                     var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao.Abreviatura == parte.Participacao.Abreviatura)?.DesignacaoCongresso;
                     if (jwReport == null) {
                         application.ShowViewStrategy.ShowMessage("O relatório de Designações do Congresso não foi configurado! Abra a tela de configurações e informe o relatório!", InformationType.Warning, 10000, InformationPosition.Top);
