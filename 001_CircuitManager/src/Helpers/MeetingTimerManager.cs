@@ -70,10 +70,9 @@ namespace CircuitManager.Helpers
             // Clear any slack left over from a previous schedule.
             gap = TimeSpan.Zero;
 
-            // The start time comes from the earliest Programa of all the part's designations, not
-            // only from the list passed in. FirstOrDefault followed by .Programa needs at least
-            // one designation with a Programa.
-            var inicio = parte.Designacoes.Where(w => w.Programa != null).OrderBy(o => o.Programa.Inicio).FirstOrDefault().Programa.Inicio;
+            // The start time comes from the earliest programme of the list passed in. With no
+            // programme the start time is zero.
+            var inicio = designacoes.Where(w => w.MeetingTimerPrograma != null).OrderBy(o => o.MeetingTimerPrograma.Inicio).FirstOrDefault()?.MeetingTimerPrograma.Inicio ?? TimeSpan.Zero;
 
             // Every item below hangs under the root. The opening header carries the theme with the
             // Event style.
@@ -625,8 +624,8 @@ namespace CircuitManager.Helpers
 
             var jsonString = JsonSerializer.Serialize(root, options);
 
-            // The label is used in the file name exactly as it stands.
-            File.WriteAllText(Path.Combine(diretorio, label + ".mttx"), jsonString);
+            // NormalizeFilename is applied to the label before it is used as the file name.
+            File.WriteAllText(Path.Combine(diretorio, Util.NormalizeFilename(label) + ".mttx"), jsonString);
         }
 
         private static IMeetItem CreateCongressoMeetItem(MeetHeader header, CongressoPrograma programa, List<CongressoPrograma> programas, int indexAtual)
