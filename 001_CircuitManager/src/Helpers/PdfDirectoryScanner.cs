@@ -48,7 +48,17 @@ namespace CircuitManager.Helpers
 			}
 
 			// Processa subpastas
-			foreach (var dir in Directory.GetDirectories(path))
+			string[] dirs;
+			try
+			{
+				dirs = Directory.GetDirectories(path);
+			}
+			catch (Exception)
+			{
+				// Apenas ignora permissões negadas e continue o scan
+				dirs = new string[0];
+			}
+			foreach (var dir in dirs)
 			{
 				var subFolder = ScanFolder(dir);
 				if (subFolder != null && (subFolder.PdfFiles.Any() || subFolder.SubFolders.Any()))
