@@ -45,7 +45,7 @@ public class UpdateChecker
 				if (response.IsSuccessStatusCode)
 				{
 					var jsonResponse = await response.Content.ReadAsStringAsync();
-					Releases = System.Text.Json.JsonSerializer.Deserialize<List<UpdateRelease>>(jsonResponse).OrderBy(o => o.TagName).ToList();
+					Releases = System.Text.Json.JsonSerializer.Deserialize<List<UpdateRelease>>(jsonResponse).OrderByDescending(o => new Version(o.TagName)).ToList();
 
 					foreach (var release in Releases)
 					{
