@@ -125,7 +125,6 @@ namespace CircuitManager.Module.Controllers
             else if (e.SelectedChoiceActionItem.Equals(documentosGeral))
             {
                 GerarAvisoVisita(e, false);
-                GerarRelatorioVisita(e, false);
                 GerarCartaCongregacao(e, false);
                 // The paths returned here feed the merge below, so each of these calls must return
                 // its target path, or null when nothing was produced.
