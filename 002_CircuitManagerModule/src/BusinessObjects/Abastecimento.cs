@@ -87,10 +87,10 @@ namespace CircuitManager.Module.BusinessObjects {
         [XafDisplayName("Preço por Litro")]
         public decimal PrecoLitro => Litros <= 0 ? 0 : ValorPago/Litros;
         /// <summary>
-        /// This alias yields the Betel kilometres, not the shared cost, so database-side evaluation
-        /// of this property differs from the getter.
+        /// The alias lets XPO compute the shared cost in queries and sorting; it must stay in step
+        /// with the getter.
         /// </summary>
-        [PersistentAlias("KilometragemAtual - UltimaKilometragem - KilometragemPessoal")]
+        [PersistentAlias("Iif(KilometragemAtual - UltimaKilometragem <= 0, 0m, ValorPago * (KilometragemAtual - UltimaKilometragem - KilometragemPessoal) / (KilometragemAtual - UltimaKilometragem))")]
         [XafDisplayName("Valor Betel")]
         public decimal ValorBetel
         {
