@@ -59,7 +59,7 @@ namespace CircuitManager.Module.BusinessObjects.ESP
         /// The reason field depends on the status with stored value 2; for other statuses it leaves
         /// an empty space.
         /// </summary>
-        [Appearance("MotivoDesistencia", Criteria = "Status = 2", Visibility = ViewItemVisibility.ShowEmptySpace)]
+        [Appearance("MotivoDesistencia", Criteria = "Status <> 2", Visibility = ViewItemVisibility.ShowEmptySpace)]
         [Size(100)]
         public string MotivoDesistencia { get => motivoDesistencia; set => SetPropertyValue(nameof(MotivoDesistencia), ref motivoDesistencia, value); }
         #endregion
