@@ -55,10 +55,9 @@ namespace CircuitManager.Module.BusinessObjects.Escolas.EMR
         }
 
         /// <summary>
-        /// Reads Programa directly, so this throws when Programa is null; only Escola is
-        /// null-guarded.
+        /// Returns null when Programa or its Escola is not set.
         /// </summary>
-        public Circuito Circuito => Programa.Escola?.Circuito;
+        public Circuito Circuito => Programa?.Escola?.Circuito;
 
         
 
@@ -233,9 +232,6 @@ namespace CircuitManager.Module.BusinessObjects.Escolas.EMR
                     Designacoes.Add(new EscolaMinisterioReinoProgramaDesignacao(Session) { Programa = p});
                 }
             }
-
-            // Reloads this object from the session after the children are added.
-            Session.Reload(this);
         }
 
         public override void AfterConstruction()
