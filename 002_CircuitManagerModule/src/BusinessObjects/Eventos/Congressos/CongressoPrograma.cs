@@ -289,11 +289,11 @@ namespace CircuitManager.Module.BusinessObjects.Eventos.Congressos
         public bool ParteTema => Exibir && Designado == null && !Destacar;
 
         /// <summary>
-        /// Visible item with a speaker; since ParteDestacar needs Designado null, the last test is
-        /// always true when Designado is set, so highlighted items with a speaker also match here.
+        /// Visible item with a speaker that is not highlighted; highlighted items with a speaker
+        /// belong to ParteDestacarOrador instead.
         /// </summary>
         [HideInUI]
-        public bool ParteTemaOrador => Exibir && Designado != null && !ParteDestacar;
+        public bool ParteTemaOrador => Exibir && Designado != null && !Destacar;
 
 
         /// <summary>
