@@ -144,13 +144,13 @@ public class Presidencia : BaseObject, IContato, IEditorInLoco {
             // until then the cached value, false at first, is returned.
             if (!IsLoading && Pessoa != null && checkDiscurso) {
                 DayOfWeek dia = Dia.ToDayOfWeek();
-                // Matches on the weekday only, not the full date, and skips parts whose
-                // Participacao abbreviation is "P" or "O". Only the first match is compared with
-                // Turno, so a second talk on the same weekday in another session is not seen.
-                CongressoPrograma programa = Session.Query<CongressoPrograma>().FirstOrDefault(f => f.Designado.Oid == Pessoa.Oid &&
+                // Matches on the weekday and Turno, not the full date, and skips parts whose
+                // Participacao abbreviation is "P" or "O". Turno is worked out from the
+                // convention's afternoon start, so it is compared after the query.
+                CongressoPrograma programa = Session.Query<CongressoPrograma>().Where(f => f.Designado.Oid == Pessoa.Oid &&
                     (f.Participacao == null || (f.Participacao.Abreviatura != "P" && f.Participacao.Abreviatura != "O")) &&
-                    f.Data.DayOfWeek == dia);
-                discurso = programa != null && programa.Turno == Turno;
+                    f.Data.DayOfWeek == dia).AsEnumerable().FirstOrDefault(f => f.Turno == Turno);
+                discurso = programa != null;
                 checkDiscurso = false;
             }
             return discurso;
