@@ -22,7 +22,7 @@ namespace CircuitManager.Module.BusinessObjects
     [ImageName("outlook")]
     [NavigationItem("Visitas")]
     [XafDisplayName("Modelos de Email")]
-    [DefaultProperty("Emails")]
+    [DefaultProperty("Name")]
     [Persistent("ModeloEmails")]
     [CircuitoGlobal]
     public class ModeloEmail : BaseObject, IRichTextMailMergeData, ISupportAdditionalMailMergeInfo, IMailMerge
