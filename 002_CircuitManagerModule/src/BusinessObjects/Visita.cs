@@ -173,7 +173,7 @@ namespace CircuitManager.Module.BusinessObjects
 
                 SetPropertyValue(nameof(SupSubstituto), ref supSubstituto, value);
 
-                if (value != null)
+                if (value != null && !IsLoading)
                 {
                     // Any assigned substitute needs a substitute report. An existing report is
                     // kept, so reassigning a substitute does not discard what was already entered.
