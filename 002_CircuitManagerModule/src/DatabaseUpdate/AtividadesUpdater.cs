@@ -151,6 +151,14 @@ namespace CircuitManager.Module.DatabaseUpdate
 
                 foreach (var duplicado in duplicados.Where(g => g != grupo))
                 {
+                    // A duplicate already deactivated on an earlier run, with no activities left and
+                    // still referenced elsewhere, has nothing left to change.
+                    if (!duplicado.Ativo && !atividades.Any(a => a.Tipo == duplicado)
+                        && Session.CollectReferencingObjects(duplicado).Cast<object>().Any(o => !(o is Atividade)))
+                    {
+                        continue;
+                    }
+
                     foreach (var atividade in atividades.Where(a => a.Tipo == duplicado))
                     {
                         atividade.Tipo = grupo;
@@ -180,6 +188,7 @@ namespace CircuitManager.Module.DatabaseUpdate
 
             grupo.Cartao = catalogo.Cartao;
             grupo.InformaHora = catalogo.InformaHora;
+            grupo.Ativo = true;
             grupo.Bloqueado = true;
 
             return grupo;
@@ -373,8 +382,8 @@ namespace CircuitManager.Module.DatabaseUpdate
             }
 
             // grupos repetidos (mesmo nome normalizado)
-            int quantidade = Convert.ToInt32(Session.ExecuteScalar("SELECT COUNT(*) FROM TipoAtividades WHERE GCRecord IS NULL"));
-            int distintos = Session.ExecuteQuery("SELECT Descricao FROM TipoAtividades WHERE GCRecord IS NULL")
+            int quantidade = Convert.ToInt32(Session.ExecuteScalar("SELECT COUNT(*) FROM TipoAtividades WHERE GCRecord IS NULL AND (Ativo IS NULL OR Ativo <> 0)"));
+            int distintos = Session.ExecuteQuery("SELECT Descricao FROM TipoAtividades WHERE GCRecord IS NULL AND (Ativo IS NULL OR Ativo <> 0)")
                 .ResultSet[0]
                 .Rows
                 .Select(r => CatalogoAtividades.Normalizar(((object[])r.Values)[0] as string))
