@@ -974,7 +974,7 @@ namespace CircuitManager.Module.DatabaseUpdate
                                     {
                                         foreach (var participacao in cfg.Participacoes)
                                         {
-                                            if (participacao.Participacao.Abreviatura == "O")
+                                            if (participacao.Participacao?.Abreviatura == "O")
                                             {
                                                 context.SetMemberUpdate(participacao, report, filename, "DisplayName", "Designacao");
                                                 break;
@@ -990,7 +990,7 @@ namespace CircuitManager.Module.DatabaseUpdate
                                     {
                                         foreach (var participacao in cfg.Participacoes)
                                         {
-                                            if (participacao.Participacao.Abreviatura == "P")
+                                            if (participacao.Participacao?.Abreviatura == "P")
                                             {
                                                 context.SetMemberUpdate(participacao, report, filename, "DisplayName", "Designacao");
                                                 break;
@@ -1006,7 +1006,7 @@ namespace CircuitManager.Module.DatabaseUpdate
                                     {
                                         foreach (var participacao in cfg.Participacoes)
                                         {
-                                            if (participacao.Participacao.Abreviatura == "O")
+                                            if (participacao.Participacao?.Abreviatura == "O")
                                             {
                                                 context.SetMemberUpdate(participacao, report, filename, "DisplayName", "DesignacaoCongresso");
                                                 break;
@@ -1022,7 +1022,7 @@ namespace CircuitManager.Module.DatabaseUpdate
                                     {
                                         foreach (var participacao in cfg.Participacoes)
                                         {
-                                            if (participacao.Participacao.Abreviatura == "P")
+                                            if (participacao.Participacao?.Abreviatura == "P")
                                             {
                                                 context.SetMemberUpdate(participacao, report, filename, "DisplayName", "DesignacaoCongresso");
                                                 break;
