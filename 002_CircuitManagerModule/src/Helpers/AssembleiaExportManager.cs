@@ -36,6 +36,7 @@ namespace CircuitManager.Module.Helpers
                 Tema = assembleia.Tema,
                 AnoInicial = assembleia.AnoInicial,
                 AnoFinal = assembleia.AnoFinal,
+                TemaPreAssembleia = assembleia.TemaPreAssembleia,
                 Texto = assembleia.Texto,
                 Representante = assembleia.Representante
             };
@@ -135,8 +136,8 @@ namespace CircuitManager.Module.Helpers
             assembleia.Tema = model.Tema;
             assembleia.AnoInicial = model.AnoInicial;
             assembleia.AnoFinal = model.AnoFinal;
-            // TemaPreAssembleia is read on import but ExportarParaJson never writes it, so a round
-            // trip through this class leaves it at the model's default.
+            // TemaPreAssembleia is read on import and written by ExportarParaJson, so it survives a
+            // round trip through this class.
             assembleia.TemaPreAssembleia = model.TemaPreAssembleia;
             assembleia.Texto = model.Texto;
             assembleia.Representante = model.Representante;
