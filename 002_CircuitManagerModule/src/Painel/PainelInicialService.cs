@@ -453,7 +453,7 @@ public class PainelInicialService
                 .ToList();
 
             foreach (var v in emAberto
-                         .Where(v => v.DataFinal >= hoje && !v.Paralelo && (config?.TipoVisita == null || v.Tipo.Oid == config.TipoVisita.Oid))
+                         .Where(v => v.DataFinal >= hoje && !v.Paralelo && (config?.TipoVisita == null || v.Tipo?.Oid == config.TipoVisita.Oid))
                          .OrderBy(v => v.Data))
             {
                 AdicionarEnvio(pendencias, hoje, v, v.AvisoEnviadoBetel, "Informar Betel", infoBetel);
