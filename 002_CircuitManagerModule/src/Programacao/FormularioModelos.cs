@@ -118,6 +118,8 @@ namespace CircuitManager.Module.Programacao
         // Aceita só uma lista; qualquer outro valor vira uma lista vazia.
         private sealed class LembretesConverter : JsonConverter<List<FormularioLembrete>>
         {
+            public override bool HandleNull => true;
+
             public override List<FormularioLembrete> Read(ref System.Text.Json.Utf8JsonReader reader, Type typeToConvert, System.Text.Json.JsonSerializerOptions options)
             {
                 // Deserializing from the StartArray token consumes the whole array, leaving the
