@@ -491,7 +491,7 @@ namespace CircuitManager.Module.Programacao
                     if (Vazio(c.Local))
                         c.Local = p.Local;
                 },
-                _ => false);
+                c => !Vazio(c.Local));
 
             Sincronizar<ProgramacaoPastoreio>(visita.ProgramacaoPastoreios, config.ProgramacaoPastoreios, p => p.Dia, Ordenados,
                 () => Incluir(visita.ProgramacaoPastoreios, new ProgramacaoPastoreio(sessao)),
