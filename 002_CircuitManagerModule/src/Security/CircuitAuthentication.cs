@@ -75,8 +75,9 @@ namespace CircuitManager.Module.Security
 
         public override void ClearSecuredLogonParameters()
         {
-            // Clears only the password; NewPassword keeps its value.
+            // Clears the password and its repeated entry.
             customLogonParameters.Password = "";
+            customLogonParameters.NewPassword = "";
             base.ClearSecuredLogonParameters();
         }
 
