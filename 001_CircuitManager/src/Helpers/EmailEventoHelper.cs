@@ -152,7 +152,7 @@ namespace CircuitManager.Helpers {
                             // theme, so two "O"/"P" parts on the same day with the same theme
                             // write to the same file.
                             var designacao = Path.Combine(directory, Util.NormalizeFilename($"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(programa.Data.ToString("dddd"))} - {programa.Tema}.pdf"));
-                            var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao.Abreviatura == programa.Participacao.Abreviatura)?.DesignacaoCongresso;
+                            var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao?.Abreviatura == programa.Participacao.Abreviatura)?.DesignacaoCongresso;
                             if (jwReport == null) {
                                 application.ShowViewStrategy.ShowMessage("O relatório de Designações do Congresso não foi configurado! Abra a tela de configurações e informe o relatório!", InformationType.Warning, 10000, InformationPosition.Top);
                                 // Returning null rather than an empty list aborts the whole batch
@@ -282,7 +282,7 @@ namespace CircuitManager.Helpers {
                 // A part with no participation, or one not listed in the settings, falls back to
                 // the general assembly report; a listed participation with no report of its own
                 // also falls back.
-                var programa = parte.Programa.Participacao == null ? null : config.Participacoes.Where(w => w.Participacao.Oid == parte.Programa.Participacao.Oid).FirstOrDefault();
+                var programa = parte.Programa.Participacao == null ? null : config.Participacoes.Where(w => w.Participacao?.Oid == parte.Programa.Participacao.Oid).FirstOrDefault();
                 var report = programa == null ? config.DesignacaoAssembleia : programa.Designacao;
                 report ??= config.DesignacaoAssembleia;
                 if (report == null)
@@ -339,7 +339,7 @@ namespace CircuitManager.Helpers {
                     // with no participation, is silently skipped.
                     if (parte.Participacao.Abreviatura == "O" || parte.Participacao.Abreviatura == "P") {
                     var designacao = Path.Combine(directory, Util.NormalizeFilename($"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(parte.Data.ToString("dddd"))} - {parte.Tema}.pdf"));
-                    var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao.Abreviatura == parte.Participacao.Abreviatura)?.DesignacaoCongresso;
+                    var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao?.Abreviatura == parte.Participacao.Abreviatura)?.DesignacaoCongresso;
                     if (jwReport == null) {
                         application.ShowViewStrategy.ShowMessage("O relatório de Designações do Congresso não foi configurado! Abra a tela de configurações e informe o relatório!", InformationType.Warning, 10000, InformationPosition.Top);
                         return null;

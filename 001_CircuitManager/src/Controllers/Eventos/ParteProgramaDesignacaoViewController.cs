@@ -123,7 +123,7 @@ namespace CircuitManager.Controllers.Eventos {
                 // A participation-specific letter template takes precedence; program items without
                 // a participation, or whose participation has no entry in the configuration, use
                 // the general assembly template.
-                var participacao = obj.Programa.Participacao == null ? null : config.Participacoes.Where(w => w.Participacao.Oid == obj.Programa.Participacao.Oid).FirstOrDefault();
+                var participacao = obj.Programa.Participacao == null ? null : config.Participacoes.Where(w => w.Participacao?.Oid == obj.Programa.Participacao.Oid).FirstOrDefault();
                 var reportData = participacao == null
                                  ? config.DesignacaoAssembleia
                                  : participacao.Designacao;

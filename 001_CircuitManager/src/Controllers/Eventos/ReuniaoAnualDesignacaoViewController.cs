@@ -244,7 +244,7 @@ namespace CircuitManager.Controllers.Eventos
             // A report set for the current item's participation type takes priority over the
             // general assignment report; the earlier assignment of reportData is always
             // overwritten here.
-            var parcipacao = parteDesignacao.Programa.Participacao == null ? null : configuracao.Participacoes.Where(w => w.Participacao.Oid == parteDesignacao.Programa.Participacao.Oid).FirstOrDefault();
+            var parcipacao = parteDesignacao.Programa.Participacao == null ? null : configuracao.Participacoes.Where(w => w.Participacao?.Oid == parteDesignacao.Programa.Participacao.Oid).FirstOrDefault();
             // The participation lookup uses the current object only, so every selected item is
             // printed with the report chosen for it, even if their participation types differ.
             reportData = parcipacao?.Designacao;
