@@ -260,6 +260,53 @@ public sealed class EventosTests : IDisposable
         Assert.DoesNotContain("Ana Lima", processador.GetPageText(1));
     }
 
+    [Fact]
+    public void Two_assignments_of_one_student_chosen_together_give_two_assignment_PDFs()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Turma));
+        var congregacao = NovaCongregacao(os);
+        var escola = os.CreateObject<EscolaPioneiro>();
+        escola.Ano = 2026;
+        var turma = os.CreateObject<Turma>();
+        turma.Numero = 1;
+        escola.Turmas.Add(turma);
+        var ana = Pioneiro(os, congregacao, "Ana Lima");
+        var designacoes = Enumerable.Range(0, 2).Select(_ => os.CreateObject<TurmaDesignacao>()).ToList();
+        designacoes.ForEach(d => { d.Designado1 = ana; turma.Designados.Add(d); });
+        os.CommitChanges();
+
+        AbrindoPasta(() => Executar<DesignacoesEscolaViewController>(Lista(os, designacoes[0], designacoes), "designacoesEscolaAction"));
+
+        Assert.Equal(new[] { "Designação - Ana Lima (2).pdf", "Designação - Ana Lima.pdf" },
+            Directory.GetFiles(Util.DiretorioEscolaTurma(turma), "Designação - *.pdf").Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+    }
+
+    [Fact]
+    public void Designacao_de_Assistente_on_two_chosen_assistants_writes_a_PDF_for_each()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Congresso));
+        NovaCongregacao(os);
+        var congresso = os.CreateObject<Congresso>();
+        congresso.Tema = "Seja corajoso";
+        congresso.ServiceYear = 2027;
+        var pessoas = new[] { "Davi Reis", "Elias Rocha" }.Select(nome =>
+        {
+            var pessoa = os.CreateObject<CongressoPessoa>();
+            pessoa.Nome = nome;
+            pessoa.Assistente = true;
+            congresso.Pessoas.Add(pessoa);
+            return pessoa;
+        }).ToList();
+        os.CommitChanges();
+
+        Executar<CongressoPessoaViewController>(Lista(os, pessoas[0], pessoas), "congressoPessoaAction");
+        // Each PDF opened in the program's viewer.
+        System.Windows.Forms.Application.OpenForms.OfType<CircuitManager.Forms.PDFViewerForm>().ToList().ForEach(j => j.Close());
+
+        Assert.Equal(new[] { "Davi Reis", "Elias Rocha" }.Select(nome => $"Designação de Assistente da Presidência do Congresso 2027 - {nome}.pdf"),
+            Directory.GetFiles(Util.DiretorioCongresso(congresso), "Designação de Assistente *.pdf").Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+    }
+
     /// <summary>The user picks every person the popup list offers and accepts.</summary>
     private sealed class TodosEscolhidos(XafApplication application) : WinShowViewStrategy(application)
     {

@@ -106,6 +106,23 @@ public sealed class JobsTests : IDisposable
     }
 
     [Fact]
+    public void An_EMR_class_edited_after_its_first_save_keeps_the_new_place()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(EscolaMinisterioReinoTurma));
+        var escola = os.CreateObject<EscolaMinisterioReino>();
+        escola.Circuito = NovoCircuito(os);
+        var turma = os.CreateObject<EscolaMinisterioReinoTurma>();
+        turma.Escola = escola;
+        turma.Local = "Salão do Reino Central";
+        os.CommitChanges();
+        turma.Local = "Salão do Reino Norte";
+        os.CommitChanges();
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(EscolaMinisterioReinoTurma));
+        Assert.Equal("Salão do Reino Norte", leitura.GetObjects<EscolaMinisterioReinoTurma>().Single().Local);
+    }
+
+    [Fact]
     public void A_record_that_breaks_a_rule_is_refused_with_the_rules_message()
     {
         IObjectSpace os = application.CreateObjectSpace(typeof(Circuito));
@@ -206,6 +223,26 @@ public sealed class JobsTests : IDisposable
         var lida = leitura.GetObjectByKey<Visita>(visita.Oid);
         Assert.NotNull(lida.RelatorioSubstituto);
         Assert.NotEmpty(lida.Atividades);
+    }
+
+    [Fact]
+    public void Updating_the_visits_from_the_configuration_keeps_an_extra_field_service_row_with_its_place()
+    {
+        IObjectSpace os = application.CreateObjectSpace(typeof(Configuracao));
+        var config = os.GetObjects<Configuracao>().Single();
+        var sessao = ((XPObjectSpace)os).Session;
+        config.ProgramacaoCampos.Add(new ProgramacaoCampo(sessao) { Dia = DiaSemana.Terca, Hora = new TimeSpan(9, 0, 0), Local = "Salão do Reino" });
+        var visita = UmaVisita(os);
+        // Two Tuesday rows where the template has one: the second, with no time, has the place the user typed.
+        visita.ProgramacaoCampos.Add(new ProgramacaoCampo(sessao) { Dia = DiaSemana.Terca, Hora = new TimeSpan(9, 0, 0) });
+        visita.ProgramacaoCampos.Add(new ProgramacaoCampo(sessao) { Dia = DiaSemana.Terca, Local = "Casa da irmã Rosa" });
+        os.CommitChanges();
+        Frame frame = application.CreateFrame(TemplateContext.View);
+        frame.SetView(application.CreateDetailView(os, config, true));
+        ((SimpleAction)frame.GetController<CircuitManager.Controllers.AtualizarVisitasProgramacaoController>().Actions.Single()).DoExecute();
+
+        using IObjectSpace leitura = application.CreateObjectSpace(typeof(Visita));
+        Assert.Equal(new[] { "Casa da irmã Rosa", "Salão do Reino" }, leitura.GetObjectByKey<Visita>(visita.Oid).ProgramacaoCampos.Where(c => c.Dia == DiaSemana.Terca).Select(c => c.Local).OrderBy(l => l));
     }
 
     [Fact]

@@ -64,6 +64,31 @@ public sealed class PersistenceTests : IDisposable
     }
 
     [Fact]
+    public void A_duplicate_activity_group_kept_for_a_card_is_joined_once_and_later_starts_leave_no_notice()
+    {
+        new DatabaseUpdater(() => Novo(), [new CircuitManagerModule()]).Update();
+        using (var os = Novo())
+        {
+            var repetido = os.CreateObject<TipoAtividade>();
+            repetido.Descricao = "assistencia";
+            os.CreateObject<Cartao>().Tipo = repetido;
+            os.CommitChanges();
+        }
+        string aviso = Path.Combine(Util.AppData(), AtividadesUpdater.ArquivoAvisoPendente);
+        using (var os = Novo())
+        {
+            new Updater(os, new Version(0, 0)).UpdateDatabaseAfterUpdateSchema();
+        }
+        Assert.Contains("'assistencia' unido a 'Assistência'", File.ReadAllText(aviso));
+        File.Delete(aviso);
+        using (var os = Novo())
+        {
+            new Updater(os, new Version(0, 0)).UpdateDatabaseAfterUpdateSchema();
+        }
+        Assert.False(File.Exists(aviso));
+    }
+
+    [Fact]
     public void A_visit_saved_on_a_wednesday_reads_back_from_a_new_session_on_the_next_tuesday()
     {
         using (var os = Novo())

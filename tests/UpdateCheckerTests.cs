@@ -67,6 +67,17 @@ public sealed class UpdateCheckerTests : IDisposable
     }
 
     [Fact]
+    public async Task Of_two_newer_releases_the_latest_is_found()
+    {
+        lista = $"[{Release("26.3.0", "Anterior")}, {Release("26.4.0", "Novidades")}]";
+
+        var (status, release) = await new UpdateChecker { ReleasesUrl = endereco }.IsUpdateAvailable();
+
+        Assert.Equal(UpdateStatus.Disponivel, status);
+        Assert.Equal("26.4.0", release.TagName);
+    }
+
+    [Fact]
     public async Task The_installed_version_alone_is_not_an_update()
     {
         lista = $"[{Release("26.2.10", "Atual")}, {Release("26.1.4", "Antiga")}]";
