@@ -283,9 +283,9 @@ namespace DevExpress.ExpressApp.ConditionalAppearance
                     {
                         continue;
                     }
-                    if (regra.Visibility == ViewItemVisibility.Hide)
+                    if (regra.Visibility != ViewItemVisibility.Show)
                     {
-                        Ocultar(controle, vale);
+                        Ocultar(controle, vale, regra.Visibility == ViewItemVisibility.ShowEmptySpace);
                     }
                     if (!regra.Enabled)
                     {
@@ -301,15 +301,22 @@ namespace DevExpress.ExpressApp.ConditionalAppearance
             return a;
         }
 
-        /// <summary>Hides the editor and its caption (its layout item).</summary>
-        private static void Ocultar(System.Windows.Forms.Control controle, bool oculto)
+        /// <summary>Hides the editor and its caption (its layout item); with the space kept, the item stays in its place, empty.</summary>
+        private static void Ocultar(System.Windows.Forms.Control controle, bool oculto, bool espaco)
         {
             controle.Visible = !oculto;
             if (controle.Parent is DevExpress.XtraLayout.LayoutControl layout)
             {
                 foreach (var item in layout.Items.OfType<DevExpress.XtraLayout.LayoutControlItem>().Where(i => i.Control == controle))
                 {
-                    item.Visibility = oculto ? DevExpress.XtraLayout.Utils.LayoutVisibility.Never : DevExpress.XtraLayout.Utils.LayoutVisibility.Always;
+                    if (espaco)
+                    {
+                        item.TextVisible = !oculto;
+                    }
+                    else
+                    {
+                        item.Visibility = oculto ? DevExpress.XtraLayout.Utils.LayoutVisibility.Never : DevExpress.XtraLayout.Utils.LayoutVisibility.Always;
+                    }
                 }
             }
         }
