@@ -151,8 +151,8 @@ namespace CircuitManager.Helpers {
                             // File name is the title-cased weekday in the current culture plus the
                             // theme, so two "O"/"P" parts on the same day with the same theme
                             // write to the same file.
-                            var designacao = Path.Combine(directory, $"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(programa.Data.ToString("dddd"))} - {programa.Tema}.pdf");
-                            var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao.Abreviatura == programa.Participacao.Abreviatura)?.DesignacaoCongresso;
+                            var designacao = Path.Combine(directory, Util.NormalizeFilename($"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(programa.Data.ToString("dddd"))} - {programa.Tema}.pdf"));
+                            var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao?.Abreviatura == programa.Participacao.Abreviatura)?.DesignacaoCongresso;
                             if (jwReport == null) {
                                 application.ShowViewStrategy.ShowMessage("O relatório de Designações do Congresso não foi configurado! Abra a tela de configurações e informe o relatório!", InformationType.Warning, 10000, InformationPosition.Top);
                                 // Returning null rather than an empty list aborts the whole batch
@@ -282,7 +282,7 @@ namespace CircuitManager.Helpers {
                 // A part with no participation, or one not listed in the settings, falls back to
                 // the general assembly report; a listed participation with no report of its own
                 // also falls back.
-                var programa = parte.Programa.Participacao == null ? null : config.Participacoes.Where(w => w.Participacao.Oid == parte.Programa.Participacao.Oid).FirstOrDefault();
+                var programa = parte.Programa.Participacao == null ? null : config.Participacoes.Where(w => w.Participacao?.Oid == parte.Programa.Participacao.Oid).FirstOrDefault();
                 var report = programa == null ? config.DesignacaoAssembleia : programa.Designacao;
                 report ??= config.DesignacaoAssembleia;
                 if (report == null)
@@ -338,8 +338,8 @@ namespace CircuitManager.Helpers {
                     // Only "O" and "P" parts produce a draft; every other part, including those
                     // with no participation, is silently skipped.
                     if (parte.Participacao.Abreviatura == "O" || parte.Participacao.Abreviatura == "P") {
-                    var designacao = Path.Combine(directory, $"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(parte.Data.ToString("dddd"))} - {parte.Tema}.pdf");
-                    var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao.Abreviatura == parte.Participacao.Abreviatura)?.DesignacaoCongresso;
+                    var designacao = Path.Combine(directory, Util.NormalizeFilename($"{CultureInfo.CurrentCulture.TextInfo.ToTitleCase(parte.Data.ToString("dddd"))} - {parte.Tema}.pdf"));
+                    var jwReport = config.Participacoes.FirstOrDefault(w => w.Participacao?.Abreviatura == parte.Participacao.Abreviatura)?.DesignacaoCongresso;
                     if (jwReport == null) {
                         application.ShowViewStrategy.ShowMessage("O relatório de Designações do Congresso não foi configurado! Abra a tela de configurações e informe o relatório!", InformationType.Warning, 10000, InformationPosition.Top);
                         return null;
