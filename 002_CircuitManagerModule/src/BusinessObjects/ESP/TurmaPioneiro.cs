@@ -56,10 +56,9 @@ namespace CircuitManager.Module.BusinessObjects.ESP
         public StatusAluno Status { get => status; set => SetPropertyValue(nameof(Status), ref status, value); }
 
         /// <summary>
-        /// The reason field depends on the status with stored value 2; for other statuses it leaves
-        /// an empty space.
+        /// The reason field shows only for a dropout; for other statuses it leaves an empty space.
         /// </summary>
-        [Appearance("MotivoDesistencia", Criteria = "Status <> 2", Visibility = ViewItemVisibility.ShowEmptySpace)]
+        [Appearance("MotivoDesistencia", Criteria = "Status <> ##Enum#CircuitManager.Module.BusinessObjects.ESP.StatusAluno,Desistente#", Visibility = ViewItemVisibility.ShowEmptySpace)]
         [Size(100)]
         public string MotivoDesistencia { get => motivoDesistencia; set => SetPropertyValue(nameof(MotivoDesistencia), ref motivoDesistencia, value); }
         #endregion
