@@ -13,7 +13,7 @@ using System.Windows.Forms;
 namespace CircuitManager.Tests;
 
 /// <summary>
-/// J21, Circuito "Importar Dados do Circuito": HubForm opens the hub, whose API answers (JSON made here) reach HubService
+/// Circuito "Importar Dados do Circuito": HubForm opens the hub, whose API answers (JSON made here) reach HubService
 /// through the WebView2 stand-in's events as the page would get them; ImportForm's checklist is finished with every node
 /// checked and the controller writes the records. The modal forms are driven by a timer of the same message loop.
 /// </summary>

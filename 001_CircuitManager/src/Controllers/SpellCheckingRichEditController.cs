@@ -2,7 +2,6 @@
 using CircuitManager.Helpers;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Office.Win;
-using DevExpress.XtraRichEdit;
 using System;
 
 namespace CircuitManager.Controllers;

@@ -58,7 +58,7 @@ public class DesignacoesEscolaViewController : ViewController
       return;
     }
 
-    var usados = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+    var usados = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     foreach (var item in items)
     {
       var d = item as TurmaDesignacao;
