@@ -344,6 +344,19 @@ public static class Util
     }
 
     /// <summary>
+    /// The PDF path for nome in diretorio. A name already used in this run (kept in usados) gets
+    /// " (2)", " (3)" and so on, so each document keeps its own file.
+    /// </summary>
+    public static string PdfSemRepetir(string diretorio, string nome, System.Collections.Generic.ISet<string> usados)
+    {
+        var filename = Path.Combine(diretorio, nome + ".pdf");
+        for (var n = 2; usados.Contains(filename); n++)
+            filename = Path.Combine(diretorio, nome + " (" + n + ").pdf");
+        usados.Add(filename);
+        return filename;
+    }
+
+    /// <summary>
     /// Writes a money amount in Portuguese words; accepts values above zero and below one
     /// quadrillion, otherwise returns a message.
     /// </summary>

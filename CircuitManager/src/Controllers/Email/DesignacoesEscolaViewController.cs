@@ -66,11 +66,7 @@ public class DesignacoesEscolaViewController : ViewController
       if (d.Designado1 == null) continue;
       // The file name comes from the assignee's name; repeated names in the same run get a
       // numbered suffix so each assignment keeps its own file.
-      var nome = "Designação - " + Util.NormalizeFilename(d.Designado1.Nome);
-      var filename = Path.Combine(diretorio, nome + ".pdf");
-      for (var n = 2; usados.Contains(filename); n++)
-        filename = Path.Combine(diretorio, nome + " (" + n + ").pdf");
-      usados.Add(filename);
+      var filename = Util.PdfSemRepetir(diretorio, "Designação - " + Util.NormalizeFilename(d.Designado1.Nome), usados);
       DesignacaoEscola(d, config.RelatorioEscolaDesignacao, filename);
     }
 

@@ -151,16 +151,11 @@ public class EmailEscolaViewController : ViewController
           emailDraft.Subject = modelo.Name;
           emailDraft.Body = DocumentHelper.MailMergeToHtml(modelo.Template, item.Designacao);
 
-          var nome = "Designação - " + Util.NormalizeFilename(item.Designado.Nome);
-          var filename = Path.Combine(fullPath, nome + ".pdf");
-          for (var n = 2; usados.Contains(filename); n++)
-            filename = Path.Combine(fullPath, nome + " (" + n + ").pdf");
-          usados.Add(filename);
           emailDraft.Files.Add(new EmailAttachment(
             DesignacaoEscola(
               item.Designacao,
               config.RelatorioEscolaDesignacao,
-              filename)));
+              Util.PdfSemRepetir(fullPath, "Designação - " + Util.NormalizeFilename(item.Designado.Nome), usados))));
         }
 
         emailDrafts.Add(emailDraft);
