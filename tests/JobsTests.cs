@@ -103,6 +103,12 @@ public sealed class JobsTests : IDisposable
 
         using IObjectSpace leitura = application.CreateObjectSpace(typeof(EscolaMinisterioReino));
         Assert.Equal("Rui Alves", leitura.GetObjects<EscolaMinisterioReino>().Single().Instrutores.Single().Nome);
+
+        // Deleting the school unlinks him; the brother himself stays.
+        leitura.Delete(leitura.GetObjects<EscolaMinisterioReino>().Single());
+        leitura.CommitChanges();
+        using IObjectSpace depois = application.CreateObjectSpace(typeof(Irmao));
+        Assert.Equal("Rui Alves", Assert.Single(depois.GetObjects<Irmao>(), i => i.Nome == "Rui Alves").Nome);
     }
 
     [Fact]

@@ -71,11 +71,10 @@ public class EscolaMinisterioReino : BaseObject {
 
     /// <summary>
     /// Only brothers who are elders in an active circuit, or who are travelling, can be picked.
-    /// Aggregated means saving and deleting follow the school.
+    /// They are linked, not owned: deleting the school unlinks them and the brothers stay.
     /// </summary>
     [Association("EscolaMinisterioReino-Instrutores")]
     [DataSourceCriteria("Irma = False And (Anciao = True And Congregacao.Circuito.Ativo = True Or Origem = ##Enum#CircuitManager.Module.BusinessObjects.OrigemPessoa,Viajante#)")]
-    [Aggregated]
     public XPCollection<Irmao> Instrutores => GetCollection<Irmao>(nameof(Instrutores));
 
     [Association("EscolaMinisterioReino-Programas")]
