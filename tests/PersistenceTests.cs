@@ -89,6 +89,29 @@ public sealed class PersistenceTests : IDisposable
     }
 
     [Fact]
+    public void A_catalogue_activity_deleted_while_a_visit_used_it_comes_back_in_use()
+    {
+        new DatabaseUpdater(() => Novo(), [new CircuitManagerModule()]).Update();
+        using (var os = Novo())
+        {
+            var atividade = os.GetObjects<Atividade>().First(a => a.Bloqueado);
+            var linha = os.CreateObject<VisitaAtividade>();
+            linha.Visita = os.CreateObject<Visita>();
+            linha.Atividade = atividade;
+            os.CommitChanges();
+            os.Delete(atividade);
+            os.CommitChanges();
+        }
+        using (var os = Novo())
+        {
+            new Updater(os, new Version(0, 0)).UpdateDatabaseAfterUpdateSchema();
+        }
+        File.Delete(Path.Combine(Util.AppData(), AtividadesUpdater.ArquivoAvisoPendente));
+        using var leitura = Novo();
+        Assert.True(Assert.Single(leitura.GetObjects<VisitaAtividade>()).Atividade.Ativo);
+    }
+
+    [Fact]
     public void A_visit_saved_on_a_wednesday_reads_back_from_a_new_session_on_the_next_tuesday()
     {
         using (var os = Novo())

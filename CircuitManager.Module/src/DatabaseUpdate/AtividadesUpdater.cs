@@ -35,6 +35,7 @@ namespace CircuitManager.Module.DatabaseUpdate
 
         private IObjectSpace objectSpace;
         private readonly List<string> resumo;
+        private readonly HashSet<Guid> restauradas = new HashSet<Guid>();
 
         public AtividadesUpdater(IObjectSpace objectSpace)
         {
@@ -64,7 +65,8 @@ namespace CircuitManager.Module.DatabaseUpdate
 
             // Deleted rows still used by visits are revived by raw SQL before any objects are
             // loaded, so the lists below include them. They come back inactive (Ativo = 0), so
-            // they stay out of new use but keep visit history readable.
+            // they stay out of new use but keep visit history readable; a catalogue activity among
+            // them is made active again by GarantirAtividade.
             RestaurarExcluidosComHistorico();
 
             var mesclador = new AtividadeMesclador(objectSpace);
@@ -243,6 +245,13 @@ namespace CircuitManager.Module.DatabaseUpdate
 
             atividade.Bloqueado = true;
 
+            // A catalogue activity revived inactive from a deletion is the system's one again, so
+            // it comes back into use.
+            if (restauradas.Contains(atividade.Oid))
+            {
+                atividade.Ativo = true;
+            }
+
             foreach (var duplicado in duplicados.Where(a => a != atividade))
             {
                 // The name is read before the merge so that the summary shows the duplicate's name
@@ -298,6 +307,8 @@ namespace CircuitManager.Module.DatabaseUpdate
 
         private void RestaurarExcluidosComHistorico()
         {
+            restauradas.UnionWith(Session.ExecuteQuery("SELECT Oid FROM Atividades WHERE GCRecord IS NOT NULL AND Oid IN (SELECT Atividade FROM VisitaAtividades WHERE GCRecord IS NULL AND Atividade IS NOT NULL)")
+                .ResultSet[0].Rows.Select(r => new Guid(Convert.ToString(((object[])r.Values)[0]))));
             int atividades = Session.ExecuteNonQuery("UPDATE Atividades SET GCRecord = NULL, Ativo = 0 WHERE GCRecord IS NOT NULL AND Oid IN (SELECT Atividade FROM VisitaAtividades WHERE GCRecord IS NULL AND Atividade IS NOT NULL)");
             int grupos = Session.ExecuteNonQuery("UPDATE TipoAtividades SET GCRecord = NULL, Ativo = 0 WHERE GCRecord IS NOT NULL AND (Oid IN (SELECT Tipo FROM Atividades WHERE GCRecord IS NULL AND Tipo IS NOT NULL) OR Oid IN (SELECT Tipo FROM Cartoes WHERE GCRecord IS NULL AND Tipo IS NOT NULL))");
 
