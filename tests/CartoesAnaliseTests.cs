@@ -107,4 +107,20 @@ public sealed class CartoesAnaliseTests : IDisposable
         Assert.Equal(new[] { "Ana Souza" }, lido.Etiquetas.Single(e => e.Descricao == "Total de pioneiros regulares").Publicadores.Select(p => p.Nome));
         Assert.Equal(importado.Lancamentos!.SomaCartoes, lido.Lancamentos!.SomaCartoes);
     }
+
+    [Fact]
+    public void Cards_of_two_service_years_read_back_as_one_publisher_with_the_later_cards_status()
+    {
+        using var os = new XPObjectSpace(XafTypesInfo.Instance, new UnitOfWork(camada));
+        var visita = os.CreateObject<Visita>();
+        visita.Data = new DateTime(2024, 12, 10);
+        using var importado = new AnaliseCartoes(visita);
+        importado.Importar(exportacao);
+
+        // June to November: a 2024 card, where Ana is not yet a pioneer, and a 2025 card for each.
+        using var lido = new AnaliseCartoes(visita);
+        lido.CarregarPastaCartoes(Path.Combine(Path.GetTempPath(), "CircuitManager", visita.Oid.ToString("N"), "Cartões"));
+
+        Assert.Equal(new[] { "Ana Souza" }, lido.Etiquetas.Single(e => e.Descricao == "Total de pioneiros regulares").Publicadores.Select(p => p.Nome));
+    }
 }

@@ -240,21 +240,26 @@ namespace CircuitManager.Helpers
                             }
                             else GerarRelatorio(publicador, cartaoPublicador, data);
 
-                            publicador.DataNascimento = dtn;
-                            publicador.DataBatismo = data["900_5_Text_SanSerif"];
-                            publicador.Masculino = data["900_3_CheckBox"] == "Yes";
-                            publicador.Ungido = data["900_7_CheckBox"] == "Yes";
-                            publicador.Anciao = data["900_8_CheckBox"] == "Yes";
-                            publicador.Servo = data["900_9_CheckBox"] == "Yes";
-                            publicador.Pioneiro = data["900_10_CheckBox"] == "Yes";
-                            publicador.PioneiroEspecial = data["900_11_CheckBox"] == "Yes";
-                            publicador.Missionario = data["900_12_CheckBox"] == "Yes";
+                            // A merged card's reports are with the existing publisher; its flags
+                            // are his too when it became his first (later) card.
+                            Publicador comRelatorios = publicadorExistente ?? publicador;
+                            Publicador titular = comRelatorios.PrimeiroCartao == cartaoPublicador ? comRelatorios : publicador;
+
+                            titular.DataNascimento = dtn;
+                            titular.DataBatismo = data["900_5_Text_SanSerif"];
+                            titular.Masculino = data["900_3_CheckBox"] == "Yes";
+                            titular.Ungido = data["900_7_CheckBox"] == "Yes";
+                            titular.Anciao = data["900_8_CheckBox"] == "Yes";
+                            titular.Servo = data["900_9_CheckBox"] == "Yes";
+                            titular.Pioneiro = data["900_10_CheckBox"] == "Yes";
+                            titular.PioneiroEspecial = data["900_11_CheckBox"] == "Yes";
+                            titular.Missionario = data["900_12_CheckBox"] == "Yes";
                             // Only auxiliary-pioneer months inside the chosen period count.
-                            publicador.ServiuAuxiliar = publicador.Relatorios.Any(a => a.PioneiroAuxiliar && a.Mes >= Inicio && a.Mes <= Fim);
+                            comRelatorios.ServiuAuxiliar = comRelatorios.Relatorios.Any(a => a.PioneiroAuxiliar && a.Mes >= Inicio && a.Mes <= Fim);
 
                             // Depends on the last report in list order, which is not necessarily
                             // the latest month.
-                            publicador.DirigeEstudo = publicador.Relatorios.LastOrDefault()?.Estudos > 0;
+                            comRelatorios.DirigeEstudo = comRelatorios.Relatorios.LastOrDefault()?.Estudos > 0;
                         }
                         else
                         {
@@ -305,16 +310,19 @@ namespace CircuitManager.Helpers
                             }
                             else GerarRelatorio(publicador, cartaoPublicador, formData);
 
+                            Publicador comRelatorios = publicadorExistente ?? publicador;
+                            Publicador titular = comRelatorios.PrimeiroCartao == cartaoPublicador ? comRelatorios : publicador;
+
                             publicador.Nome = nome;
-                            publicador.DataNascimento = formData["900_2_Text"].Value.ToString();
-                            publicador.DataBatismo = formData["900_3_Text"].Value.ToString();
-                            publicador.Masculino = formData["900_4_CheckBox"].Value.ToString() == "Yes";
-                            publicador.Ungido = formData["900_7_CheckBox"].Value.ToString() == "Yes";
-                            publicador.Anciao = formData["900_8_CheckBox"].Value.ToString() == "Yes";
-                            publicador.Servo = formData["900_9_CheckBox"].Value.ToString() == "Yes";
-                            publicador.Pioneiro = formData["900_10_CheckBox"].Value.ToString() == "Yes";
-                            publicador.ServiuAuxiliar = publicador.Relatorios.Any(a => a.PioneiroAuxiliar && a.Mes >= Inicio && a.Mes <= Fim);
-                            publicador.DirigeEstudo = publicador.Relatorios.LastOrDefault()?.Estudos > 0;
+                            titular.DataNascimento = formData["900_2_Text"].Value.ToString();
+                            titular.DataBatismo = formData["900_3_Text"].Value.ToString();
+                            titular.Masculino = formData["900_4_CheckBox"].Value.ToString() == "Yes";
+                            titular.Ungido = formData["900_7_CheckBox"].Value.ToString() == "Yes";
+                            titular.Anciao = formData["900_8_CheckBox"].Value.ToString() == "Yes";
+                            titular.Servo = formData["900_9_CheckBox"].Value.ToString() == "Yes";
+                            titular.Pioneiro = formData["900_10_CheckBox"].Value.ToString() == "Yes";
+                            comRelatorios.ServiuAuxiliar = comRelatorios.Relatorios.Any(a => a.PioneiroAuxiliar && a.Mes >= Inicio && a.Mes <= Fim);
+                            comRelatorios.DirigeEstudo = comRelatorios.Relatorios.LastOrDefault()?.Estudos > 0;
                         }
                     }
                     catch (Exception e)
