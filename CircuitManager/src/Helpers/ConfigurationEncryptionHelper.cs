@@ -185,11 +185,8 @@ public static class ConfigurationEncryptionHelper
 
                     return connectionString;
                 }
-                else
-                {
-                    ConfigurationEncryptionHelper.UnprotectConnectionStrings();
-                }                
-
+                // DPAPI: the protected section is decrypted in memory as it is read, so the file is
+                // never saved with the connection string in plain text.
                 return ConfigurationManager.ConnectionStrings[connectionStringName].ConnectionString;
             }
         }
