@@ -320,12 +320,11 @@ public static class Util
     }
 
     /// <summary>
-    /// The whole path is normalized, so separators and drive colons are stripped before the folder
-    /// is created.
+    /// Only the last folder's name is normalized; the folders above it are kept as given.
     /// </summary>
     public static void CriarDiretorio(this string path)
     {
-        var finalFolder = path.NormalizeFilename();
+        var finalFolder = Path.Combine(Path.GetDirectoryName(path), Path.GetFileName(path).NormalizeFilename());
 
         if (!Directory.Exists(finalFolder))
             finalFolder.CreateDirectorySafe();
