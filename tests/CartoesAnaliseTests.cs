@@ -90,37 +90,25 @@ public sealed class CartoesAnaliseTests : IDisposable
         os.CommitChanges();
     }
 
-    [Fact]
-    public void The_cards_an_import_writes_read_back_from_their_folder_with_the_same_months_and_totals()
+    [Theory]
+    // March 2025: September to February, one card per publisher.
+    [InlineData(2025, 3, 11)]
+    // December 2024: June to November, a 2024 card, where Ana is not yet a pioneer, and a 2025 card for each.
+    [InlineData(2024, 12, 10)]
+    public void The_cards_an_import_writes_read_back_from_their_folder_with_the_same_months_and_totals(int ano, int mes, int dia)
     {
         using var os = new XPObjectSpace(XafTypesInfo.Instance, new UnitOfWork(camada));
         var visita = os.CreateObject<Visita>();
-        visita.Data = new DateTime(2025, 3, 11);
+        visita.Data = new DateTime(ano, mes, dia);
         using var importado = new AnaliseCartoes(visita);
         importado.Importar(exportacao);
 
-        // "Cartões S-21 (PDF)..." on the folder where the import wrote one card per publisher.
+        // "Cartões S-21 (PDF)..." on the folder where the import wrote the publishers' cards.
         using var lido = new AnaliseCartoes(visita);
         lido.CarregarPastaCartoes(Path.Combine(Path.GetTempPath(), "CircuitManager", visita.Oid.ToString("N"), "Cartões"));
 
         Assert.Equal(new[] { "Bruno Lima" }, lido.Etiquetas.Single(e => e.Descricao == "Total de anciãos").Publicadores.Select(p => p.Nome));
         Assert.Equal(new[] { "Ana Souza" }, lido.Etiquetas.Single(e => e.Descricao == "Total de pioneiros regulares").Publicadores.Select(p => p.Nome));
         Assert.Equal(importado.Lancamentos!.SomaCartoes, lido.Lancamentos!.SomaCartoes);
-    }
-
-    [Fact]
-    public void Cards_of_two_service_years_read_back_as_one_publisher_with_the_later_cards_status()
-    {
-        using var os = new XPObjectSpace(XafTypesInfo.Instance, new UnitOfWork(camada));
-        var visita = os.CreateObject<Visita>();
-        visita.Data = new DateTime(2024, 12, 10);
-        using var importado = new AnaliseCartoes(visita);
-        importado.Importar(exportacao);
-
-        // June to November: a 2024 card, where Ana is not yet a pioneer, and a 2025 card for each.
-        using var lido = new AnaliseCartoes(visita);
-        lido.CarregarPastaCartoes(Path.Combine(Path.GetTempPath(), "CircuitManager", visita.Oid.ToString("N"), "Cartões"));
-
-        Assert.Equal(new[] { "Ana Souza" }, lido.Etiquetas.Single(e => e.Descricao == "Total de pioneiros regulares").Publicadores.Select(p => p.Nome));
     }
 }

@@ -108,7 +108,7 @@ public sealed class JobsTests : IDisposable
         leitura.Delete(leitura.GetObjects<EscolaMinisterioReino>().Single());
         leitura.CommitChanges();
         using IObjectSpace depois = application.CreateObjectSpace(typeof(Irmao));
-        Assert.Equal("Rui Alves", Assert.Single(depois.GetObjects<Irmao>(), i => i.Nome == "Rui Alves").Nome);
+        Assert.Single(depois.GetObjects<Irmao>(), i => i.Nome == "Rui Alves");
     }
 
     [Fact]
